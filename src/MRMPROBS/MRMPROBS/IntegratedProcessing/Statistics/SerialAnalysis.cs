@@ -1,0 +1,1870 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.ComponentModel;
+using System.Collections.ObjectModel;
+using Zenronex.Altevio.RalsaBex;
+using Reifycs.RDAM;
+
+/// <summary>
+/// Chromatogram processing and statistics analysis class
+/// </summary>
+public sealed class ChromatogramAnalysisForm
+{
+    /// <summary>
+    /// Background worker
+    /// </summary>
+    BackgroundWorker bw;
+
+    /// <summary>
+    /// Progress window
+    /// </summary>
+    private AppHost.ProcessProgressWindow progressWindow;
+
+    /// <summary>
+    /// Brushes assigned to the analysis file classes
+    /// </summary>
+    private SolidColorBrush[] colorBrushForQc = new SolidColorBrush[]
+    {
+          Brushes.Blue,
+          Brushes.Red,
+          Brushes.Green,
+          Brushes.PaleVioletRed,
+          Brushes.DarkBlue,
+          Brushes.DarkRed,
+          Brushes.DarkGreen,
+          Brushes.LightBlue,
+          Brushes.YellowGreen,
+          Brushes.Yellow,
+          Brushes.LightPink,
+          Brushes.LightGreen,
+          Brushes.AliceBlue,
+          Brushes.AntiqueWhite,
+          Brushes.Aquamarine,
+          Brushes.Azure,
+          Brushes.Beige,
+          Brushes.Bisque,
+          Brushes.Black,
+          Brushes.BlanchedAlmond,
+          Brushes.BlueViolet,
+          Brushes.Brown,
+          Brushes.BurlyWood,
+          Brushes.CadetBlue,
+          Brushes.Chartreuse,
+          Brushes.Chocolate,
+          Brushes.Coral,
+          Brushes.CornflowerBlue,
+          Brushes.Cornsilk,
+          Brushes.Crimson,
+          Brushes.Cyan,
+          Brushes.DarkCyan,
+          Brushes.DarkKhaki,
+          Brushes.DarkMagenta,
+          Brushes.DarkOliveGreen,
+          Brushes.DarkOrange,
+          Brushes.DarkOrchid,
+          Brushes.DarkSalmon,
+          Brushes.DarkSeaGreen,
+          Brushes.DarkSlateBlue,
+          Brushes.DarkSlateGray,
+          Brushes.DarkTurquoise,
+          Brushes.DeepSkyBlue,
+          Brushes.DodgerBlue,
+          Brushes.Firebrick,
+          Brushes.FloralWhite,
+          Brushes.ForestGreen,
+          Brushes.Fuchsia,
+          Brushes.Gainsboro,
+          Brushes.GhostWhite,
+          Brushes.Gold,
+          Brushes.Goldenrod,
+          Brushes.Gray
+    };
+
+    /// <summary>
+    /// Creates the chromatogram view models of a transition
+    /// </summary>
+    /// <param name="projectDirectlyPath">project directly path</param>
+    /// <param name="chromatogramKind">kind of the chromatogram</param>
+    /// <param name="analysisFileCollection">observable collection of analysis file bean</param>
+    /// <param name="transitionID">matched transition id of chromatogram</param>
+    /// <returns>chromatogram result set</returns>
+    public ChromatogramResultSet CreateChromatogramViewModels(string projectDirectlyPath, ChromatogramKind chromatogramKind, ObservableCollection<AnalysisFileBean> analysisFileCollection, int transitionID)
+    {
+        if (analysisFileCollection == null || analysisFileCollection.Count == 0)
+        {
+            return null;
+        }
+
+        Dictionary<string, SolidColorBrush> sectionBrushDictionary = this.GetClassColorDictionary(analysisFileCollection);
+        ChromatogramExtractor model = new ChromatogramExtractor();
+        MrmTransitionBean mrmIn = analysisFileCollection[0].AnalysisFileIncludedChromatogram[transitionID].MrmTransitionBean;
+
+        string transitionName = analysisFileCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionName;
+        int AnalysisFileID = analysisFileCollection[0].AnalysisFileIncludedChromatogram[transitionID].AnalysisFileQuantitativeMethod;
+        string chromatogramUniqueIdTarget = projectDirectlyPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileName + "_" + AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
+
+        ChromatogramBean target;
+        if (chromatogramKind == ChromatogramKind.raw)
+        {
+            target = new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileClass], 2, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileName, AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatograms(chromatogramUniqueIdTarget)[0]), null);
+        }
+        else if (chromatogramKind == ChromatogramKind.processed)
+        {
+            target = new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileClass], 2, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileName, AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatograms(chromatogramUniqueIdTarget)[0]), null);
+        }
+        else
+        {
+            target = new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileClass], 2, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileName, AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatograms(chromatogramUniqueIdTarget)[0]), analysisFileCollection[AnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection);
+        }
+        ObservableCollection<ChromatogramBean> refChromatograms = new ObservableCollection<ChromatogramBean>();
+
+        for (int i = 0; i < analysisFileCollection.Count; i++)
+        {
+            if (analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileId != AnalysisFileID)
+            {
+                string chromatogramUniqueIdRef = projectDirectlyPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileName + "_" + analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileId.ToString() + "_" + chromatogramKind.ToString();
+                if (chromatogramKind == ChromatogramKind.raw)
+                {
+                    refChromatograms.Add(new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileClass], 1, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileName, analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileId, new ObservableCollection<double[]>(model.ReadChromatograms(chromatogramUniqueIdRef)[0]), null));
+                }
+                else if (chromatogramKind == ChromatogramKind.processed)
+                {
+                    refChromatograms.Add(new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileClass], 1, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileName, analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileId, new ObservableCollection<double[]>(model.ReadChromatograms(chromatogramUniqueIdRef)[0]), null));
+                }
+                else
+                {
+                    refChromatograms.Add(new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileClass], 1, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileName, analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileId, new ObservableCollection<double[]>(model.ReadChromatograms(chromatogramUniqueIdRef)[0]), analysisFileCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection));
+                }
+            }
+        }
+        ChromatogramResultSet resultSet = new ChromatogramResultSet();
+        resultSet.ChromatogramKind = chromatogramKind;
+        resultSet.AnalysisMode = AnalysisMode.Default;
+        resultSet.ViewModel = new ChromatogramDifferencialAnalysisViewModel(target, refChromatograms, sectionBrushDictionary, ChromatogramEditMode.EditMode, ChromatogramDisplayLabel.None, analysisFileCollection[AnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].AnalysisFileName, ChromatogramIntensityMode.SignalToNoiseRatio, -1, "Transition", transitionName, analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileName, transitionID, AnalysisFileID, 0f, 0f);
+        return resultSet;
+    }
+
+    /// <summary>
+    /// Gets section brush dictionary
+    /// </summary>
+    /// <param name="analysisFileCollection">observable collection of analysis file bean</param>
+    /// <returns>brush of each analysis file class</returns>
+    private Dictionary<string, SolidColorBrush> GetClassColorDictionary(ObservableCollection<AnalysisFileBean> analysisFileCollection)
+    {
+        Dictionary<string, SolidColorBrush> sectionBrushDictionary = new Dictionary<string, SolidColorBrush>();
+        int usedIndexNum = 0;
+        string tempStr = analysisFileCollection[0].AnalysisFilePropertyBean.AnalysisFileClass;
+        sectionBrushDictionary[tempStr] = colorBrushForQc[usedIndexNum];
+        usedIndexNum++;
+        for (int i = 0; i < analysisFileCollection.Count; i++)
+        {
+            tempStr = analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileClass;
+            if (!sectionBrushDictionary.ContainsKey(tempStr))
+            {
+                sectionBrushDictionary[tempStr] = colorBrushForQc[usedIndexNum];
+                usedIndexNum++;
+            }
+        }
+        return sectionBrushDictionary;
+    }
+
+    /// <summary>
+    /// Starts the chromatogram extraction from mzML files
+    /// </summary>
+    /// <param name="projectDirectlyPath">project directly path</param>
+    /// <param name="projectPropertyBeanIn">project property bean</param>
+    /// <param name="mzmlPropertyBeanIn">mzML parameter property bean</param>
+    /// <param name="analysisFileBeanCollectionIn">analysis file bean collection</param>
+    /// <param name="libraryPropertyBeanIn">library property bean</param>
+    /// <param name="analysisParametersBeanIn">analysis parameter</param>
+    public void StartMzmlExtraction(string projectDirectlyPath, ProjectPropertyBean projectPropertyBeanIn, MzmlPropertyBean mzmlPropertyBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn, AnalysisParametersBean analysisParametersBeanIn)
+    {
+        this.progressWindow = new AppHost.ProcessProgressWindow();
+        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow() as System.Windows.Window;
+        this.progressWindow.MainProgressBar.Maximum = 100;
+        this.progressWindow.MainProgressBar.Minimum = 0;
+        this.progressWindow.MainProgressBar.Value = 0;
+        this.progressWindow.SubProgressBar.Maximum = 100;
+        this.progressWindow.SubProgressBar.Minimum = 0;
+        this.progressWindow.SubProgressBar.Value = 0;
+        this.progressWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
+        this.progressWindow.Show();
+        this.bw = new BackgroundWorker();
+        this.bw.WorkerReportsProgress = true;
+        this.bw.WorkerSupportsCancellation = true;
+        this.bw.DoWork += new DoWorkEventHandler(this.bw_DoWorkForMzML);
+        this.bw.ProgressChanged += new ProgressChangedEventHandler(this.bw_ProgressChangedForMzML);
+        this.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.bw_RunWorkerCompletedForMzML);
+
+        AppHost.ApplicationState.MainWindow().IsEnabled = false;
+        this.bw.RunWorkerAsync(new object[] { projectDirectlyPath, projectPropertyBeanIn, mzmlPropertyBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn, analysisParametersBeanIn });
+
+    }
+
+    /// <summary>
+    /// do work for mzML
+    /// </summary>
+    /// <param name="sender">sender object</param>
+    /// <param name="e">e</param>
+    private void bw_DoWorkForMzML(object sender, DoWorkEventArgs e)
+    {
+        object[] workerArgs = (object[])e.Argument;
+        string projectDirectlyPath = workerArgs[0].ToString();
+        ProjectPropertyBean projectPropertyBean = (ProjectPropertyBean)workerArgs[1];
+        MzmlPropertyBean mzmlPropertyBean = (MzmlPropertyBean)workerArgs[2];
+        ObservableCollection<AnalysisFileBean> analysisFileBeanCollection = (ObservableCollection<AnalysisFileBean>)workerArgs[3];
+        LibraryPropertyBean libraryPropertyBean = (LibraryPropertyBean)workerArgs[4];
+        AnalysisParametersBean analysisParametersBean = (AnalysisParametersBean)workerArgs[5];
+        string processedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.raw.ToString();
+        string refDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString();
+        string alignedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.aligned.ToString();
+        ChromatogramExtractor model = new ChromatogramExtractor();
+        this.CreateMzMLResources(processedDirPath, refDirPath, alignedDirPath, mzmlPropertyBean);
+        List<double[]> chromatogramInformationCollection;
+        List<double[]> smoothedChromatogramInformationCollection;
+
+        List<int> qcMaximumIntensitySampleSelectedForIma = new List<int>();
+
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            using (MZML_DataAccess mzmlDataAccess = new MZML_DataAccess(analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFilePath))
+            {
+                int targetAnalysisFileId = mzmlPropertyBean.MzmlFilePathDictionary[analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFilePath];
+                List<MZML_Chromatogram> mzmlChromatogramCollection = mzmlDataAccess.GetAllMZML_Chromatogram();
+                for (int j = 0; j < mzmlPropertyBean.MzMLPropertyBeanCollection.Count; j++)
+                {
+                    int targetTransitionId = j;
+                    string targetSampleTableDownstreamName = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName;
+                    targetAnalysisFileId = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId;
+                    float targetPrecursorMZ = mzmlPropertyBean.MzMLPropertyBeanCollection[j].PrecursorMz;
+                    float targetProductMZ = mzmlPropertyBean.MzMLPropertyBeanCollection[j].ProductMz;
+
+                    ObservableCollection<MrmTransitionBean> tempMRMparaList = new ObservableCollection<MrmTransitionBean>();
+                    tempMRMparaList.Add(new MrmTransitionBean() { PrecursorMz = targetPrecursorMZ, ProductMz = targetProductMZ });
+
+                    List<List<double[]>> chromatogramInformationCollectionFromMSDataFile = new List<List<double[]>>();
+                    List<List<double[]>> smoothedChromatogramInformationCollectionFromMSDataFile = new List<List<double[]>>();
+
+                    string tableNameRaw = processedDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
+
+                    string tableNameProcessed = refDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
+
+                    chromatogramInformationCollection = this.GetAreaBasedChromatogramDataPoints(mzmlChromatogramCollection, mzmlPropertyBean.MzMLPropertyBeanCollection[j].ChromatogramIndex);
+                    smoothedChromatogramInformationCollection = this.SmootherForChromatogram(chromatogramInformationCollection, analysisParametersBean.SmoothingMethod, analysisParametersBean.SmoothingLevel);
+                    chromatogramInformationCollectionFromMSDataFile.Add(chromatogramInformationCollection);
+                    smoothedChromatogramInformationCollectionFromMSDataFile.Add(smoothedChromatogramInformationCollection);
+                    model.WriteChromatograms(tempMRMparaList, tableNameRaw, chromatogramInformationCollectionFromMSDataFile);
+                    model.WriteChromatograms(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollectionFromMSDataFile);
+
+                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Add(this.LoadmzMLQuantitativeInformation(analysisParametersBean, tempMRMparaList[0], analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName, analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId, targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString(), targetTransitionId));
+                }
+            }
+            if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+            {
+                e.Cancel = true;
+                return;
+            }
+            if (analysisFileBeanCollection.Count != 1)
+            {
+                bw.ReportProgress(i * 100 / (analysisFileBeanCollection.Count - 1));
+            }
+            else
+            {
+                bw.ReportProgress(100);
+            }
+        }
+
+        qcMaximumIntensitySampleSelectedForIma = this.GetReferenceQualityControlIds(projectDirectlyPath, analysisFileBeanCollection);
+
+        for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
+        {
+            this.ExecuteDifferencialAnalysis(projectDirectlyPath, qcMaximumIntensitySampleSelectedForIma[i], i, analysisParametersBean, analysisFileBeanCollection);
+            if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+            {
+                e.Cancel = true;
+                return;
+            }
+            if (analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count != 1)
+            {
+                bw.ReportProgress(i * 100 / (analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count - 1));
+            }
+            else
+            {
+                bw.ReportProgress(100);
+            }
+        }
+        this.AssignMolecularNames(analysisFileBeanCollection, libraryPropertyBean, analysisParametersBean);
+        this.AssignIsotopeNames(analysisFileBeanCollection);
+    }
+
+    /// <summary>
+    /// progress changed for mzML
+    /// </summary>
+    /// <param name="sender">sender object</param>
+    /// <param name="e">e</param>
+    private void bw_ProgressChangedForMzML(object sender, ProgressChangedEventArgs e)
+    {
+        this.progressWindow.MainProgressBar.Value = e.ProgressPercentage;
+        if (e.ProgressPercentage == 100)
+        {
+            this.progressWindow.SubProgressBar.Value += 50;
+            this.progressWindow.MainProgressBar.Value = 0;
+        }
+    }
+
+    /// <summary>
+    /// run worker completed for mzML
+    /// </summary>
+    /// <param name="sender">sender object</param>
+    /// <param name="e">e</param>
+    private void bw_RunWorkerCompletedForMzML(object sender, RunWorkerCompletedEventArgs e)
+    {
+        AppHost.ApplicationState.MainWindow().IsEnabled = true;
+        AppHost.ApplicationState.MainWindow().IsProcessing = false;
+        this.progressWindow.Close();
+        if (!e.Cancelled)
+        {
+            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow() as System.Windows.Window, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            if (result == MessageBoxResult.OK)
+            {
+                AppHost.ApplicationState.MainWindow().FileNavigatorItems = AppHost.ApplicationState.MainWindow().FileNavigatorSource;
+                AppHost.ApplicationState.MainWindow().IsProjectAnalyzed = true;
+                AppHost.ApplicationState.MainWindow().RefreshAnalysisFileView();
+                return;
+            }
+        }
+        else
+        {
+            MessageBox.Show(StringTable.GetString(-421173327), StringTable.GetString(-421173353), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            AppHost.ApplicationState.MainWindow().ClearProjectResults();
+        }
+    }
+
+    /// <summary>
+    /// Starts the chromatogram extraction from RDAM files
+    /// </summary>
+    /// <param name="projectDirectlyPath">project directly path</param>
+    /// <param name="projectPropertyBeanIn">project property bean</param>
+    /// <param name="rdamPropertyBeanIn">RDAM property bean</param>
+    /// <param name="analysisFileBeanCollectionIn">analysis file bean collection</param>
+    /// <param name="libraryPropertyBeanIn">library property bean</param>
+    /// <param name="analysisParametersBeanIn">analysis parameter</param>
+    public void StartRdamExtraction(string projectDirectlyPath, ProjectPropertyBean projectPropertyBeanIn, RdamPropertyBean rdamPropertyBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn, AnalysisParametersBean analysisParametersBeanIn)
+    {
+        this.progressWindow = new AppHost.ProcessProgressWindow();
+        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow() as System.Windows.Window;
+        this.progressWindow.MainProgressBar.Maximum = 100;
+        this.progressWindow.MainProgressBar.Minimum = 0;
+        this.progressWindow.MainProgressBar.Value = 0;
+        this.progressWindow.SubProgressBar.Maximum = 100;
+        this.progressWindow.SubProgressBar.Minimum = 0;
+        this.progressWindow.SubProgressBar.Value = 0;
+        this.progressWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
+        this.progressWindow.Show();
+        this.bw = new BackgroundWorker();
+        this.bw.WorkerReportsProgress = true;
+        this.bw.WorkerSupportsCancellation = true;
+        this.bw.DoWork += new DoWorkEventHandler(this.bw_DoWorkForRdam);
+        this.bw.ProgressChanged += new ProgressChangedEventHandler(this.bw_ProgressChangedForRdam);
+        this.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.bw_RunWorkerCompletedForRdam);
+
+        AppHost.ApplicationState.MainWindow().IsEnabled = false;
+        this.bw.RunWorkerAsync(new object[] { projectDirectlyPath, projectPropertyBeanIn, rdamPropertyBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn, analysisParametersBeanIn });
+    }
+
+    /// <summary>
+    /// do work for RDAM
+    /// </summary>
+    /// <param name="sender">sender object</param>
+    /// <param name="e">e</param>
+    private void bw_DoWorkForRdam(object sender, DoWorkEventArgs e)
+    {
+        object[] workerArgs = (object[])e.Argument;
+        string projectDirectlyPath = workerArgs[0].ToString();
+        ProjectPropertyBean projectPropertyBean = (ProjectPropertyBean)workerArgs[1];
+        RdamPropertyBean rdamPropertyBean = (RdamPropertyBean)workerArgs[2];
+        ObservableCollection<AnalysisFileBean> analysisFileBeanCollection = (ObservableCollection<AnalysisFileBean>)workerArgs[3];
+        LibraryPropertyBean libraryPropertyBean = (LibraryPropertyBean)workerArgs[4];
+        AnalysisParametersBean analysisParametersBean = (AnalysisParametersBean)workerArgs[5];
+        string processedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.raw.ToString();
+        string refDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString();
+        string alignedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.aligned.ToString();
+        ChromatogramExtractor model = new ChromatogramExtractor();
+        this.CreateRdamResources(processedDirPath, refDirPath, alignedDirPath, rdamPropertyBean);
+        List<double[]> chromatogramInformationCollection;
+        List<double[]> smoothedChromatogramInformationCollection;
+
+        List<int> qcMaximumIntensitySampleSelectedForIma = new List<int>();
+
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            using (RDAMfileDataAccess rdamDataAccess = new RDAMfileDataAccess(analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFilePath))
+            {
+                int rdamFileId = rdamPropertyBean.RdamFilePathDictionary[analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFilePath];
+                int measurementId = rdamPropertyBean.RdamFileContentBeanCollection[rdamFileId].MeasurementIdDictionary[analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId];
+                RDAM_Measurement measurement = rdamDataAccess.Measurements[measurementId];
+                for (int j = 0; j < rdamPropertyBean.RdamFunctionElementCollection.Count; j++)
+                {
+                    int targetTransitionId = j;
+                    string targetSampleTableDownstreamName = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName;
+                    int targetAnalysisFileId = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId;
+                    float targetPrecursorMZ = rdamPropertyBean.RdamFunctionElementCollection[j].PrecursorMz;
+                    float targetProductMZ = rdamPropertyBean.RdamFunctionElementCollection[j].ProductMz;
+
+                    ObservableCollection<MrmTransitionBean> tempMRMparaList = new ObservableCollection<MrmTransitionBean>();
+                    tempMRMparaList.Add(new MrmTransitionBean() { PrecursorMz = targetPrecursorMZ, ProductMz = targetProductMZ });
+
+                    List<List<double[]>> chromatogramInformationCollectionFromMSDataFile = new List<List<double[]>>();
+                    List<List<double[]>> smoothedChromatogramInformationCollectionFromMSDataFile = new List<List<double[]>>();
+
+                    string tableNameRaw = processedDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
+
+                    string tableNameProcessed = refDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
+
+                    for (int k = 0; k < tempMRMparaList.Count; k++)
+                    {
+                        RDAM_FunctionElem functionElement = (RDAM_FunctionElem)measurement.GetFunction(rdamPropertyBean.RdamFunctionElementCollection[j].FunctionId);
+                        chromatogramInformationCollection = functionElement.Get_BPC();
+                        smoothedChromatogramInformationCollection = this.SmootherForChromatogram(chromatogramInformationCollection, analysisParametersBean.SmoothingMethod, analysisParametersBean.SmoothingLevel);
+                        chromatogramInformationCollectionFromMSDataFile.Add(chromatogramInformationCollection);
+                        smoothedChromatogramInformationCollectionFromMSDataFile.Add(smoothedChromatogramInformationCollection);
+                    }
+                    model.WriteChromatograms(tempMRMparaList, tableNameRaw, chromatogramInformationCollectionFromMSDataFile);
+                    model.WriteChromatograms(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollectionFromMSDataFile);
+
+                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Add(this.LoadmzMLQuantitativeInformation(analysisParametersBean, tempMRMparaList[0], analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName, analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId, targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString(), targetTransitionId));
+                }
+            }
+            if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+            {
+                e.Cancel = true;
+                return;
+            }
+            if (analysisFileBeanCollection.Count != 1)
+            {
+                bw.ReportProgress(i * 100 / (analysisFileBeanCollection.Count - 1));
+            }
+            else
+            {
+                bw.ReportProgress(100);
+            }
+        }
+
+        qcMaximumIntensitySampleSelectedForIma = this.GetReferenceQualityControlIds(projectDirectlyPath, analysisFileBeanCollection);
+
+        for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
+        {
+            this.ExecuteDifferencialAnalysis(projectDirectlyPath, qcMaximumIntensitySampleSelectedForIma[i], i, analysisParametersBean, analysisFileBeanCollection);
+            if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+            {
+                e.Cancel = true;
+                return;
+            }
+            if (analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count != 1)
+            {
+                bw.ReportProgress(i * 100 / (analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count - 1));
+            }
+            else
+            {
+                bw.ReportProgress(100);
+            }
+        }
+        this.AssignMolecularNames(analysisFileBeanCollection, libraryPropertyBean, analysisParametersBean);
+        this.AssignIsotopeNames(analysisFileBeanCollection);
+    }
+
+    /// <summary>
+    /// run worker completed for RDAM
+    /// </summary>
+    /// <param name="sender">sender object</param>
+    /// <param name="e">e</param>
+    private void bw_RunWorkerCompletedForRdam(object sender, RunWorkerCompletedEventArgs e)
+    {
+        AppHost.ApplicationState.MainWindow().IsEnabled = true;
+        AppHost.ApplicationState.MainWindow().IsProcessing = false;
+        this.progressWindow.Close();
+        if (!e.Cancelled)
+        {
+            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow() as System.Windows.Window, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            if (result == MessageBoxResult.OK)
+            {
+                AppHost.ApplicationState.MainWindow().FileNavigatorItems = AppHost.ApplicationState.MainWindow().FileNavigatorSource;
+                AppHost.ApplicationState.MainWindow().IsProjectAnalyzed = true;
+                AppHost.ApplicationState.MainWindow().RefreshAnalysisFileView();
+                return;
+            }
+        }
+        else
+        {
+            MessageBox.Show(StringTable.GetString(-421173327), StringTable.GetString(-421173353), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            AppHost.ApplicationState.MainWindow().ClearProjectResults();
+        }
+    }
+
+    /// <summary>
+    /// progress changed for RDAM
+    /// </summary>
+    /// <param name="sender">sender object</param>
+    /// <param name="e">e</param>
+    private void bw_ProgressChangedForRdam(object sender, ProgressChangedEventArgs e)
+    {
+        this.progressWindow.MainProgressBar.Value = e.ProgressPercentage;
+        if (e.ProgressPercentage == 100)
+        {
+            this.progressWindow.SubProgressBar.Value += 50;
+            this.progressWindow.MainProgressBar.Value = 0;
+        }
+    }
+
+    /// <summary>
+    /// Starts the peak processing
+    /// </summary>
+    /// <param name="projectDirectlyPath">project directly path</param>
+    /// <param name="transitionID">target transition id, -1 for all transitions</param>
+    /// <param name="analysisParametersBeanIn">analysis parameter</param>
+    /// <param name="analysisFileBeanCollectionIn">analysis file bean collection</param>
+    /// <param name="libraryPropertyBeanIn">library property bean</param>
+    public void StartPeakProcessing(string projectDirectlyPath, int transitionID, AnalysisParametersBean analysisParametersBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn)
+    {
+        this.progressWindow = new AppHost.ProcessProgressWindow();
+        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow() as System.Windows.Window;
+        this.progressWindow.MainProgressBar.Maximum = 100;
+        this.progressWindow.MainProgressBar.Minimum = 0;
+        this.progressWindow.MainProgressBar.Value = 0;
+        this.progressWindow.SubProgressBar.Maximum = 100;
+        this.progressWindow.SubProgressBar.Minimum = 0;
+        this.progressWindow.SubProgressBar.Value = 0;
+        this.progressWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
+        this.progressWindow.CancelButton.IsEnabled = false;
+        this.progressWindow.Show();
+        this.bw = new BackgroundWorker();
+        this.bw.WorkerReportsProgress = true;
+        this.bw.WorkerSupportsCancellation = true;
+        this.bw.DoWork += new DoWorkEventHandler(this.bw_DoWorkForPeakProcessing);
+        this.bw.ProgressChanged += new ProgressChangedEventHandler(this.bw_ProgressChangedForPeakProcessing);
+        this.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.bw_RunWorkerCompletedForPeakProcessing);
+
+        AppHost.ApplicationState.MainWindow().IsEnabled = false;
+        this.bw.RunWorkerAsync(new object[] { projectDirectlyPath, transitionID, analysisParametersBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn });
+    }
+
+    /// <summary>
+    /// Starts the alignment of the compound names and the isotopes
+    /// </summary>
+    /// <param name="analysisParametersBeanIn">analysis parameter</param>
+    /// <param name="analysisFileBeanCollectionIn">analysis file bean collection</param>
+    /// <param name="libraryPropertyBeanIn">library property bean</param>
+    public void StartAlignment(AnalysisParametersBean analysisParametersBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn)
+    {
+        this.progressWindow = new AppHost.ProcessProgressWindow();
+        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow() as System.Windows.Window;
+        this.progressWindow.MainProgressBar.Maximum = 100;
+        this.progressWindow.MainProgressBar.Minimum = 0;
+        this.progressWindow.MainProgressBar.Value = 0;
+        this.progressWindow.SubProgressBar.Maximum = 100;
+        this.progressWindow.SubProgressBar.Minimum = 0;
+        this.progressWindow.SubProgressBar.Value = 0;
+        this.progressWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
+        this.progressWindow.CancelButton.IsEnabled = false;
+        this.progressWindow.Show();
+        this.bw = new BackgroundWorker();
+        this.bw.WorkerReportsProgress = true;
+        this.bw.WorkerSupportsCancellation = true;
+        this.bw.DoWork += new DoWorkEventHandler(this.bw_DoWorkForAlignment);
+        this.bw.ProgressChanged += new ProgressChangedEventHandler(this.bw_ProgressChangedForPeakProcessing);
+        this.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.bw_RunWorkerCompletedForPeakProcessing);
+
+        AppHost.ApplicationState.MainWindow().IsEnabled = false;
+        this.bw.RunWorkerAsync(new object[] { analysisParametersBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn });
+    }
+
+    /// <summary>
+    /// do work for peak processing
+    /// </summary>
+    /// <param name="sender">sender object</param>
+    /// <param name="e">e</param>
+    private void bw_DoWorkForPeakProcessing(object sender, DoWorkEventArgs e)
+    {
+        object[] workerArgs = (object[])e.Argument;
+        string projectDirectlyPath = workerArgs[0].ToString();
+        int transitionID = (int)workerArgs[1];
+        AnalysisParametersBean analysisParametersBean = (AnalysisParametersBean)workerArgs[2];
+        ObservableCollection<AnalysisFileBean> analysisFileBeanCollection = (ObservableCollection<AnalysisFileBean>)workerArgs[3];
+        LibraryPropertyBean libraryPropertyBean = (LibraryPropertyBean)workerArgs[4];
+        string rawDirPath = projectDirectlyPath + "\\" + ChromatogramKind.raw.ToString();
+        string processedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString();
+        ChromatogramExtractor model = new ChromatogramExtractor();
+        List<List<double[]>> smoothedChromatogramInformationCollection = new List<List<double[]>>();
+        ObservableCollection<MrmTransitionBean> tempMRMparaList = new ObservableCollection<MrmTransitionBean>();
+        string analysisFileName;
+        int analysisFileId;
+        string transitionName;
+        string tableNameRaw;
+        string tableNameProcessed;
+
+        if (transitionID == -1)
+        {
+            for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+            {
+                for (int j = 0; j < analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Count; j++)
+                {
+                    analysisFileName = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName;
+                    analysisFileId = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId;
+                    transitionName = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].TransitionName;
+                    int currentTransitionId = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].TransitionId;
+                    tempMRMparaList = new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].MrmTransitionBean };
+                    tableNameRaw = rawDirPath + "\\" + transitionName + "_" + currentTransitionId.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
+                    tableNameProcessed = processedDirPath + "\\" + transitionName + "_" + currentTransitionId.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
+                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisParameterElemnet = analysisParametersBean;
+                    smoothedChromatogramInformationCollection = model.ReadSmoothedChromatograms(tableNameRaw, analysisParametersBean);
+                    model.WriteChromatograms(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollection);
+                }
+                if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+                if (analysisFileBeanCollection.Count != 1)
+                {
+                    bw.ReportProgress(i * 100 / (analysisFileBeanCollection.Count - 1));
+                }
+                else
+                {
+                    bw.ReportProgress(100);
+                }
+            }
+
+            List<int> referenceAnalysisFileIds = new List<int>();
+            if (analysisParametersBean.TargetQuantitativeMethod == -1)
+            {
+                referenceAnalysisFileIds = this.GetReferenceQualityControlIds(projectDirectlyPath, analysisFileBeanCollection);
+            }
+            else
+            {
+                for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
+                {
+                    referenceAnalysisFileIds.Add(analysisParametersBean.TargetQuantitativeMethod);
+                }
+            }
+            for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
+            {
+                this.ExecuteDifferencialAnalysis(projectDirectlyPath, referenceAnalysisFileIds[i], i, analysisParametersBean, analysisFileBeanCollection);
+                if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+                if (analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count != 1)
+                {
+                    bw.ReportProgress(i * 100 / (analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count - 1));
+                }
+                else
+                {
+                    bw.ReportProgress(100);
+                }
+            }
+            this.ResetDetectedPeakInformationBean(analysisFileBeanCollection);
+            this.AssignMolecularNames(analysisFileBeanCollection, libraryPropertyBean, analysisParametersBean);
+            this.AssignIsotopeNames(analysisFileBeanCollection);
+            return;
+        }
+
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            analysisFileName = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName;
+            analysisFileId = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId;
+            transitionName = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].TransitionName;
+            tempMRMparaList = new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].MrmTransitionBean };
+            tableNameRaw = rawDirPath + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
+            tableNameProcessed = processedDirPath + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
+            analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].AnalysisParameterElemnet = analysisParametersBean;
+            smoothedChromatogramInformationCollection = model.ReadSmoothedChromatograms(tableNameRaw, analysisParametersBean);
+            model.WriteChromatograms(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollection);
+            if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+            {
+                e.Cancel = true;
+                return;
+            }
+            if (analysisFileBeanCollection.Count != 1)
+            {
+                bw.ReportProgress(i * 100 / (analysisFileBeanCollection.Count - 1));
+            }
+            else
+            {
+                bw.ReportProgress(100);
+            }
+        }
+
+        int referenceAnalysisFileId;
+        if (analysisParametersBean.TargetQuantitativeMethod == -1)
+        {
+            string transitionDirPath = processedDirPath + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionId.ToString();
+            referenceAnalysisFileId = this.GetReferenceQualityControlId(transitionDirPath, ChromatogramKind.processed, analysisFileBeanCollection);
+        }
+        else
+        {
+            referenceAnalysisFileId = analysisParametersBean.TargetQuantitativeMethod;
+        }
+        this.ExecuteDifferencialAnalysis(projectDirectlyPath, referenceAnalysisFileId, transitionID, analysisParametersBean, analysisFileBeanCollection);
+        this.ResetDetectedPeakInformationBean(analysisFileBeanCollection, transitionID);
+        this.AssignMolecularNames(analysisFileBeanCollection, libraryPropertyBean, analysisParametersBean, transitionID);
+        this.AssignIsotopeNames(analysisFileBeanCollection);
+    }
+
+    /// <summary>
+    /// do work for alignment
+    /// </summary>
+    /// <param name="sender">sender object</param>
+    /// <param name="e">e</param>
+    private void bw_DoWorkForAlignment(object sender, DoWorkEventArgs e)
+    {
+        object[] workerArgs = (object[])e.Argument;
+        AnalysisParametersBean analysisParametersBean = (AnalysisParametersBean)workerArgs[0];
+        ObservableCollection<AnalysisFileBean> analysisFileBeanCollection = (ObservableCollection<AnalysisFileBean>)workerArgs[1];
+        LibraryPropertyBean libraryPropertyBean = (LibraryPropertyBean)workerArgs[2];
+        this.ResetDetectedPeakInformationBean(analysisFileBeanCollection);
+        this.AssignMolecularNames(analysisFileBeanCollection, libraryPropertyBean, analysisParametersBean);
+        this.AssignIsotopeNames(analysisFileBeanCollection);
+        bw.ReportProgress(100);
+    }
+
+    /// <summary>
+    /// progress changed for peak processing
+    /// </summary>
+    /// <param name="sender">sender object</param>
+    /// <param name="e">e</param>
+    private void bw_ProgressChangedForPeakProcessing(object sender, ProgressChangedEventArgs e)
+    {
+        this.progressWindow.MainProgressBar.Value = e.ProgressPercentage;
+        if (e.ProgressPercentage == 100)
+        {
+            this.progressWindow.SubProgressBar.Value += 50;
+            this.progressWindow.MainProgressBar.Value = 0;
+        }
+    }
+
+    /// <summary>
+    /// run worker completed for peak processing
+    /// </summary>
+    /// <param name="sender">sender object</param>
+    /// <param name="e">e</param>
+    private void bw_RunWorkerCompletedForPeakProcessing(object sender, RunWorkerCompletedEventArgs e)
+    {
+        AppHost.ApplicationState.MainWindow().IsEnabled = true;
+        AppHost.ApplicationState.MainWindow().IsProcessing = false;
+        this.progressWindow.Close();
+        if (!e.Cancelled)
+        {
+            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow() as System.Windows.Window, StringTable.GetString(-421174150), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            if (result == MessageBoxResult.OK)
+            {
+                AppHost.ApplicationState.MainWindow().RefreshAnalysisFileView();
+                if (AppHost.ApplicationState.MainWindow().DisplayedChromatogramResultSet != null && AppHost.ApplicationState.MainWindow().DisplayedChromatogramResultSet.ViewModel != null)
+                {
+                    int transitionID = AppHost.ApplicationState.MainWindow().DisplayedChromatogramResultSet.ViewModel.TransitionId;
+                    ChromatogramKind chromatogramKind = AppHost.ApplicationState.MainWindow().DisplayedChromatogramResultSet.ChromatogramKind;
+                    AppHost.ApplicationState.MainWindow().DisplayedChromatogramResultSet = this.CreateChromatogramViewModels(AppHost.ApplicationState.MainWindow().ProjectFolderPath, chromatogramKind, AppHost.ApplicationState.MainWindow().AnalysisFileCollection, transitionID);
+                    AppHost.ApplicationState.MainWindow().RefreshChromatogramView();
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Gets area based chromatogram data points
+    /// </summary>
+    /// <param name="mzmlChromatogramCollection">chromatograms of the mzML file</param>
+    /// <param name="chromatogramIndex">index of the target chromatogram</param>
+    /// <returns>list of double array</returns>
+    private List<double[]> GetAreaBasedChromatogramDataPoints(List<MZML_Chromatogram> mzmlChromatogramCollection, int chromatogramIndex)
+    {
+        List<double[]> chromatogramInformation = new List<double[]>();
+        for (int i = 0; i < mzmlChromatogramCollection[chromatogramIndex].ChromatogramList.Count; i++)
+        {
+            chromatogramInformation.Add(new double[] { i, mzmlChromatogramCollection[chromatogramIndex].ChromatogramList[i].RetentionTime, mzmlChromatogramCollection[chromatogramIndex].ProductMz, mzmlChromatogramCollection[chromatogramIndex].ChromatogramList[i].Intensity });
+        }
+        return chromatogramInformation;
+    }
+
+    /// <summary>
+    /// Gets the reference quality control sample of each transition
+    /// </summary>
+    /// <param name="projectDirectlyPath">project directly path</param>
+    /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
+    /// <returns>analysis file id of the reference sample per transition</returns>
+    private List<int> GetReferenceQualityControlIds(string projectDirectlyPath, ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    {
+        List<int> referenceAnalysisFileIds = new List<int>();
+        string processedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString();
+        for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
+        {
+            string transitionDirPath = processedDirPath + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].TransitionId.ToString();
+            referenceAnalysisFileIds.Add(this.GetReferenceQualityControlId(transitionDirPath, ChromatogramKind.processed, analysisFileBeanCollection));
+        }
+        return referenceAnalysisFileIds;
+    }
+
+    /// <summary>
+    /// Gets the quality control sample whose chromatogram gravity is nearest to the middle of all quality control samples
+    /// </summary>
+    /// <param name="transitionDirPath">directory path of the transition</param>
+    /// <param name="chromatogramKind">kind of the chromatogram</param>
+    /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
+    /// <returns>analysis file id of the reference sample</returns>
+    private int GetReferenceQualityControlId(string transitionDirPath, ChromatogramKind chromatogramKind, ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    {
+        ChromatogramExtractor model = new ChromatogramExtractor();
+        BasicMathmatics bMath = new BasicMathmatics();
+        List<double[]> chromatogramInformationCollection = new List<double[]>();
+        List<double> gravityCollection = new List<double>();
+        List<int> qualityControlIds = new List<int>();
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            if (analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileType == AnalysisFileType.QC)
+            {
+                string tableName = transitionDirPath + "\\" + analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName + "_" + analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId.ToString() + "_" + chromatogramKind.ToString();
+                chromatogramInformationCollection = model.ReadChromatograms(tableName)[0];
+                gravityCollection.Add(bMath.Gravity(chromatogramInformationCollection, 1, 3));
+                qualityControlIds.Add(analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId);
+            }
+        }
+        if (gravityCollection.Count == 1 || gravityCollection.Count == 2)
+        {
+            return qualityControlIds[0];
+        }
+        double maximumGravity = bMath.Max(gravityCollection.ToArray());
+        double minimumGravity = bMath.Min(gravityCollection.ToArray());
+        double middleGravity = (maximumGravity + minimumGravity) / 2;
+        return qualityControlIds[bMath.GetNearestIndex(gravityCollection.ToArray(), middleGravity)];
+    }
+
+    /// <summary>
+    /// Do the differential analysis
+    /// </summary>
+    /// <param name="projectDirectlyPath">current project directly path</param>
+    /// <param name="beneathId">base analysis file bean id</param>
+    /// <param name="transtionID">target transition id</param>
+    /// <param name="analysisParametersBean">parameter for analysis</param>
+    /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
+    private void ExecuteDifferencialAnalysis(string projectDirectlyPath, int beneathId, int transtionID, AnalysisParametersBean analysisParametersBean, ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    {
+        ChromatogramExtractor model = new ChromatogramExtractor();
+        Alignment alignment = new Alignment();
+        PeakDetection peakDetection = new PeakDetection();
+
+        string processedTransitionDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString() + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transtionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transtionID].TransitionId.ToString();
+        string alignedTransitionDirPath = projectDirectlyPath + "\\" + ChromatogramKind.aligned.ToString() + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transtionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transtionID].TransitionId.ToString();
+
+        string beneathAnalysisFileNameProcessed = processedTransitionDirPath + "\\" + analysisFileBeanCollection[beneathId].AnalysisFilePropertyBean.AnalysisFileName + "_" + beneathId.ToString() + "_" + ChromatogramKind.processed.ToString();
+        string beneathAnalysisFileNameAligned = alignedTransitionDirPath + "\\" + analysisFileBeanCollection[beneathId].AnalysisFilePropertyBean.AnalysisFileName + "_" + beneathId.ToString() + "_" + ChromatogramKind.aligned.ToString();
+
+        File.Copy(beneathAnalysisFileNameProcessed, beneathAnalysisFileNameAligned, true);
+
+        List<double[]> chromatogramInformationCollection = model.ReadChromatograms(beneathAnalysisFileNameProcessed)[0];
+
+        List<double[]> chromatogramAlignmentInformation = new List<double[]>();
+
+        ObservableCollection<DetectedPeakInformationBean> detectedPeakInformationCollection = peakDetection.GetDetectedPeakInformationCollectionFromDifferentialBasedPeakDetectionAlgorithm(analysisParametersBean.MinimumDatapoints, analysisParametersBean.MinimumAmplitude, analysisParametersBean.AmplitudeScoringCutOff, analysisParametersBean.CoefOfDetOfPolFitting, analysisParametersBean.PredictionErrorBase, chromatogramInformationCollection);
+
+        int segNumPara = 100;
+
+        analysisFileBeanCollection[beneathId].AnalysisFileIncludedChromatogram[transtionID].PeakAreaBeanCollection = this.ConvertDetectedPeakInformationIntoPeakAreaBean(detectedPeakInformationCollection);
+        analysisFileBeanCollection[beneathId].AnalysisFileIncludedChromatogram[transtionID].AnalysisFileQuantitativeMethod = beneathId;
+        analysisFileBeanCollection[beneathId].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.TargetQuantitativeMethod = beneathId;
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            if (beneathId != analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId)
+            {
+                string targetAnalysisFileNameProcessed = processedTransitionDirPath + "\\" + analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName + "_" + analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
+                string targetAnalysisFileNameAligned = alignedTransitionDirPath + "\\" + analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName + "_" + analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId.ToString() + "_" + ChromatogramKind.aligned.ToString();
+
+                List<double[]> SampleTableCollection = model.ReadChromatograms(targetAnalysisFileNameProcessed)[0];
+
+                segNumPara = (int)(chromatogramInformationCollection.Count / (chromatogramInformationCollection[chromatogramInformationCollection.Count - 1][1] - chromatogramInformationCollection[0][1]) * analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.SegmentParameter);
+
+                chromatogramAlignmentInformation = alignment.CorrelationOptimizedWarping(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.MinSlackParameter, analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.MaxSlackParameter, segNumPara, chromatogramInformationCollection, SampleTableCollection, analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.BorderLimit);
+
+                model.WriteChromatograms(new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].MrmTransitionBean }, targetAnalysisFileNameAligned, new List<List<double[]>> { chromatogramAlignmentInformation });
+
+                ObservableCollection<DetectedPeakInformationBean> detectedPeakInformationCollectionSample = peakDetection.DataDependendPeakDetection(detectedPeakInformationCollection, chromatogramAlignmentInformation);
+                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].PeakAreaBeanCollection = this.ConvertDetectedPeakInformationIntoPeakAreaBean(detectedPeakInformationCollectionSample);
+                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisFileQuantitativeMethod = beneathId;
+                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.TargetQuantitativeMethod = beneathId;
+
+                this.CorrectPeakAreaBean(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].PeakAreaBeanCollection, SampleTableCollection, chromatogramAlignmentInformation);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Creates the quantitative information of a transition
+    /// </summary>
+    /// <param name="analysisParametersBean">analysis parameter bean</param>
+    /// <param name="mrmTransitionBean">MRM transition</param>
+    /// <param name="analysisFileName">analysis file name</param>
+    /// <param name="analysisFileId">analysis file id</param>
+    /// <param name="transitionName">transition name</param>
+    /// <param name="transitionId">transition id</param>
+    /// <returns>quantitative information bean</returns>
+    private DifferencialAnalysisQuantitativeInformationBean LoadmzMLQuantitativeInformation(AnalysisParametersBean analysisParametersBean, MrmTransitionBean mrmTransitionBean, string analysisFileName, int analysisFileId, string transitionName, int transitionId)
+    {
+
+        DifferencialAnalysisQuantitativeInformationBean differencialAnalysisQuantitativeInformationBeanIn = new DifferencialAnalysisQuantitativeInformationBean();
+        differencialAnalysisQuantitativeInformationBeanIn.AnalysisFileChromatogramQuantitativeMode = ChromatogramQuantitativeMode.Height;
+        differencialAnalysisQuantitativeInformationBeanIn.AnalysisFileName = analysisFileName;
+        differencialAnalysisQuantitativeInformationBeanIn.AnalysisFileId = analysisFileId;
+        differencialAnalysisQuantitativeInformationBeanIn.TransitionName = transitionName;
+        differencialAnalysisQuantitativeInformationBeanIn.TransitionId = transitionId;
+        differencialAnalysisQuantitativeInformationBeanIn.MrmTransitionBean = mrmTransitionBean;
+
+        AnalysisParametersBean parameterTemp = new AnalysisParametersBean();
+        parameterTemp.AmplitudeScoringCutOff = analysisParametersBean.AmplitudeScoringCutOff;
+        parameterTemp.AmplitudeTolerance = analysisParametersBean.AmplitudeTolerance;
+        parameterTemp.CoefOfDetOfPolFitting = analysisParametersBean.CoefOfDetOfPolFitting;
+        parameterTemp.MinimumAmplitude = analysisParametersBean.MinimumAmplitude;
+        parameterTemp.MinimumDatapoints = analysisParametersBean.MinimumDatapoints;
+        parameterTemp.RtTolerance = analysisParametersBean.RtTolerance;
+        parameterTemp.SmoothingLevel = analysisParametersBean.SmoothingLevel;
+        parameterTemp.SmoothingMethod = analysisParametersBean.SmoothingMethod;
+        parameterTemp.MinimumPosterior = analysisParametersBean.MinimumPosterior;
+        parameterTemp.PredictionErrorBase = analysisParametersBean.PredictionErrorBase;
+        parameterTemp.AdvancedMode = analysisParametersBean.AdvancedMode;
+        parameterTemp.MinSlackParameter = analysisParametersBean.MinSlackParameter;
+        parameterTemp.SegmentParameter = analysisParametersBean.SegmentParameter;
+        parameterTemp.MaxSlackParameter = analysisParametersBean.MaxSlackParameter;
+        parameterTemp.ColumnType = analysisParametersBean.ColumnType;
+        parameterTemp.BorderLimit = analysisParametersBean.BorderLimit;
+
+        differencialAnalysisQuantitativeInformationBeanIn.AnalysisParameterElemnet = parameterTemp;
+        differencialAnalysisQuantitativeInformationBeanIn.PeakAreaBeanCollection = new ObservableCollection<PeakAreaBean>();
+
+        return differencialAnalysisQuantitativeInformationBeanIn;
+    }
+
+    /// <summary>
+    /// Convert observable collection of detected peak information bean into observable collection of peak area bean
+    /// </summary>
+    /// <param name="peakAreaBeanCollectionIn">observable collection of detected peak information bean</param>
+    /// <returns>observable collection of peak area bean</returns>
+    private ObservableCollection<PeakAreaBean> ConvertDetectedPeakInformationIntoPeakAreaBean(ObservableCollection<DetectedPeakInformationBean> peakAreaBeanCollectionIn)
+    {
+        ObservableCollection<PeakAreaBean> peakAreaBean = new ObservableCollection<PeakAreaBean>();
+        if (peakAreaBeanCollectionIn == null)
+        {
+            return peakAreaBean;
+        }
+        PeakAreaBean detectedPeakTemp;
+        for (int i = 0; i < peakAreaBeanCollectionIn.Count; i++)
+        {
+            detectedPeakTemp = this.ConvertDetectedPeakInformationIntoPeakAreaBean(peakAreaBeanCollectionIn[i]);
+            peakAreaBean.Add(detectedPeakTemp);
+        }
+        return peakAreaBean;
+    }
+
+    /// <summary>
+    /// Convert DetectedPeakInformationBean into PeakAreaBean
+    /// </summary>
+    /// <param name="detectedPeakInformation">detected peak information bean</param>
+    /// <returns>peak area bean</returns>
+    private PeakAreaBean ConvertDetectedPeakInformationIntoPeakAreaBean(DetectedPeakInformationBean detectedPeakInformation)
+    {
+        if (detectedPeakInformation == null)
+        {
+            return null;
+        }
+
+        PeakAreaBean peakAreaBeanIn;
+        PeakAreaBean peakAreaBean = new PeakAreaBean();
+
+
+        peakAreaBean.AmplitudeOrderValue = detectedPeakInformation.AmplitudeOrderValue;
+        peakAreaBean.AmplitudeScoreValue = detectedPeakInformation.AmplitudeScoreValue;
+        peakAreaBean.AreaAboveBaseline = detectedPeakInformation.AreaAboveBaseline;
+        peakAreaBean.AreaAboveZero = detectedPeakInformation.AreaAboveZero;
+        peakAreaBean.BasePeakValue = detectedPeakInformation.BasePeakValue;
+        peakAreaBean.GaussianSimilarityValue = detectedPeakInformation.GaussianSimilarityValue;
+        peakAreaBean.IdealSlopeValue = detectedPeakInformation.IdealSlopeValue;
+        peakAreaBean.IntensityAtLeftPeakEdge = detectedPeakInformation.IntensityAtLeftPeakEdge;
+        peakAreaBean.IntensityAtPeakTop = detectedPeakInformation.IntensityAtPeakTop;
+        peakAreaBean.IntensityAtRightPeakEdge = detectedPeakInformation.IntensityAtRightPeakEdge;
+        peakAreaBean.PeakID = detectedPeakInformation.PeakID;
+        peakAreaBean.PeakPureValue = detectedPeakInformation.PeakPureValue;
+        peakAreaBean.RtAtLeftPeakEdge = detectedPeakInformation.RtAtLeftPeakEdge;
+        peakAreaBean.RtAtPeakTop = detectedPeakInformation.RtAtPeakTop; ;
+        peakAreaBean.RtAtRightPeakEdge = detectedPeakInformation.RtAtRightPeakEdge;
+        peakAreaBean.SymmetryValue = detectedPeakInformation.SymmetryValue;
+        peakAreaBean.ShapenessValue = detectedPeakInformation.ShapnessValue;
+        peakAreaBean.ScanNumberAtLeftPeakEdge = detectedPeakInformation.ScanNumAtLeftPeakEdge;
+        peakAreaBean.ScanNumberAtPeakTop = detectedPeakInformation.ScanNumAtPeakTop;
+        peakAreaBean.ScanNumberAtRightPeakEdge = detectedPeakInformation.ScanNumAtRightPeakEdge;
+        peakAreaBean.NormalizedAreaAboveBaseline = -1;
+        peakAreaBean.NormalizedAreaAboveZero = -1;
+        peakAreaBean.NormalizedIntensity = -1;
+        peakAreaBean.AlignedRetentionTime = detectedPeakInformation.RtAtPeakTop;
+        peakAreaBean.RtSimilarityValue = -1;
+        peakAreaBean.AmplitudeRatioSimilatiryValue = -1;
+        peakAreaBean.PeakShapeSimilarityValue = -1;
+        peakAreaBean.PeakTopDifferencialValue = -1;
+        peakAreaBean.TotalScore = -1;
+        peakAreaBean.IsotopeWeightNumber = 0;
+        peakAreaBean.IsotopeCorrectedValue = -1;
+        peakAreaBean.IsotopeParentPeakId = -1;
+        peakAreaBean.IsotopeParentTransitionId = -1;
+        peakAreaBean.IsotopicPeakPercentage = -1;
+        peakAreaBean.AnnotatedName = String.Empty;
+        peakAreaBean.InternalStandardChecker = false;
+        peakAreaBean.IsotopicName = String.Empty;
+        peakAreaBeanIn = peakAreaBean;
+        return peakAreaBeanIn;
+    }
+
+    /// <summary>
+    /// Corrects PeakAreaBean
+    /// </summary>
+    /// <param name="peakAreaBeanCollection">observable collection of peak area bean</param>
+    /// <param name="sampleTableCollection">chromatogram of the sample</param>
+    /// <param name="chromatogramAlignmentInformation">alignment information</param>
+    private void CorrectPeakAreaBean(ObservableCollection<PeakAreaBean> peakAreaBeanCollection, List<double[]> sampleTableCollection, List<double[]> chromatogramAlignmentInformation)
+    {
+        if (peakAreaBeanCollection == null || peakAreaBeanCollection.Count == 0)
+        {
+            return;
+        }
+        for (int i = 0; i < peakAreaBeanCollection.Count; i++)
+        {
+            this.CorrectPeakAreaBean(peakAreaBeanCollection[i], sampleTableCollection, chromatogramAlignmentInformation);
+        }
+    }
+
+    /// <summary>
+    /// Corrects PeakAreaBean
+    /// </summary>
+    /// <param name="peakAreaBean">peak area bean</param>
+    /// <param name="sampleTableCollection">chromatogram of the sample</param>
+    /// <param name="chromatogramAlignmentInformation">alignment information</param>
+    private void CorrectPeakAreaBean(PeakAreaBean peakAreaBean, List<double[]> sampleTableCollection, List<double[]> chromatogramAlignmentInformation)
+    {
+        int sampleIdfromScanNumberAtPeakTop = peakAreaBean.ScanNumberAtPeakTop;
+        int AlignedIdfromScanNumberAtPeakTop = (int)chromatogramAlignmentInformation[sampleIdfromScanNumberAtPeakTop][2];
+        peakAreaBean.RtAtPeakTop = (float)sampleTableCollection[AlignedIdfromScanNumberAtPeakTop][1];
+    }
+
+    /// <summary>
+    /// Resets detected peak information bean
+    /// </summary>
+    /// <param name="analysisFileBeanCollection">oberservable collection of analysis file bean</param>
+    private void ResetDetectedPeakInformationBean(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    {
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            for (int j = 0; j < analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Count; j++)
+            {
+                if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection != null && analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection.Count != 0)
+                {
+                    for (int z = 0; z < analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection.Count; z++)
+                    {
+                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AnnotatedName = String.Empty;
+                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeParentPeakId = -1;
+                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeParentTransitionId = -1;
+                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeWeightNumber = 0;
+                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopicName = String.Empty;
+                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopicPeakPercentage = -1;
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Resets detected peak information bean
+    /// </summary>
+    /// <param name="analysisFileBeanCollection">oberservable collection of analysis file bean</param>
+    /// <param name="transitionID">transition ID</param>
+    private void ResetDetectedPeakInformationBean(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection, int transitionID)
+    {
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection != null && analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection.Count != 0)
+            {
+                for (int j = 0; j < analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection.Count; j++)
+                {
+                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection[j].AnnotatedName = String.Empty;
+                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection[j].IsotopeParentPeakId = -1;
+                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection[j].IsotopeParentTransitionId = -1;
+                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection[j].IsotopeWeightNumber = 0;
+                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection[j].IsotopicPeakPercentage = -1;
+                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection[j].IsotopicName = String.Empty;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Resets isotope information of detected peak information bean
+    /// </summary>
+    /// <param name="analysisFileBeanCollection">oberservable collection of analysis file bean</param>
+    private void ResetDetectedPeakInformationBeanForScheduledSRM(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    {
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            for (int j = 0; j < analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Count; j++)
+            {
+                if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection != null && analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection.Count != 0)
+                {
+                    for (int z = 0; z < analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection.Count; z++)
+                    {
+                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeParentPeakId = -1;
+                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeParentTransitionId = -1;
+                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeWeightNumber = 0;
+                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopicName = String.Empty;
+                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopicPeakPercentage = -1;
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Assigns molecular names of all transitions
+    /// </summary>
+    /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
+    /// <param name="libraryPropertyBean">library property bean</param>
+    /// <param name="analysisParametersBean">analysis parameter bean</param>
+    private void AssignMolecularNames(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection, LibraryPropertyBean libraryPropertyBean, AnalysisParametersBean analysisParametersBean)
+    {
+        for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
+        {
+            int baseAnalysisFileID = analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].AnalysisFileQuantitativeMethod;
+            float currentPrecursorMz = analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.PrecursorMz;
+            float currentProductMz = analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.ProductMz;
+
+            if (analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection != null && analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count != 0)
+            {
+                for (int j = 0; j < analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count; j++)
+                {
+                    float currentRtAtPeakTop = analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].RtAtPeakTop;
+                    analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].AnnotatedName = this.GetMolecularName(currentPrecursorMz, currentProductMz, currentRtAtPeakTop, libraryPropertyBean, (float)analysisParametersBean.RtTolerance);
+                }
+                for (int j = 0; j < analysisFileBeanCollection.Count; j++)
+                {
+                    if (analysisFileBeanCollection[j].AnalysisFilePropertyBean.AnalysisFileId != baseAnalysisFileID)
+                    {
+                        for (int z = 0; z < analysisFileBeanCollection[j].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count; z++)
+                        {
+                            analysisFileBeanCollection[j].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[z].AnnotatedName = analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[z].AnnotatedName;
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Assigns molecular names of a transition
+    /// </summary>
+    /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
+    /// <param name="libraryPropertyBean">library property bean</param>
+    /// <param name="analysisParametersBean">analysis parameter bean</param>
+    /// <param name="transitionID">transition ID</param>
+    private void AssignMolecularNames(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection, LibraryPropertyBean libraryPropertyBean, AnalysisParametersBean analysisParametersBean, int transitionID)
+    {
+        int baseAnalysisFileID = analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].AnalysisFileQuantitativeMethod;
+        float currentPrecursorMz = analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].MrmTransitionBean.PrecursorMz;
+        float currentProductMz = analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].MrmTransitionBean.ProductMz;
+
+        if (analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection == null || analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection.Count == 0)
+        {
+            return;
+        }
+        for (int j = 0; j < analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection.Count; j++)
+        {
+            float currentRtAtPeakTop = analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection[j].RtAtPeakTop;
+            analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection[j].AnnotatedName = this.GetMolecularName(currentPrecursorMz, currentProductMz, currentRtAtPeakTop, libraryPropertyBean, (float)analysisParametersBean.RtTolerance);
+        }
+        for (int j = 0; j < analysisFileBeanCollection.Count; j++)
+        {
+            if (analysisFileBeanCollection[j].AnalysisFilePropertyBean.AnalysisFileId != baseAnalysisFileID)
+            {
+                for (int z = 0; z < analysisFileBeanCollection[j].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection.Count; z++)
+                {
+                    analysisFileBeanCollection[j].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection[z].AnnotatedName = analysisFileBeanCollection[baseAnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection[z].AnnotatedName;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Assigns isotope names
+    /// </summary>
+    /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
+    private void AssignIsotopeNames(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    {
+        List<DifferencialAnalysisQuantitativeInformationBean> tempList = new List<DifferencialAnalysisQuantitativeInformationBean>();
+        ObservableCollection<PeakAreaBean> peakAreaBeanCollectionIn = new ObservableCollection<PeakAreaBean>();
+        float targetPrecursorMz;
+        float targetProductMz;
+        int industryPrecursorMz;
+        CompoundPropertyBean param = new CompoundPropertyBean();
+        float targetRtAtPeakTop;
+        int targetIntensityAtPeakTop;
+        IsotopeCompositionCalculater icc = new IsotopeCompositionCalculater();
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            tempList = new List<DifferencialAnalysisQuantitativeInformationBean>(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram);
+            tempList = tempList.OrderBy(v => v.MrmTransitionBean.PrecursorMz).ThenBy(v => v.MrmTransitionBean.ProductMz).ToList();
+            for (int j = 0; j < tempList.Count; j++)
+            {
+                int tempTransition = tempList[j].TransitionId;
+                if (tempList[j].PeakAreaBeanCollection == null || tempList[j].PeakAreaBeanCollection.Count == 0)
+                {
+                    continue;
+                }
+                if (j == tempList.Count - 1)
+                {
+                    break;
+                }
+                peakAreaBeanCollectionIn = tempList[j].PeakAreaBeanCollection;
+                targetPrecursorMz = tempList[j].MrmTransitionBean.PrecursorMz;
+                targetProductMz = tempList[j].MrmTransitionBean.ProductMz;
+                industryPrecursorMz = (int)((targetPrecursorMz - 2) / 14d);
+                if (industryPrecursorMz < 6)
+                {
+                    industryPrecursorMz = 6;
+                }
+                string nominalIsotopicName = "(M)C" + industryPrecursorMz.ToString() + "H" + (industryPrecursorMz * 2 + 2).ToString();
+                param = icc.GetNominalIsotopeProperty(nominalIsotopicName, 7, AppHost.ApplicationState.MainWindow().MolecularProperty);
+                for (int k = 0; k < peakAreaBeanCollectionIn.Count; k++)
+                {
+                    if (peakAreaBeanCollectionIn[k].IsotopeWeightNumber <= 0)
+                    {
+                        targetRtAtPeakTop = peakAreaBeanCollectionIn[k].RtAtPeakTop;
+                        targetIntensityAtPeakTop = peakAreaBeanCollectionIn[k].IntensityAtPeakTop;
+                        for (int z = j + 1; z < tempList.Count; z++)
+                        {
+                            if (tempList[z].MrmTransitionBean.PrecursorMz > targetPrecursorMz + 6)
+                            {
+                                break;
+                            }
+                            if (tempList[z].MrmTransitionBean.ProductMz == targetProductMz && tempList[z].PeakAreaBeanCollection != null && tempList[z].PeakAreaBeanCollection.Count != 0)
+                            {
+                                for (int s = 0; s < tempList[z].PeakAreaBeanCollection.Count; s++)
+                                {
+                                    if (tempList[z].PeakAreaBeanCollection[s].IntensityAtPeakTop <= targetIntensityAtPeakTop && !(tempList[z].PeakAreaBeanCollection[s].RtAtPeakTop < targetRtAtPeakTop - 0.015))
+                                    {
+                                        if (tempList[z].PeakAreaBeanCollection[s].RtAtPeakTop > targetRtAtPeakTop + 0.015)
+                                        {
+                                            break;
+                                        }
+                                        tempList[z].PeakAreaBeanCollection[s].IsotopeWeightNumber = (int)Math.Abs(targetPrecursorMz - tempList[z].MrmTransitionBean.PrecursorMz);
+                                        tempList[z].PeakAreaBeanCollection[s].IsotopeParentTransitionId = tempTransition;
+                                        tempList[z].PeakAreaBeanCollection[s].IsotopeParentPeakId = k;
+                                        tempList[z].PeakAreaBeanCollection[s].IsotopicPeakPercentage = (int)(targetIntensityAtPeakTop * param.IsotopeProfile[tempList[z].PeakAreaBeanCollection[s].IsotopeWeightNumber].RelativeAbundance / tempList[z].PeakAreaBeanCollection[s].IntensityAtPeakTop);
+                                        PeakAreaBean peakAreaBean = tempList[z].PeakAreaBeanCollection[s];
+                                        peakAreaBean.IsotopicName = "M+" + tempList[z].PeakAreaBeanCollection[s].IsotopeWeightNumber.ToString() + "_" + ((int)targetPrecursorMz).ToString() + "_" + ((int)targetProductMz).ToString() + "_" + Math.Round((double)targetRtAtPeakTop, 2).ToString() + "_" + peakAreaBeanCollectionIn[k].AnnotatedName;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Gets molecular name
+    /// </summary>
+    /// <param name="mzPrecursorQuery">precursor m/z query</param>
+    /// <param name="mzProductQuery">product m/z query</param>
+    /// <param name="timeQuery">time query</param>
+    /// <param name="libraryPropertyBean">library property bean</param>
+    /// <param name="timeTolerance">time tolerance</param>
+    private string GetMolecularName(float mzPrecursorQuery, float mzProductQuery, float timeQuery, LibraryPropertyBean libraryPropertyBean, float timeTolerance)
+    {
+        string compoundName = "Unmatched";
+        if (libraryPropertyBean.LibraryPropertyBeanCollection.Count == 0)
+        {
+            return compoundName;
+        }
+        for (int i = 0; i < libraryPropertyBean.LibraryPropertyBeanCollection.Count; i++)
+        {
+            if (Math.Round((double)libraryPropertyBean.LibraryPropertyBeanCollection[i].MrmTransitionBeanCollection[0].PrecursorMz, 0) == Math.Round((double)mzPrecursorQuery, 0))
+            {
+                if (Math.Round((double)libraryPropertyBean.LibraryPropertyBeanCollection[i].MrmTransitionBeanCollection[0].ProductMz, 0) == Math.Round((double)mzProductQuery, 0))
+                {
+                    if (libraryPropertyBean.LibraryPropertyBeanCollection[i].RtBasedRetentionTime - timeTolerance <= timeQuery)
+                    {
+                        if (timeQuery <= libraryPropertyBean.LibraryPropertyBeanCollection[i].RtBasedRetentionTime + timeTolerance)
+                        {
+                            return libraryPropertyBean.LibraryPropertyBeanCollection[i].MetaboliteName;
+                        }
+                    }
+                }
+            }
+        }
+        return compoundName;
+    }
+
+
+
+    /// <summary>
+    /// Executes smoothing for chromatogram
+    /// </summary>
+    /// <param name="vectors">chromatogram vectors</param>
+    /// <param name="smoothingMethod">method of the smothing</param>
+    /// <param name="smoothingLevel">level of the smothing</param>
+    /// <returns>smoothed chromatogram</returns>
+    private List<double[]> SmootherForChromatogram(List<double[]> vectors, SmoothingMethod smoothingMethod, int smoothingLevel)
+    {
+        List<double[]> smoothedVectors = new List<double[]>();
+        Smoothing smoother = new Smoothing();
+        SmoothingMethod smoothingMethodOption = smoothingMethod;
+        switch (smoothingMethodOption)
+        {
+            case SmoothingMethod.SimpleMovingAverage:
+                smoothedVectors = smoother.SimpleMovingAverage(vectors, smoothingLevel);
+                break;
+            case SmoothingMethod.LinearWeightedMovingAverage:
+                smoothedVectors = smoother.LinearWeightedMovingAverage(vectors, smoothingLevel);
+                break;
+            case SmoothingMethod.SavitxkyGolayFilter:
+                smoothedVectors = smoother.SavitxkyGolayFilter(vectors, smoothingLevel);
+                break;
+            case SmoothingMethod.BinomialFilter:
+                smoothedVectors = smoother.BinomialFilter(vectors, smoothingLevel);
+                break;
+            case SmoothingMethod.LowessFilter:
+                smoothedVectors = smoother.LowessFilter(vectors, smoothingLevel);
+                break;
+            case SmoothingMethod.LoessFilter:
+                smoothedVectors = smoother.LoessFilter(vectors, smoothingLevel);
+                break;
+            default:
+                smoothedVectors = smoother.LinearWeightedMovingAverage(vectors, smoothingLevel);
+                break;
+        }
+
+        return smoothedVectors;
+    }
+
+    /// <summary>
+    /// Creates RDAM resources
+    /// </summary>
+    /// <param name="formPath">path of the form</param>
+    /// <param name="refPath">path of the ref</param>
+    /// <param name="alignmentPath">path of the alignment</param>
+    /// <param name="rdamPropertyBeanIn">RDAM property bean</param>
+    private void CreateRdamResources(string formPath, string refPath, string alignmentPath, RdamPropertyBean rdamPropertyBeanIn)
+    {
+        Directory.CreateDirectory(formPath);
+        Directory.CreateDirectory(refPath);
+        Directory.CreateDirectory(alignmentPath);
+        for (int i = 0; i < rdamPropertyBeanIn.RdamFunctionElementCollection.Count; i++)
+        {
+            Directory.CreateDirectory(formPath + "\\" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].PrecursorMz.ToString() + "_" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].ProductMz.ToString() + "_" + i.ToString());
+            Directory.CreateDirectory(refPath + "\\" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].PrecursorMz.ToString() + "_" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].ProductMz.ToString() + "_" + i.ToString());
+            Directory.CreateDirectory(alignmentPath + "\\" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].PrecursorMz.ToString() + "_" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].ProductMz.ToString() + "_" + i.ToString());
+
+        }
+    }
+
+    /// <summary>
+    /// Create mzML resources
+    /// </summary>
+    /// <param name="formPath">path of the form</param>
+    /// <param name="refPath">path of the ref</param>
+    /// <param name="alignmentPath">alignment path</param>
+    /// <param name="mzmlPropertyBeanIn">mzML property bean</param>
+    private void CreateMzMLResources(string formPath, string refPath, string alignmentPath, MzmlPropertyBean mzmlPropertyBeanIn)
+    {
+        Directory.CreateDirectory(formPath);
+        Directory.CreateDirectory(refPath);
+        Directory.CreateDirectory(alignmentPath);
+
+        for (int i = 0; i < mzmlPropertyBeanIn.MzMLPropertyBeanCollection.Count; i++)
+        {
+            Directory.CreateDirectory(formPath + "\\" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].PrecursorMz.ToString() + "_" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].ProductMz.ToString() + "_" + i.ToString());
+            Directory.CreateDirectory(refPath + "\\" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].PrecursorMz.ToString() + "_" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].ProductMz.ToString() + "_" + i.ToString());
+            Directory.CreateDirectory(alignmentPath + "\\" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].PrecursorMz.ToString() + "_" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].ProductMz.ToString() + "_" + i.ToString());
+
+        }
+    }
+
+    /// <summary>
+    /// Gets whether each analysis file has the given type
+    /// </summary>
+    /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
+    /// <param name="analysisFileType">analysis file type</param>
+    /// <returns>true for each index whose file has the type</returns>
+    public Dictionary<int, bool> GetFileTypeFlags(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection, AnalysisFileType analysisFileType)
+    {
+        Dictionary<int, bool> fileTypeFlags = new Dictionary<int, bool>();
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            if (analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileType == analysisFileType)
+            {
+                fileTypeFlags[i] = true;
+            }
+            else
+            {
+                fileTypeFlags[i] = false;
+            }
+        }
+        return fileTypeFlags;
+    }
+
+    /// <summary>
+    /// Determines whether internal standard exists or not
+    /// </summary>
+    /// <param name="internalStandardPeakAreaBeanCollection">observable collection of internal standard entry</param>
+    /// <returns>true if internal standard exists</returns>
+    public bool InternalStandardExists(ObservableCollection<InternalStandardEntry> internalStandardPeakAreaBeanCollection)
+    {
+        for (int i = 0; i < internalStandardPeakAreaBeanCollection.Count; i++)
+        {
+            if (internalStandardPeakAreaBeanCollection[i].InternalStandardPeakAreaBeanId < 0)
+            {
+                System.Windows.MessageBox.Show("Please select peaks to normalize.", "Warning", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return false;
+            }
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Calculates isotope corrected intensities
+    /// </summary>
+    /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
+    /// <param name="libraryPropertyBean">library property bean</param>
+    public void CalculateCorrectedIntensities(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection, LibraryPropertyBean libraryPropertyBean)
+    {
+        int tempBaseTransitionId = 0;
+        int tempBasePeakAreaBeanId = 0;
+        string tempName = String.Empty;
+        CompoundPropertyBean param = new CompoundPropertyBean();
+        int industryPrecursorMz;
+        float tempPrecursorMz;
+        IsotopeCompositionCalculater icc = new IsotopeCompositionCalculater();
+        int weightNumber;
+        int tempBasePeakAreaBean;
+        int tempTargetPeakAreaBean;
+        this.ResetDetectedPeakInformationBeanForScheduledSRM(analysisFileBeanCollection);
+        this.AssignIsotopeNames(analysisFileBeanCollection);
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            for (int j = 0; j < analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Count; j++)
+            {
+                if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection != null && analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection.Count != 0)
+                {
+                    for (int z = 0; z < analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection.Count; z++)
+                    {
+                        weightNumber = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeWeightNumber;
+                        if (weightNumber == 0)//not isotop
+                        {
+                            if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.Height)
+                            {
+                                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IntensityAtPeakTop;
+                            }
+                            else if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.AreaAboveZero)
+                            {
+                                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveZero;
+                            }
+                            else
+                            {
+                                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveBaseline;
+                            }
+                        }
+                        else
+                        {
+                            tempBaseTransitionId = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeParentTransitionId;
+                            tempBasePeakAreaBeanId = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeParentPeakId;
+                            tempPrecursorMz = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[tempBaseTransitionId].MrmTransitionBean.PrecursorMz;
+                            tempName = this.GetRetrievedCompoundNameFromAnnotatedName(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[tempBaseTransitionId].PeakAreaBeanCollection[tempBasePeakAreaBeanId].AnnotatedName, libraryPropertyBean.MolecularFormulaInformationBeanCollection);
+                            if (tempName == String.Empty && libraryPropertyBean.ImaOption == true)
+                            {
+                                if (libraryPropertyBean.ImaOption == true)
+                                {
+                                    if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.Height)
+                                    {
+                                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IntensityAtPeakTop;
+                                    }
+                                    else if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.AreaAboveZero)
+                                    {
+                                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveZero;
+                                    }
+                                    else
+                                    {
+                                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveBaseline;
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                if (tempName == string.Empty)
+                                {
+                                    industryPrecursorMz = (int)((tempPrecursorMz - 2) / 14d);
+                                    if (industryPrecursorMz < 6)
+                                    {
+                                        industryPrecursorMz = 6;
+                                    }
+                                    tempName = "(M)C" + industryPrecursorMz.ToString() + "H" + (industryPrecursorMz * 2 + 2).ToString();
+                                }
+
+                                if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.Height)
+                                {
+                                    tempBasePeakAreaBean = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[tempBaseTransitionId].PeakAreaBeanCollection[tempBasePeakAreaBeanId].IntensityAtPeakTop;
+                                    tempTargetPeakAreaBean = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IntensityAtPeakTop;
+                                }
+                                else if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.AreaAboveZero)
+                                {
+                                    tempBasePeakAreaBean = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[tempBaseTransitionId].PeakAreaBeanCollection[tempBasePeakAreaBeanId].AreaAboveZero;
+                                    tempTargetPeakAreaBean = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveZero;
+                                }
+                                else
+                                {
+                                    tempBasePeakAreaBean = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[tempBaseTransitionId].PeakAreaBeanCollection[tempBasePeakAreaBeanId].AreaAboveBaseline;
+                                    tempTargetPeakAreaBean = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveBaseline;
+                                }
+
+                                param = new CompoundPropertyBean();
+                                param = icc.GetNominalIsotopeProperty(tempName, 7, AppHost.ApplicationState.MainWindow().MolecularProperty);
+                                int tempIntensityAtPeakTop = (int)(tempTargetPeakAreaBean - tempBasePeakAreaBean * param.IsotopeProfile[weightNumber].RelativeAbundance * 0.01);
+                                if (tempIntensityAtPeakTop < 0)
+                                {
+                                    tempIntensityAtPeakTop = 0;
+                                }
+                                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = tempIntensityAtPeakTop;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Gets molecular formula from annotated name
+    /// </summary>
+    /// <param name="annotatedNameIn">annotated name</param>
+    /// <param name="molecularFormulaInformationBeanCollection">molecular formula information bean collection</param>
+    /// <returns>found molecular formula</returns>
+    private string GetRetrievedCompoundNameFromAnnotatedName(string annotatedNameIn, List<MolecularFormulaInformationBean> molecularFormulaInformationBeanCollection)
+    {
+        for (int i = 0; i < molecularFormulaInformationBeanCollection.Count; i++)
+        {
+            if (annotatedNameIn == molecularFormulaInformationBeanCollection[i].MetaboliteName)
+            {
+                return molecularFormulaInformationBeanCollection[i].MolecularFormula;
+            }
+        }
+        return String.Empty;
+    }
+
+    /// <summary>
+    /// Resets corrected intensities to the raw quantitative values
+    /// </summary>
+    /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
+    public void ResetCorrectedIntensities(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    {
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            for (int j = 0; j < analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Count; j++)
+            {
+                if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection != null && analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection.Count != 0)
+                {
+                    for (int z = 0; z < analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection.Count; z++)
+                    {
+                        if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.Height)
+                        {
+
+                            analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IntensityAtPeakTop;
+                        }
+                        else if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.AreaAboveZero)
+                        {
+                            analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveZero;
+                        }
+                        else
+                        {
+                            analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveBaseline;
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Normalizes intensities by the internal standards
+    /// </summary>
+    /// <param name="internalStandardPeakAreaBeanCollection">observable collection of internal standard entry</param>
+    /// <param name="sortedAnalysisFileBeanCollection">sorted analysis file collection</param>
+    public void ApplyInternalStandardNormalization(ObservableCollection<InternalStandardEntry> internalStandardPeakAreaBeanCollection, ObservableCollection<AnalysisFileBean> sortedAnalysisFileBeanCollection)
+    {
+        int internalStandardIndex = 0;
+        int tempPeakAreaBeanID = 0;
+        int tempQuantitativeMethod = 0;
+        for (int i = 0; i < sortedAnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
+        {
+            if (sortedAnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection != null && sortedAnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count != 0)
+            {
+                for (int j = 0; j < sortedAnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count; j++)
+                {
+                    tempPeakAreaBeanID = internalStandardPeakAreaBeanCollection[internalStandardIndex].InternalStandardPeakAreaBeanId;
+                    tempQuantitativeMethod = internalStandardPeakAreaBeanCollection[internalStandardIndex].InternalStandardQuantitativeBeanId;
+                    for (int z = 0; z < sortedAnalysisFileBeanCollection.Count; z++)
+                    {
+                        if (i == tempQuantitativeMethod && j == tempPeakAreaBeanID)
+                        {
+                            sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].InternalStandardChecker = true;
+                        }
+                        else
+                        {
+                            sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].InternalStandardChecker = false;
+                        }
+                        sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity = sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].IsotopeCorrectedValue / sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[tempQuantitativeMethod].PeakAreaBeanCollection[tempPeakAreaBeanID].IsotopeCorrectedValue;
+                    }
+                    internalStandardIndex++;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Copies corrected intensities into normalized intensities
+    /// </summary>
+    /// <param name="sortedAnalysisFileBeanCollection">observable collection of analysis file</param>
+    public void CopyCorrectedToNormalized(ObservableCollection<AnalysisFileBean> sortedAnalysisFileBeanCollection)
+    {
+        for (int i = 0; i < sortedAnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
+        {
+            if (sortedAnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection != null && sortedAnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count != 0)
+            {
+                for (int j = 0; j < sortedAnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count; j++)
+                {
+                    for (int z = 0; z < sortedAnalysisFileBeanCollection.Count; z++)
+                    {
+                        sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity = sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].IsotopeCorrectedValue;
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Normalizes intensities by the LOWESS curve of the quality control samples
+    /// </summary>
+    /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
+    public void ApplyLowessNormalization(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    {
+        List<double[]> tempVector;
+        int i = 0;
+        int j = 0;
+        int z = 0;
+        int v = 0;
+        SmootherMathmatics smath = new SmootherMathmatics();
+        double[] xAxis;
+        double[] yAxis;
+        double[] mu;
+        double[] fu;
+        double x;
+        tempVector = new List<double[]>();
+        for (i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
+        {
+            if (analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection != null && analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count != 0)
+            {
+                for (j = 0; j < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count; j++)
+                {
+                    tempVector = new List<double[]>();
+                    for (z = 0; z < analysisFileBeanCollection.Count; z++)
+                    {
+                        if (analysisFileBeanCollection[z].AnalysisFilePropertyBean.AnalysisFileType == AnalysisFileType.QC && analysisFileBeanCollection[z].AnalysisFilePropertyBean.AnalysisFileIncluded == true)
+                        {
+                            tempVector.Add(new double[] { analysisFileBeanCollection[z].AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder, analysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity });
+                        }
+                    }
+                    xAxis = new double[tempVector.Count];
+                    yAxis = new double[tempVector.Count];
+                    for (v = 0; v < tempVector.Count; v++)
+                    {
+                        xAxis[v] = tempVector[v][0];
+                        yAxis[v] = tempVector[v][1];
+                    }
+                    mu = smath.Lowess(xAxis, yAxis, 0.4, 3);
+                    fu = smath.Spline(xAxis, mu, double.MaxValue, double.MaxValue);
+                    x = 0;
+                    for (v = 0; v < analysisFileBeanCollection.Count; v++)
+                    {
+                        if (analysisFileBeanCollection[v].AnalysisFilePropertyBean.AnalysisFileIncluded == true)
+                        {
+                            x = smath.Splint(xAxis, mu, fu, (double)analysisFileBeanCollection[v].AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder);
+                            if (x <= 0)
+                            {
+                                x = 1;
+                            }
+                            analysisFileBeanCollection[v].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity = analysisFileBeanCollection[v].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity / (float)x;
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Determines whether analysis file bean collection is proper or not
+    /// </summary>
+    /// <param name="analysisFileBeanCollection">analysis file bean collection</param>
+    /// <returns>true if proper</returns>
+    public bool ValidateAnalysisFiles(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    {
+        if (!this.IsAnalysisFileBeanCollectionProperQualityControlBasedSampleNumber(analysisFileBeanCollection))
+        {
+            return false;
+        }
+        if (!this.IsAnalysisFileBeanCollectionProperBasedOnAnalyticalOrder(analysisFileBeanCollection))
+        {
+            return false;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Determines whether the analysis file bean collection is proper or not based on analytical order
+    /// </summary>
+    /// <param name="analysisFileBeanCollection">analysis file bean collection</param>
+    /// <returns>true if proper</returns>
+    private bool IsAnalysisFileBeanCollectionProperBasedOnAnalyticalOrder(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    {
+        List<int> analyticalOrderList = new List<int>();
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            analyticalOrderList.Add(analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder);
+        }
+        analyticalOrderList = analyticalOrderList.OrderBy(value => value).ToList();
+        for (int i = 0; i < analyticalOrderList.Count - 1; i++)
+        {
+            if (analyticalOrderList[i] == analyticalOrderList[i + 1])
+            {
+                MessageBox.Show("Analytical order have been duplicated in this project.", "Warning", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return false;
+            }
+        }
+        int minimumAnalyticalOrder = analyticalOrderList[0];
+        int maximumAnalyticalOrder = analyticalOrderList[analyticalOrderList.Count - 1];
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            if (analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder < minimumAnalyticalOrder && analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileType != AnalysisFileType.QC)
+            {
+                MessageBox.Show("Analytical order of sample is smaller than qulity control sample.", "Warning", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return false;
+            }
+            if (analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder > maximumAnalyticalOrder && analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileType != AnalysisFileType.QC)
+            {
+                MessageBox.Show("Analytical order of sample is larger than qulity control sample.", "Warning", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return false;
+            }
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Determines whether the analysis file bean collection is proper or not based on the number of quality control sample
+    /// </summary>
+    /// <param name="analysisFileBeanCollection">analysis file bean collection</param>
+    /// <returns>true if proper</returns>
+    private bool IsAnalysisFileBeanCollectionProperQualityControlBasedSampleNumber(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    {
+        int qcNumber = 0;
+        for (int i = 0; i < analysisFileBeanCollection.Count; i++)
+        {
+            if (analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileType == AnalysisFileType.QC && analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileIncluded)
+            {
+                qcNumber++;
+            }
+        }
+        if (qcNumber < 2)
+        {
+            MessageBox.Show("This project must contain two quality control samples.", "Warning", MessageBoxButton.OK, MessageBoxImage.Hand);
+            return false;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Makes PCA
+    /// </summary>
+    /// <param name="numberOfPCA">number of principal components</param>
+    /// <param name="normalizingMethodNumber">normalizing method</param>
+    /// <param name="scalingMethodNumber">scaling method</param>
+    public void RunPrincipalComponentAnalysis(int numberOfPCA, int normalizingMethodNumber, int scalingMethodNumber)
+    {
+        int index;
+        int index2;
+        int index3;
+        ObservableCollection<string> sampleList = new ObservableCollection<string>();
+        ObservableCollection<string> peakList = new ObservableCollection<string>();
+        for (int i = 0; i < AppHost.ApplicationState.MainWindow().AnalysisFileCollection.Count; i++)
+        {
+            if (AppHost.ApplicationState.MainWindow().AnalysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileIncluded)
+            {
+                sampleList.Add(AppHost.ApplicationState.MainWindow().AnalysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileName);
+            }
+        }
+        for (int i = 0; i < AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
+        {
+            if (AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection != null && AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count != 0)
+            {
+                for (int j = 0; j < AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count; j++)
+                {
+                    if (!AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].InternalStandardChecker)
+                    {
+                        peakList.Add(AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].AnnotatedName + "_" + Math.Round((double)AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].RtAtPeakTop, 3).ToString() + "_" + AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.PrecursorMz.ToString() + "_" + AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.ProductMz.ToString());
+                    }
+                }
+            }
+        }
+        double[,] valueTable;
+        Dictionary<string, SolidColorBrush> tempDictionary = this.GetClassColorDictionary(AppHost.ApplicationState.MainWindow().AnalysisFileCollection);
+        ObservableCollection<SolidColorBrush> tempBrushCollection = new ObservableCollection<SolidColorBrush>();
+        for (index = 0; index < AppHost.ApplicationState.MainWindow().AnalysisFileCollection.Count; index++)
+        {
+            if (AppHost.ApplicationState.MainWindow().AnalysisFileCollection[index].AnalysisFilePropertyBean.AnalysisFileIncluded)
+            {
+                tempBrushCollection.Add(tempDictionary[AppHost.ApplicationState.MainWindow().AnalysisFileCollection[index].AnalysisFilePropertyBean.AnalysisFileClass]);
+            }
+        }
+        valueTable = new double[sampleList.Count, peakList.Count];
+        index3 = 0;
+        for (index = 0; index < AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram.Count; index++)
+        {
+            if (AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection != null && AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection.Count != 0)
+            {
+                for (index2 = 0; index2 < AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection.Count; index2++)
+                {
+                    if (!AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[index2].InternalStandardChecker)
+                    {
+                        int index4 = 0;
+                        for (int index5 = 0; index5 < AppHost.ApplicationState.MainWindow().AnalysisFileCollection.Count; index5++)
+                        {
+                            if (AppHost.ApplicationState.MainWindow().AnalysisFileCollection[index5].AnalysisFilePropertyBean.AnalysisFileIncluded)
+                            {
+                                valueTable[index4, index3] = AppHost.ApplicationState.MainWindow().AnalysisFileCollection[index5].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[index2].NormalizedIntensity;
+                                index4++;
+
+                            }
+                        }
+                        index3++;
+                    }
+                }
+            }
+        }
+        StatisticsMathematics stMathmatics = new StatisticsMathematics();
+        AppHost.ApplicationState.MainWindow().ImagingMsStatisticsAnalysisViewModelCollection = stMathmatics.PrincipalComponentAnalysis(valueTable, sampleList, peakList, tempBrushCollection, numberOfPCA, normalizingMethodNumber, scalingMethodNumber);
+    }
+}

@@ -1,0 +1,982 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using System.Collections.ObjectModel;
+
+
+
+using Rfx.Altevio.RalsaBex;
+using System.IO;
+
+public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyChanged
+{
+    // Constructor
+    public AnalysisSettingsViewModel(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection, LibraryPropertyBean libraryPropertyBean, AnalysisParametersBean analysisParametersBean, Window window)
+    {
+        Window = window;
+        mw_LibraryPropertyBean = libraryPropertyBean;
+        mw_AnalysisFileBeanCollection = analysisFileBeanCollection;
+        mw_referenceSampleCollectionToAnalysisFileBeanCollection = new Dictionary<int, int>();
+        AnalysisParametersBean = analysisParametersBean;
+        FileCollection = new ObservableCollection<string>();
+        MetaboliteCollection = new ObservableCollection<string>();
+        ReferenceFileCollection = new ObservableCollection<string>();
+
+        FileCollection.Add(" ---Select---");
+        MetaboliteCollection.Add(" ---Select---");
+        ReferenceFileCollection.Add("DEFAULT");
+
+        int cnt = 0;
+        if (AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSExecuteTargetMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSInspectTargetMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSExecuteAllMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSInspectAllMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSReanalysis())
+        {
+            for (int afFileCnt = 0; afFileCnt < analysisFileBeanCollection.Count; afFileCnt++)
+            {
+                this.FileCollection.Add(analysisFileBeanCollection[afFileCnt].getAnalysisFileProperty().AnalysisFileName);
+            }
+            for (int metCnt = 0; metCnt < libraryPropertyBean.getTargetMetabolites().Count; metCnt++)
+            {
+                MetaboliteCollection.Add(libraryPropertyBean.getTargetMetabolites()[metCnt].MetaboliteName);
+            }
+            for (int sampleCnt = 0; sampleCnt < analysisFileBeanCollection.Count; sampleCnt++)
+            {
+                if (analysisFileBeanCollection[sampleCnt].getAnalysisFileProperty().AnalysisFileType == AnalysisFileType.QC)
+                {
+                   ReferenceFileCollection.Add(analysisFileBeanCollection[sampleCnt].getAnalysisFileProperty().AnalysisFileName);
+                   mw_referenceSampleCollectionToAnalysisFileBeanCollection[cnt] = sampleCnt;
+                   cnt++;
+                }
+            }
+        }
+        else if (AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedOfflineMRMPROBSProcess())
+        {
+            for (int metCnt = 0; metCnt < analysisFileBeanCollection[0].getMrmTransitions().Count; metCnt++)
+            {
+                MetaboliteCollection.Add(analysisFileBeanCollection[0].getMrmTransitions()[metCnt].MrmTransitionBean.PrecursorMz.ToString() + "_" + analysisFileBeanCollection[0].getMrmTransitions()[metCnt].MrmTransitionBean.ProductMz.ToString());
+            }
+            for (int sampleCnt = 0; sampleCnt < analysisFileBeanCollection.Count; sampleCnt++)
+            {
+                if (analysisFileBeanCollection[sampleCnt].getAnalysisFileProperty().AnalysisFileType == AnalysisFileType.QC)
+                {
+                    ReferenceFileCollection.Add(analysisFileBeanCollection[sampleCnt].getAnalysisFileProperty().AnalysisFileName);
+                    mw_referenceSampleCollectionToAnalysisFileBeanCollection[cnt] = sampleCnt;
+                    cnt++;
+                }
+            }
+        }
+    }
+
+    private void RenewUI()
+    {
+        InvokeProperty();
+        if (AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSExecuteTargetMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSInspectTargetMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSExecuteAllMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSInspectAllMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSReanalysis())
+        {
+            if (mw_SelectedMetaboliteId != 0)
+            {
+                ObservableCollection<string> transitionCollection = new ObservableCollection<string>();
+                ObservableCollection<MrmTransitionBean> transitions = mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMrmTransitions();
+                for (int cnt = 0; cnt < transitions.Count; cnt++)
+                {
+                    transitionCollection.Add(transitions[cnt].PrecursorMz.ToString()+"_"+transitions[cnt].ProductMz.ToString());
+                }
+                MrmTransitions = transitionCollection;
+                m_TargetTransitionId = mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getTargetTransitionId();
+                m_DefaultTargetTransitionId = mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getTargetTransitionId();
+                RaisePropertyChanged("TargetTransitionId");
+            }
+            else
+            {
+                this.MrmTransitions = null;
+                m_TargetTransitionId = -1;
+                m_DefaultTargetTransitionId = -1;                    
+            }
+        }
+     }
+
+    
+
+
+    private void InvokeProperty()
+    {
+
+        RaisePropertyChanged("AmplitudeTolerance");
+        RaisePropertyChanged("AmplitudeNoiseFactor");
+        RaisePropertyChanged("SlopeNoiseFactor");
+        RaisePropertyChanged("MinimumDatapoints");
+        RaisePropertyChanged("PeaktopNoiseFactor");
+
+        RaisePropertyChanged("SegmentParameter");
+        RaisePropertyChanged("MinSlackParameter");
+        RaisePropertyChanged("MaxSlackParameter");
+        RaisePropertyChanged("BorderLimit");
+        RaisePropertyChanged("BaselineCorrection");
+        RaisePropertyChanged("Deconvolution");
+
+
+        RaisePropertyChanged("SmoothingMethod");
+        RaisePropertyChanged("MinimumAmplitude");
+        RaisePropertyChanged("SmoothingLevel");
+        RaisePropertyChanged("RtTolerance");
+        RaisePropertyChanged("MinimumPosterior");
+
+
+        RaisePropertyChanged("AdvancedMode");
+
+    }
+
+    private bool CheckReferenceFileIsIncluded(ObservableCollection<AnalysisFileBean> analysisFiles)
+    {
+        bool isIncluded = false;
+        for (int analysisFileCnt = 0; analysisFileCnt < analysisFiles.Count; analysisFileCnt++)
+        {
+            if (analysisFiles[analysisFileCnt].getAnalysisFileProperty().AnalysisFileType == AnalysisFileType.QC)
+            {
+                isIncluded = true;
+                break;
+            }
+        }
+        if (!isIncluded)
+        {
+            System.Windows.MessageBox.Show("Please set 'Reference File' on Analysis File(s) Setting window.", "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            return false;
+        }
+        return true;
+    }
+
+    private LibraryPropertyBean CreateNewLibraryPropertyBean(string path)
+    {
+        LibraryPropertyBean newLibraryPropertyBean = new LibraryPropertyBean();
+        newLibraryPropertyBean.LibraryFilePath = path;
+
+        List<string[]> lines = new List<string[]>();
+        string[] splitedString;
+        StreamReader r = new StreamReader(path);
+        while (r.Peek() > -1)
+        {
+            string line = r.ReadLine();
+            splitedString = line.Split('\t');
+            if (splitedString.Length == 0) { break; }
+            lines.Add(splitedString);
+        }
+        r.Close();
+        if (lines.Count < 2)
+        {
+            if (!AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedOfflineMRMPROBSProcess())
+            {
+                System.Windows.MessageBox.Show("This library file doesn't have enough number of data.", "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                return null;
+            }
+            return newLibraryPropertyBean;
+        }
+
+        if (!CheckLibraryFileFormat(lines))
+        {
+            return null;
+        }
+
+        if (!CreateLibraryPropertyBean(newLibraryPropertyBean, lines))
+        {
+            return null;
+        }
+        
+        return newLibraryPropertyBean;
+    }
+
+    private bool CheckLibraryFileFormat(List<string[]> lines)
+    {
+        int cnt, cnt2;
+        List<string> errors = new List<string>();
+
+        double result;
+        for (cnt = 1; cnt < lines.Count; cnt++)
+        {
+            for (cnt2 = 1; cnt2 < lines[cnt].Length; cnt2++)
+            {
+                if (!Double.TryParse(lines[cnt][cnt2], out result))
+                {
+                    if(cnt2 != 10){
+                        errors.Add(lines[cnt][cnt2]);
+                    }
+                }
+            }
+        }
+
+        string message = string.Empty;
+        if (errors.Count != 0)
+        {
+            for (int err = 0; err < errors.Count; err++)
+            {
+                message += errors[err] + ",";
+            }
+            message += "\n";
+            System.Windows.MessageBox.Show(message, "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            return false;
+        }
+        return true;
+    }
+
+    private bool CreateLibraryPropertyBean(LibraryPropertyBean newLibraryPropertyBean,List<string[]> lines)
+    {
+        LibraryMetaboliteMrmTransitionsInformationBean ltmt = new LibraryMetaboliteMrmTransitionsInformationBean();
+
+        string tempStr = string.Empty;           
+        int cnt, cnt2 = 0;
+        MrmTransitionBean mtb;
+        string subClassString = lines[1][0];
+        
+        newLibraryPropertyBean.getSubClasses().Add(" ---Select---");
+        newLibraryPropertyBean.getClassTags()[-1] = " ---Select---";
+
+        for (cnt = 1; cnt < lines.Count; cnt++)
+        {
+            mtb = new MrmTransitionBean();
+            mtb.PrecursorMz = float.Parse(lines[cnt][1]);
+            mtb.ProductMz = float.Parse(lines[cnt][2]);
+
+            MrmChromatogramFilterInformationBean mcfib = new MrmChromatogramFilterInformationBean();
+            if (lines[cnt].Length < 4)
+            {
+                System.Windows.MessageBox.Show("Data in library file are not enough.", "Metabolic Profiling Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                return false;
+            }
+
+
+            if (lines[cnt].Length >= 6)
+            {
+                mcfib.SetBasePeakChromatogram(float.Parse(lines[cnt][5]));
+            }
+            if (lines[cnt].Length >= 7)
+            {
+                mcfib.SetBaseRt(float.Parse(lines[cnt][6]));
+            }
+            if (lines[cnt].Length >= 8)
+            {
+                mcfib.SetBaseMz(float.Parse(lines[cnt][7]));
+            }
+            if (lines[cnt].Length >= 9)
+            {
+                mcfib.SetIntensity(float.Parse(lines[cnt][8]));
+            }
+
+            if (lines[cnt].Length >= 10)
+            {
+                mcfib.SetCollisionEnergy(int.Parse(lines[cnt][9]));
+            }
+
+            if (lines[cnt].Length >= 11)
+            {
+                mcfib.SetCENote((lines[cnt][10]));
+            }
+
+            float transitionReagent;
+            if (cnt == 1)
+            {
+                ltmt = new LibraryMetaboliteMrmTransitionsInformationBean();
+                ltmt.MetaboliteName = subClassString;
+                ltmt.setMetaboliteId(cnt2);
+                newLibraryPropertyBean.getMetaboliteIndex()[cnt2] = subClassString;
+                newLibraryPropertyBean.getMetaboliteId()[subClassString] = cnt2;
+
+                if (lines[cnt].Length >= 11)
+                {
+                    tempStr = lines[cnt][10];
+                    if (!newLibraryPropertyBean.getSubClasses().Contains(tempStr))
+                    {
+                        newLibraryPropertyBean.getSubClasses().Add(tempStr);
+                    }
+                    newLibraryPropertyBean.getClassTags()[cnt2] = tempStr;
+                }
+
+                cnt2++;
+                transitionReagent = Single.Parse(lines[1][3]);
+                ltmt.setRelativeReagentIntensity(transitionReagent);
+                ltmt.getMrmTransitions().Add(mtb);
+                ltmt.getMetaboliteExactMasses().Add(100f);
+                ltmt.getMrmChromatogramFilterInformation().Add(mcfib);
+                ltmt.setTargetTransitionId(ltmt.getMrmTransitions().Count - 1);
+                ltmt.setTargetTransition(mtb.PrecursorMz.ToString() + "/" + mtb.ProductMz.ToString());
+
+            }
+
+            if (cnt > 1)
+            {
+                if (lines[cnt][0] == subClassString)
+                {
+                    if (ltmt.getTargetTransitionId() != -1)
+                    {
+                        System.Windows.MessageBox.Show("The 'MRM TRANSITION' is found out twice. The first one is used." + subClassString + " group.", "Metabolic Profiling Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                        return false;
+                    }
+
+                    ltmt.getMrmTransitions().Add(mtb);
+                    ltmt.getMetaboliteExactMasses().Add(100f);
+                    ltmt.getMrmChromatogramFilterInformation().Add(mcfib);
+                    ltmt.setTargetTransitionId(ltmt.getMrmTransitions().Count - 1);
+                    ltmt.setTargetTransition(mtb.PrecursorMz.ToString() + "/" + mtb.ProductMz.ToString());
+                    if (cnt == lines.Count - 1)
+                    {
+                        newLibraryPropertyBean.getTargetMetabolites().Add(ltmt);
+                    }
+                }
+                else
+                {
+                    if (ltmt.getTargetTransitionId() == -1)
+                    {
+                        System.Windows.MessageBox.Show("Targeted 'MRM TRANSITION' was not found out : " + subClassString + " group.", "Metabolic Profiling Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                        return false;
+                    }
+                    newLibraryPropertyBean.getTargetMetabolites().Add(ltmt);
+                    subClassString = lines[cnt][0];
+
+                    ltmt = new LibraryMetaboliteMrmTransitionsInformationBean();
+                    ltmt.MetaboliteName = subClassString;
+                    ltmt.setMetaboliteId(cnt2);
+                    newLibraryPropertyBean.getMetaboliteIndex()[cnt2] = subClassString;
+                    newLibraryPropertyBean.getMetaboliteId()[subClassString] = cnt2;
+
+
+                    if (lines[cnt].Length >= 11)
+                    {
+                        tempStr = lines[cnt][10];
+                        if (!newLibraryPropertyBean.getSubClasses().Contains(tempStr))
+                        {
+                            newLibraryPropertyBean.getSubClasses().Add(tempStr);
+                        }
+                        newLibraryPropertyBean.getClassTags()[cnt2] = tempStr;
+                    }
+                    
+                    cnt2++;
+                    transitionReagent = Single.Parse(lines[cnt][3]);
+                    ltmt.setRelativeReagentIntensity(transitionReagent);
+                    ltmt.getMrmTransitions().Add(mtb);
+                    ltmt.getMetaboliteExactMasses().Add(100f);
+                    ltmt.getMrmChromatogramFilterInformation().Add(mcfib);
+                    ltmt.setTargetTransitionId(ltmt.getMrmTransitions().Count - 1);
+                    ltmt.setTargetTransition(mtb.PrecursorMz.ToString() + "/" + mtb.ProductMz.ToString());
+
+                    if (cnt == lines.Count - 1)
+                    {
+                        newLibraryPropertyBean.getTargetMetabolites().Add(ltmt);
+                    }
+
+                }
+            }
+        }
+        
+        return true;
+    }
+
+
+    
+    // ViewModel properties
+    
+    #region
+    public int SelectedMetaboliteID
+    {
+        get { return mw_SelectedMetaboliteId; }
+        set
+        {
+            if (mw_SelectedMetaboliteId == value) return;
+            mw_SelectedMetaboliteId = value;
+            RaisePropertyChanged("SelectedMetaboliteID");
+        }
+
+    }
+
+    
+
+    public int SelectedFileID
+    {
+        get { return mw_SelectedFileId; }
+        set
+        {
+            if (mw_SelectedFileId == value) return;
+            mw_SelectedFileId = value;
+            RaisePropertyChanged("SelectedFileID");
+        }
+    }
+
+    public ObservableCollection<string> MrmTransitions
+    {
+        get { return m_MrmTransitions; }
+        set
+        {
+            if (m_MrmTransitions == value) return;
+            m_MrmTransitions = value;
+            RaisePropertyChanged("MrmTransitions");
+        }
+    }
+
+    public int TargetTransitionId
+    {
+        get { return m_TargetTransitionId; }
+        set
+        {
+            if (m_TargetTransitionId == value) return;
+            m_TargetTransitionId = value;
+            RaisePropertyChanged("TargetTransitionId");
+        }
+    }
+
+    public int DefaultTargetTransitionId
+    {
+        get { return m_DefaultTargetTransitionId; }
+        set
+        {
+            m_DefaultTargetTransitionId = value;
+        }
+    }
+
+    public ObservableCollection<string> ReferenceFileCollection
+    {
+        get { return m_ReferenceFileCollection; }
+        set
+        {
+            if (m_ReferenceFileCollection == value) return;
+            m_ReferenceFileCollection = value;
+            RaisePropertyChanged("ReferenceFileCollection");
+        }
+    }
+    
+
+    public AnalysisParametersBean AnalysisParametersBean
+    {
+        get { return mw_AnalysisParametersBean; }
+        set
+        {
+            mw_AnalysisParametersBean = value;
+            RaisePropertyChanged("AnalysisParametersBean");
+            RenewUI();
+        }
+    }
+
+    public ObservableCollection<string> FileCollection
+    {
+        get { return mw_FileCollection; }
+        set
+        {
+            if (mw_FileCollection == value) return;
+            mw_FileCollection = value;
+            RaisePropertyChanged("FileCollection");
+        }
+    }
+
+    public ObservableCollection<string> MetaboliteCollection
+    {
+        get { return mw_MetaboliteCollection; }
+        set
+        {
+            if (mw_MetaboliteCollection == value) return;
+            mw_MetaboliteCollection = value;
+            RaisePropertyChanged("MetaboliteCollection");
+        }
+    }
+
+    //// Smoothing method
+    [Required(ErrorMessage = "Enter a value.")]
+    public SmoothingMethod SmoothingMethod
+    {
+        get { return mw_AnalysisParametersBean.getSmoothingMethod(); }
+        set
+        {
+            if (mw_AnalysisParametersBean.getSmoothingMethod() == value) return;
+            mw_AnalysisParametersBean.setSmoothingMethod(value);
+            RaisePropertyChanged("SmoothingMethod");
+        }
+    }
+
+    public double MinimumAmplitude
+    {
+        get { return mw_AnalysisParametersBean.MinimumAmplitude; }
+        set
+        {
+            if (mw_AnalysisParametersBean.MinimumAmplitude == value) return;
+            mw_AnalysisParametersBean.MinimumAmplitude = value;
+            RaisePropertyChanged("MinimumAmplitude");
+        }
+    }
+
+    public int SmoothingLevel
+    {
+        get { return mw_AnalysisParametersBean.SmoothingLevel; }
+        set
+        {
+            if (mw_AnalysisParametersBean.SmoothingLevel == value) return;
+            mw_AnalysisParametersBean.SmoothingLevel = value;
+            RaisePropertyChanged("SmoothingLevel");
+        }
+    }
+
+    public double AmplitudeNoiseFactor
+    {
+        get { return mw_AnalysisParametersBean.get_AmplitudeNoiseFactor(); }
+        set
+        {
+            if (mw_AnalysisParametersBean.get_AmplitudeNoiseFactor() == value) return;
+            mw_AnalysisParametersBean.set_AmplitudeNoiseFactor(value);
+            RaisePropertyChanged("AmplitudeNoiseFactor");
+        }
+    }
+
+    public double SlopeNoiseFactor
+    {
+        get { return mw_AnalysisParametersBean.get_SlopeNoiseFactor(); }
+        set
+        {
+            if (mw_AnalysisParametersBean.get_SlopeNoiseFactor() == value) return;
+            mw_AnalysisParametersBean.set_SlopeNoiseFactor(value);
+            RaisePropertyChanged("SlopeNoiseFactor");
+        }
+    }
+
+    public double MinimumDatapoints
+    {
+        get { return mw_AnalysisParametersBean.MinimumDatapoints; }
+        set
+        {
+            if (mw_AnalysisParametersBean.MinimumDatapoints == value) return;
+            mw_AnalysisParametersBean.MinimumDatapoints = value;
+            RaisePropertyChanged("MinimumDatapoints");
+        }
+    }
+
+    public double PeaktopNoiseFactor
+    {
+        get { return mw_AnalysisParametersBean.getPeaktopNoiseFactor(); }
+        set
+        {
+            if (mw_AnalysisParametersBean.getPeaktopNoiseFactor() == value) return;
+            mw_AnalysisParametersBean.setPeaktopNoiseFactor(value);
+            RaisePropertyChanged("PeaktopNoiseFactor");
+        }
+    }
+    
+    public double RtTolerance
+    {
+        get { return mw_AnalysisParametersBean.RtTolerance; }
+        set
+        {
+            if (mw_AnalysisParametersBean.RtTolerance == value) return;
+            mw_AnalysisParametersBean.RtTolerance = value;
+            RaisePropertyChanged("RtTolerance");
+        }
+    }
+
+    public double AmplitudeTolerance
+    {
+        get { return mw_AnalysisParametersBean.AmplitudeTolerance; }
+        set
+        {
+            if (mw_AnalysisParametersBean.AmplitudeTolerance == value) return;
+            mw_AnalysisParametersBean.AmplitudeTolerance = value;
+            RaisePropertyChanged("AmplitudeTolerance");
+        }
+    }
+    #region For_MsObsec
+
+    public double MinimumPosterior
+    {
+        get { return mw_AnalysisParametersBean.MinimumPosterior; }
+        set
+        {
+            if (mw_AnalysisParametersBean.MinimumPosterior == value) return;
+            mw_AnalysisParametersBean.MinimumPosterior = value;
+            RaisePropertyChanged("MinimumPosterior");
+        }
+    }
+
+    #endregion
+
+    #region For_Deconvolution
+    public bool AdvancedMode
+    {
+        get { return mw_AnalysisParametersBean.AdvancedMode; }
+        set
+        {
+            if (mw_AnalysisParametersBean.AdvancedMode == value) return;
+            mw_AnalysisParametersBean.AdvancedMode = value;
+            RaisePropertyChanged("AdvancedMode");
+        }
+    }
+
+    public int SelectedReferenceID
+    {
+        get { return mw_SelectedReferenceId; }
+        set
+        {
+            if (mw_SelectedReferenceId == value) return;
+            mw_SelectedReferenceId = value;
+            RaisePropertyChanged("SelectedReferenceID");
+        }
+    }
+
+    public double SegmentParameter
+    {
+        get { return mw_AnalysisParametersBean.SegmentParameter; }
+        set
+        {
+            if (mw_AnalysisParametersBean.SegmentParameter == value) return;
+            mw_AnalysisParametersBean.SegmentParameter = value;
+            RaisePropertyChanged("SegmentParameter");
+        }
+    }
+
+    public int MinSlackParameter
+    {
+        get { return mw_AnalysisParametersBean.MinSlackParameter; }
+        set
+        {
+            if (mw_AnalysisParametersBean.MinSlackParameter == value) return;
+            mw_AnalysisParametersBean.MinSlackParameter = value;
+            RaisePropertyChanged("MinSlackParameter");
+        }
+    }
+
+    public int MaxSlackParameter
+    {
+        get { return mw_AnalysisParametersBean.MaxSlackParameter; }
+        set
+        {
+            if (mw_AnalysisParametersBean.MaxSlackParameter == value) return;
+            mw_AnalysisParametersBean.MaxSlackParameter = value;
+            RaisePropertyChanged("MaxSlackParameter");
+        }
+    }
+
+    public BorderLimit BorderLimit
+    {
+        get { return mw_AnalysisParametersBean.BorderLimit; }
+        set
+        {
+            if (mw_AnalysisParametersBean.BorderLimit == value) return;
+            mw_AnalysisParametersBean.BorderLimit = value;
+            RaisePropertyChanged("BorderLimit");
+        }
+    }
+
+    public bool BaselineCorrection
+    {
+        get { return mw_AnalysisParametersBean.getBaselineCorrection(); }
+        set
+        {
+            if (mw_AnalysisParametersBean.getBaselineCorrection() == value) return;
+            mw_AnalysisParametersBean.setBaselineCorrection(value);
+            RaisePropertyChanged("BaselineCorrection");
+        }
+    }
+
+    public bool Deconvolution
+    {
+        get { return mw_AnalysisParametersBean.getDeconvolution(); }
+        set
+        {
+            if (mw_AnalysisParametersBean.getDeconvolution() == value) return;
+            mw_AnalysisParametersBean.setDeconvolution(value);
+            RaisePropertyChanged("Deconvolution");
+        }
+    }
+    #endregion
+
+
+    public string OriginalLibraryFilePath
+    {
+        get { return m_OriginalLibraryFilePath; }
+        set
+        {
+            m_OriginalLibraryFilePath = value;
+            
+        }
+    }
+    public string NewLibraryFilePath
+    {
+        get { return m_NewLibraryFilePath; }
+        set
+        {
+            if (m_NewLibraryFilePath == value) return;
+            m_NewLibraryFilePath = value;
+            RaisePropertyChanged("NewLibraryFilePath");
+        }
+    }
+
+    public bool ReIdentificationProcessOnly
+    {
+        get { return m_ReIdentificationProcess; }
+        set
+        {
+            m_ReIdentificationProcess = value;
+
+        }
+    }
+
+    #endregion
+
+
+    #region OkCommand
+    public ICommand OkCommand
+    {
+
+        get
+        {
+            if (mw_OkCommand != null)
+                return mw_OkCommand;
+            mw_OkCommand = new RelayCommand(param => ProcessForSubmit(), param => CanSubmit());
+            return mw_OkCommand;
+        }
+    }
+
+    private bool CanSubmit()
+    {
+        return !HasError;
+    }
+
+    private void ProcessForSubmit()
+    {
+        if (AdvancedMode && !CheckReferenceFileIsIncluded(mw_AnalysisFileBeanCollection))
+        {
+            return;
+        }
+
+        if (mw_SelectedReferenceId == 0)
+        {
+            mw_AnalysisParametersBean.setRefFileID(-1);
+        }
+        else
+        {
+            mw_AnalysisParametersBean.setRefFileID(mw_referenceSampleCollectionToAnalysisFileBeanCollection[mw_SelectedReferenceId - 1]);
+        }
+
+        if (AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSInspectTargetMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSExecuteTargetMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSExecuteAllMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSInspectAllMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSReanalysis())
+        {
+            if (m_TargetTransitionId != -1 && m_TargetTransitionId != m_DefaultTargetTransitionId)
+            {
+
+                float coe = 0f;
+
+                mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].setTargetTransitionId(m_TargetTransitionId);
+                if (mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMetaboliteExactMasses()[m_TargetTransitionId] > 0f)
+                {
+                    coe = (float)(100f / mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMetaboliteExactMasses()[m_TargetTransitionId]);
+                }
+                for (int cnt = 0; cnt < mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMetaboliteExactMasses().Count; cnt++)
+                {
+                    if (cnt == m_TargetTransitionId)
+                    {
+                        mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMetaboliteExactMasses()[cnt] = 100f;
+                    }
+                    else
+                    {
+                        mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMetaboliteExactMasses()[cnt] = (float)(mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMetaboliteExactMasses()[cnt] * coe);
+                    }
+                }
+            }
+            ChromatogramExtractor2 analysisResult = new ChromatogramExtractor2();
+            analysisResult.StartChromatogramExtraction(AppHost.ApplicationState.GetInstance().ProjectFolderPath, mw_SelectedFileId - 1, mw_SelectedMetaboliteId - 1, mw_AnalysisParametersBean, mw_AnalysisFileBeanCollection, mw_LibraryPropertyBean);
+        }
+        else if (AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedOfflineMRMPROBSProcess())
+        {
+            ChromatogramAnalysisForm identification = new ChromatogramAnalysisForm();
+            if (this.m_NewLibraryFilePath != string.Empty)
+            {
+
+                if (this.m_NewLibraryFilePath != this.m_OriginalLibraryFilePath)
+                {
+                    LibraryPropertyBean newLibraryproperty = new LibraryPropertyBean();
+                    newLibraryproperty = CreateNewLibraryPropertyBean(this.m_NewLibraryFilePath);
+                    if (newLibraryproperty == null)
+                    {
+                        System.Windows.MessageBox.Show("Library file assignment : Error.", "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                    }
+                    this.mw_LibraryPropertyBean = newLibraryproperty;
+                }
+            }
+
+            
+            if (this.m_ReIdentificationProcess)
+            {
+                identification.StartAlignment(mw_AnalysisParametersBean, mw_AnalysisFileBeanCollection, mw_LibraryPropertyBean);
+            }
+            else
+            {
+                identification.StartPeakProcessing(AppHost.ApplicationState.GetInstance().ProjectFolderPath, mw_SelectedMetaboliteId - 1, mw_AnalysisParametersBean, mw_AnalysisFileBeanCollection, mw_LibraryPropertyBean);
+            }
+            
+        }
+        this.Window.Close();
+
+
+    }
+
+
+    #endregion
+
+
+
+    #region IDataErrorInfo Members
+    public string Error
+    {
+        get { return null; }
+    }
+
+    public string this[string propertyName]
+    {
+        get
+        {
+            try
+            {
+                var results = new List<ValidationResult>();
+                object value = this.GetType().GetProperty(propertyName).GetValue(this, null);
+
+                var propertyContext = new ValidationContext(this, null, null);
+                propertyContext.MemberName = propertyName;
+
+                if (Validator.TryValidateProperty(value, propertyContext, results))
+                {
+                    if (IsTarget(propertyName))
+                    {
+                        ClearError(propertyName);
+                    }
+                }
+                else
+                {
+
+                    if (IsTarget(propertyName))
+                    {
+                        SetError(propertyName, results.First().ErrorMessage);
+                    }
+                }
+
+                if (ErrorCollection.ContainsKey(propertyName))
+                {
+                    return ErrorCollection[propertyName];
+                }
+                else
+                {
+                    return null;
+                }
+
+            }
+            finally
+            {
+                CommandManager.InvalidateRequerySuggested();
+            }
+        }
+
+    }
+
+    private bool IsTarget(string propertyName)
+    {
+        return true;
+    }
+
+    protected void SetError(string propertyName, string message)
+    {
+        ErrorCollection[propertyName] = message;
+        RaisePropertyChanged("HasError");
+
+    }
+
+    protected void ClearError(string propertyName)
+    {
+        if (ErrorCollection.ContainsKey(propertyName))
+        {
+            ErrorCollection.Remove(propertyName);
+            RaisePropertyChanged("HasError");
+
+        }
+
+    }
+
+    protected void ClearErrors()
+    {
+        ErrorCollection.Clear();
+        RaisePropertyChanged("HasError");
+
+    }
+
+    public bool HasViewError
+    {
+        get { return m_HasViewError; }
+        set
+        {
+            if (EqualityComparer<bool>.Default.Equals(m_HasViewError, value)) return;
+
+            m_HasViewError = value;
+
+            RaisePropertyChanged("HasViewError");
+            RaisePropertyChanged("HasError");
+
+        }
+    }
+
+    public bool HasError
+    {
+        get { return (ErrorCollection.Count != 0) || HasViewError; }
+    }
+
+    #endregion
+
+
+
+    #region INotifyPropertyChanged Members
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    protected void RaisePropertyChanged(string propertyName)
+    {
+        OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+    }
+
+    protected void OnPropertyChanged(PropertyChangedEventArgs e)
+    {
+        var handler = PropertyChanged;
+        if (handler != null)
+            handler(this, e);
+    }
+    #endregion
+
+    
+    #region Window
+    Window Window;
+    #endregion
+
+
+    #region Members
+
+    #region Properties 
+
+    private ObservableCollection<AnalysisFileBean> mw_AnalysisFileBeanCollection;
+    private AnalysisParametersBean mw_AnalysisParametersBean;
+    private ObservableCollection<string> mw_FileCollection;
+    private ObservableCollection<string> mw_MetaboliteCollection;
+    private LibraryPropertyBean mw_LibraryPropertyBean;
+    private Dictionary<int, int> mw_referenceSampleCollectionToAnalysisFileBeanCollection;
+    private int mw_SelectedMetaboliteId;
+    private int mw_SelectedFileId;
+    private ObservableCollection<string> m_MrmTransitions;
+    private int m_TargetTransitionId;
+    private int m_DefaultTargetTransitionId;
+    private ObservableCollection<string> m_ReferenceFileCollection;
+    private int mw_SelectedReferenceId;
+
+    #endregion
+
+    #region File path
+    private string m_OriginalLibraryFilePath;
+    private string m_NewLibraryFilePath;
+    #endregion
+
+    private bool m_ReIdentificationProcess;
+
+    private bool m_HasViewError;
+    private Dictionary<string, string> ErrorCollection = new Dictionary<string, string>();
+    #endregion
+
+
+    #region Buttons
+    ICommand mw_OkCommand = null;
+    #endregion
+
+
+}
