@@ -186,7 +186,7 @@ public sealed class ChromatogramAnalysisForm
     public void StartMzmlExtraction(string projectDirectlyPath, ProjectPropertyBean projectPropertyBeanIn, MzmlPropertyBean mzmlPropertyBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn, AnalysisParametersBean analysisParametersBeanIn)
     {
         this.progressWindow = new AppHost.ProcessProgressWindow();
-        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow() as System.Windows.Window;
+        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow as System.Windows.Window;
         this.progressWindow.MainProgressBar.Maximum = 100;
         this.progressWindow.MainProgressBar.Minimum = 0;
         this.progressWindow.MainProgressBar.Value = 0;
@@ -202,7 +202,7 @@ public sealed class ChromatogramAnalysisForm
         this.bw.ProgressChanged += new ProgressChangedEventHandler(this.bw_ProgressChangedForMzML);
         this.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.bw_RunWorkerCompletedForMzML);
 
-        AppHost.ApplicationState.MainWindow().IsEnabled = false;
+        AppHost.ApplicationState.MainWindow.IsEnabled = false;
         this.bw.RunWorkerAsync(new object[] { projectDirectlyPath, projectPropertyBeanIn, mzmlPropertyBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn, analysisParametersBeanIn });
 
     }
@@ -265,7 +265,7 @@ public sealed class ChromatogramAnalysisForm
                     analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Add(this.LoadmzMLQuantitativeInformation(analysisParametersBean, tempMRMparaList[0], analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName, analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId, targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString(), targetTransitionId));
                 }
             }
-            if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+            if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -285,7 +285,7 @@ public sealed class ChromatogramAnalysisForm
         for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
         {
             this.ExecuteDifferencialAnalysis(projectDirectlyPath, qcMaximumIntensitySampleSelectedForIma[i], i, analysisParametersBean, analysisFileBeanCollection);
-            if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+            if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -325,24 +325,24 @@ public sealed class ChromatogramAnalysisForm
     /// <param name="e">e</param>
     private void bw_RunWorkerCompletedForMzML(object sender, RunWorkerCompletedEventArgs e)
     {
-        AppHost.ApplicationState.MainWindow().IsEnabled = true;
-        AppHost.ApplicationState.MainWindow().IsProcessing = false;
+        AppHost.ApplicationState.MainWindow.IsEnabled = true;
+        AppHost.ApplicationState.MainWindow.IsProcessing = false;
         this.progressWindow.Close();
         if (!e.Cancelled)
         {
-            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow() as System.Windows.Window, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
             if (result == MessageBoxResult.OK)
             {
-                AppHost.ApplicationState.MainWindow().FileNavigatorItems = AppHost.ApplicationState.MainWindow().FileNavigatorSource;
-                AppHost.ApplicationState.MainWindow().IsProjectAnalyzed = true;
-                AppHost.ApplicationState.MainWindow().RefreshAnalysisFileView();
+                AppHost.ApplicationState.MainWindow.FileNavigatorItems = AppHost.ApplicationState.MainWindow.FileNavigatorSource;
+                AppHost.ApplicationState.MainWindow.IsProjectAnalyzed = true;
+                AppHost.ApplicationState.MainWindow.RefreshAnalysisFileView();
                 return;
             }
         }
         else
         {
             MessageBox.Show(StringTable.GetString(-421173327), StringTable.GetString(-421173353), MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            AppHost.ApplicationState.MainWindow().ClearProjectResults();
+            AppHost.ApplicationState.MainWindow.ClearProjectResults();
         }
     }
 
@@ -358,7 +358,7 @@ public sealed class ChromatogramAnalysisForm
     public void StartRdamExtraction(string projectDirectlyPath, ProjectPropertyBean projectPropertyBeanIn, RdamPropertyBean rdamPropertyBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn, AnalysisParametersBean analysisParametersBeanIn)
     {
         this.progressWindow = new AppHost.ProcessProgressWindow();
-        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow() as System.Windows.Window;
+        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow as System.Windows.Window;
         this.progressWindow.MainProgressBar.Maximum = 100;
         this.progressWindow.MainProgressBar.Minimum = 0;
         this.progressWindow.MainProgressBar.Value = 0;
@@ -374,7 +374,7 @@ public sealed class ChromatogramAnalysisForm
         this.bw.ProgressChanged += new ProgressChangedEventHandler(this.bw_ProgressChangedForRdam);
         this.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.bw_RunWorkerCompletedForRdam);
 
-        AppHost.ApplicationState.MainWindow().IsEnabled = false;
+        AppHost.ApplicationState.MainWindow.IsEnabled = false;
         this.bw.RunWorkerAsync(new object[] { projectDirectlyPath, projectPropertyBeanIn, rdamPropertyBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn, analysisParametersBeanIn });
     }
 
@@ -441,7 +441,7 @@ public sealed class ChromatogramAnalysisForm
                     analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Add(this.LoadmzMLQuantitativeInformation(analysisParametersBean, tempMRMparaList[0], analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName, analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId, targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString(), targetTransitionId));
                 }
             }
-            if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+            if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -461,7 +461,7 @@ public sealed class ChromatogramAnalysisForm
         for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
         {
             this.ExecuteDifferencialAnalysis(projectDirectlyPath, qcMaximumIntensitySampleSelectedForIma[i], i, analysisParametersBean, analysisFileBeanCollection);
-            if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+            if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -486,24 +486,24 @@ public sealed class ChromatogramAnalysisForm
     /// <param name="e">e</param>
     private void bw_RunWorkerCompletedForRdam(object sender, RunWorkerCompletedEventArgs e)
     {
-        AppHost.ApplicationState.MainWindow().IsEnabled = true;
-        AppHost.ApplicationState.MainWindow().IsProcessing = false;
+        AppHost.ApplicationState.MainWindow.IsEnabled = true;
+        AppHost.ApplicationState.MainWindow.IsProcessing = false;
         this.progressWindow.Close();
         if (!e.Cancelled)
         {
-            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow() as System.Windows.Window, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
             if (result == MessageBoxResult.OK)
             {
-                AppHost.ApplicationState.MainWindow().FileNavigatorItems = AppHost.ApplicationState.MainWindow().FileNavigatorSource;
-                AppHost.ApplicationState.MainWindow().IsProjectAnalyzed = true;
-                AppHost.ApplicationState.MainWindow().RefreshAnalysisFileView();
+                AppHost.ApplicationState.MainWindow.FileNavigatorItems = AppHost.ApplicationState.MainWindow.FileNavigatorSource;
+                AppHost.ApplicationState.MainWindow.IsProjectAnalyzed = true;
+                AppHost.ApplicationState.MainWindow.RefreshAnalysisFileView();
                 return;
             }
         }
         else
         {
             MessageBox.Show(StringTable.GetString(-421173327), StringTable.GetString(-421173353), MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            AppHost.ApplicationState.MainWindow().ClearProjectResults();
+            AppHost.ApplicationState.MainWindow.ClearProjectResults();
         }
     }
 
@@ -533,7 +533,7 @@ public sealed class ChromatogramAnalysisForm
     public void StartPeakProcessing(string projectDirectlyPath, int transitionID, AnalysisParametersBean analysisParametersBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn)
     {
         this.progressWindow = new AppHost.ProcessProgressWindow();
-        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow() as System.Windows.Window;
+        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow as System.Windows.Window;
         this.progressWindow.MainProgressBar.Maximum = 100;
         this.progressWindow.MainProgressBar.Minimum = 0;
         this.progressWindow.MainProgressBar.Value = 0;
@@ -550,7 +550,7 @@ public sealed class ChromatogramAnalysisForm
         this.bw.ProgressChanged += new ProgressChangedEventHandler(this.bw_ProgressChangedForPeakProcessing);
         this.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.bw_RunWorkerCompletedForPeakProcessing);
 
-        AppHost.ApplicationState.MainWindow().IsEnabled = false;
+        AppHost.ApplicationState.MainWindow.IsEnabled = false;
         this.bw.RunWorkerAsync(new object[] { projectDirectlyPath, transitionID, analysisParametersBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn });
     }
 
@@ -563,7 +563,7 @@ public sealed class ChromatogramAnalysisForm
     public void StartAlignment(AnalysisParametersBean analysisParametersBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn)
     {
         this.progressWindow = new AppHost.ProcessProgressWindow();
-        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow() as System.Windows.Window;
+        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow as System.Windows.Window;
         this.progressWindow.MainProgressBar.Maximum = 100;
         this.progressWindow.MainProgressBar.Minimum = 0;
         this.progressWindow.MainProgressBar.Value = 0;
@@ -580,7 +580,7 @@ public sealed class ChromatogramAnalysisForm
         this.bw.ProgressChanged += new ProgressChangedEventHandler(this.bw_ProgressChangedForPeakProcessing);
         this.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.bw_RunWorkerCompletedForPeakProcessing);
 
-        AppHost.ApplicationState.MainWindow().IsEnabled = false;
+        AppHost.ApplicationState.MainWindow.IsEnabled = false;
         this.bw.RunWorkerAsync(new object[] { analysisParametersBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn });
     }
 
@@ -625,7 +625,7 @@ public sealed class ChromatogramAnalysisForm
                     smoothedChromatogramInformationCollection = model.ReadSmoothedChromatograms(tableNameRaw, analysisParametersBean);
                     model.WriteChromatograms(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollection);
                 }
-                if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+                if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
                 {
                     e.Cancel = true;
                     return;
@@ -655,7 +655,7 @@ public sealed class ChromatogramAnalysisForm
             for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
             {
                 this.ExecuteDifferencialAnalysis(projectDirectlyPath, referenceAnalysisFileIds[i], i, analysisParametersBean, analysisFileBeanCollection);
-                if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+                if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
                 {
                     e.Cancel = true;
                     return;
@@ -686,7 +686,7 @@ public sealed class ChromatogramAnalysisForm
             analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].AnalysisParameterElemnet = analysisParametersBean;
             smoothedChromatogramInformationCollection = model.ReadSmoothedChromatograms(tableNameRaw, analysisParametersBean);
             model.WriteChromatograms(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollection);
-            if (AppHost.ApplicationState.MainWindow().IsCancellationRequested)
+            if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -756,21 +756,21 @@ public sealed class ChromatogramAnalysisForm
     /// <param name="e">e</param>
     private void bw_RunWorkerCompletedForPeakProcessing(object sender, RunWorkerCompletedEventArgs e)
     {
-        AppHost.ApplicationState.MainWindow().IsEnabled = true;
-        AppHost.ApplicationState.MainWindow().IsProcessing = false;
+        AppHost.ApplicationState.MainWindow.IsEnabled = true;
+        AppHost.ApplicationState.MainWindow.IsProcessing = false;
         this.progressWindow.Close();
         if (!e.Cancelled)
         {
-            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow() as System.Windows.Window, StringTable.GetString(-421174150), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, StringTable.GetString(-421174150), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
             if (result == MessageBoxResult.OK)
             {
-                AppHost.ApplicationState.MainWindow().RefreshAnalysisFileView();
-                if (AppHost.ApplicationState.MainWindow().DisplayedChromatogramResultSet != null && AppHost.ApplicationState.MainWindow().DisplayedChromatogramResultSet.ViewModel != null)
+                AppHost.ApplicationState.MainWindow.RefreshAnalysisFileView();
+                if (AppHost.ApplicationState.MainWindow.DisplayedChromatogramResultSet != null && AppHost.ApplicationState.MainWindow.DisplayedChromatogramResultSet.ViewModel != null)
                 {
-                    int transitionID = AppHost.ApplicationState.MainWindow().DisplayedChromatogramResultSet.ViewModel.TransitionId;
-                    ChromatogramKind chromatogramKind = AppHost.ApplicationState.MainWindow().DisplayedChromatogramResultSet.ChromatogramKind;
-                    AppHost.ApplicationState.MainWindow().DisplayedChromatogramResultSet = this.CreateChromatogramViewModels(AppHost.ApplicationState.MainWindow().ProjectFolderPath, chromatogramKind, AppHost.ApplicationState.MainWindow().AnalysisFileCollection, transitionID);
-                    AppHost.ApplicationState.MainWindow().RefreshChromatogramView();
+                    int transitionID = AppHost.ApplicationState.MainWindow.DisplayedChromatogramResultSet.ViewModel.TransitionId;
+                    ChromatogramKind chromatogramKind = AppHost.ApplicationState.MainWindow.DisplayedChromatogramResultSet.ChromatogramKind;
+                    AppHost.ApplicationState.MainWindow.DisplayedChromatogramResultSet = this.CreateChromatogramViewModels(AppHost.ApplicationState.MainWindow.ProjectFolderPath, chromatogramKind, AppHost.ApplicationState.MainWindow.AnalysisFileCollection, transitionID);
+                    AppHost.ApplicationState.MainWindow.RefreshChromatogramView();
                 }
             }
         }
@@ -1239,7 +1239,7 @@ public sealed class ChromatogramAnalysisForm
                     industryPrecursorMz = 6;
                 }
                 string nominalIsotopicName = "(M)C" + industryPrecursorMz.ToString() + "H" + (industryPrecursorMz * 2 + 2).ToString();
-                param = icc.GetNominalIsotopeProperty(nominalIsotopicName, 7, AppHost.ApplicationState.MainWindow().MolecularProperty);
+                param = icc.GetNominalIsotopeProperty(nominalIsotopicName, 7, AppHost.ApplicationState.MainWindow.MolecularProperty);
                 for (int k = 0; k < peakAreaBeanCollectionIn.Count; k++)
                 {
                     if (peakAreaBeanCollectionIn[k].IsotopeWeightNumber <= 0)
@@ -1534,7 +1534,7 @@ public sealed class ChromatogramAnalysisForm
                                 }
 
                                 param = new CompoundPropertyBean();
-                                param = icc.GetNominalIsotopeProperty(tempName, 7, AppHost.ApplicationState.MainWindow().MolecularProperty);
+                                param = icc.GetNominalIsotopeProperty(tempName, 7, AppHost.ApplicationState.MainWindow.MolecularProperty);
                                 int tempIntensityAtPeakTop = (int)(tempTargetPeakAreaBean - tempBasePeakAreaBean * param.IsotopeProfile[weightNumber].RelativeAbundance * 0.01);
                                 if (tempIntensityAtPeakTop < 0)
                                 {
@@ -1809,52 +1809,52 @@ public sealed class ChromatogramAnalysisForm
         int index3;
         ObservableCollection<string> sampleList = new ObservableCollection<string>();
         ObservableCollection<string> peakList = new ObservableCollection<string>();
-        for (int i = 0; i < AppHost.ApplicationState.MainWindow().AnalysisFileCollection.Count; i++)
+        for (int i = 0; i < AppHost.ApplicationState.MainWindow.AnalysisFileCollection.Count; i++)
         {
-            if (AppHost.ApplicationState.MainWindow().AnalysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileIncluded)
+            if (AppHost.ApplicationState.MainWindow.AnalysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileIncluded)
             {
-                sampleList.Add(AppHost.ApplicationState.MainWindow().AnalysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileName);
+                sampleList.Add(AppHost.ApplicationState.MainWindow.AnalysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileName);
             }
         }
-        for (int i = 0; i < AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
+        for (int i = 0; i < AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
         {
-            if (AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection != null && AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count != 0)
+            if (AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection != null && AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count != 0)
             {
-                for (int j = 0; j < AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count; j++)
+                for (int j = 0; j < AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count; j++)
                 {
-                    if (!AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].InternalStandardChecker)
+                    if (!AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].InternalStandardChecker)
                     {
-                        peakList.Add(AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].AnnotatedName + "_" + Math.Round((double)AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].RtAtPeakTop, 3).ToString() + "_" + AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.PrecursorMz.ToString() + "_" + AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.ProductMz.ToString());
+                        peakList.Add(AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].AnnotatedName + "_" + Math.Round((double)AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].RtAtPeakTop, 3).ToString() + "_" + AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.PrecursorMz.ToString() + "_" + AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.ProductMz.ToString());
                     }
                 }
             }
         }
         double[,] valueTable;
-        Dictionary<string, SolidColorBrush> tempDictionary = this.GetClassColorDictionary(AppHost.ApplicationState.MainWindow().AnalysisFileCollection);
+        Dictionary<string, SolidColorBrush> tempDictionary = this.GetClassColorDictionary(AppHost.ApplicationState.MainWindow.AnalysisFileCollection);
         ObservableCollection<SolidColorBrush> tempBrushCollection = new ObservableCollection<SolidColorBrush>();
-        for (index = 0; index < AppHost.ApplicationState.MainWindow().AnalysisFileCollection.Count; index++)
+        for (index = 0; index < AppHost.ApplicationState.MainWindow.AnalysisFileCollection.Count; index++)
         {
-            if (AppHost.ApplicationState.MainWindow().AnalysisFileCollection[index].AnalysisFilePropertyBean.AnalysisFileIncluded)
+            if (AppHost.ApplicationState.MainWindow.AnalysisFileCollection[index].AnalysisFilePropertyBean.AnalysisFileIncluded)
             {
-                tempBrushCollection.Add(tempDictionary[AppHost.ApplicationState.MainWindow().AnalysisFileCollection[index].AnalysisFilePropertyBean.AnalysisFileClass]);
+                tempBrushCollection.Add(tempDictionary[AppHost.ApplicationState.MainWindow.AnalysisFileCollection[index].AnalysisFilePropertyBean.AnalysisFileClass]);
             }
         }
         valueTable = new double[sampleList.Count, peakList.Count];
         index3 = 0;
-        for (index = 0; index < AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram.Count; index++)
+        for (index = 0; index < AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram.Count; index++)
         {
-            if (AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection != null && AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection.Count != 0)
+            if (AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection != null && AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection.Count != 0)
             {
-                for (index2 = 0; index2 < AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection.Count; index2++)
+                for (index2 = 0; index2 < AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection.Count; index2++)
                 {
-                    if (!AppHost.ApplicationState.MainWindow().AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[index2].InternalStandardChecker)
+                    if (!AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[index2].InternalStandardChecker)
                     {
                         int index4 = 0;
-                        for (int index5 = 0; index5 < AppHost.ApplicationState.MainWindow().AnalysisFileCollection.Count; index5++)
+                        for (int index5 = 0; index5 < AppHost.ApplicationState.MainWindow.AnalysisFileCollection.Count; index5++)
                         {
-                            if (AppHost.ApplicationState.MainWindow().AnalysisFileCollection[index5].AnalysisFilePropertyBean.AnalysisFileIncluded)
+                            if (AppHost.ApplicationState.MainWindow.AnalysisFileCollection[index5].AnalysisFilePropertyBean.AnalysisFileIncluded)
                             {
-                                valueTable[index4, index3] = AppHost.ApplicationState.MainWindow().AnalysisFileCollection[index5].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[index2].NormalizedIntensity;
+                                valueTable[index4, index3] = AppHost.ApplicationState.MainWindow.AnalysisFileCollection[index5].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[index2].NormalizedIntensity;
                                 index4++;
 
                             }
@@ -1865,6 +1865,6 @@ public sealed class ChromatogramAnalysisForm
             }
         }
         StatisticsMathematics stMathmatics = new StatisticsMathematics();
-        AppHost.ApplicationState.MainWindow().ImagingMsStatisticsAnalysisViewModelCollection = stMathmatics.PrincipalComponentAnalysis(valueTable, sampleList, peakList, tempBrushCollection, numberOfPCA, normalizingMethodNumber, scalingMethodNumber);
+        AppHost.ApplicationState.MainWindow.ImagingMsStatisticsAnalysisViewModelCollection = stMathmatics.PrincipalComponentAnalysis(valueTable, sampleList, peakList, tempBrushCollection, numberOfPCA, normalizingMethodNumber, scalingMethodNumber);
     }
 }

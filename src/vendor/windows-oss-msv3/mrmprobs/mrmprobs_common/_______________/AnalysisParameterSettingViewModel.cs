@@ -9,7 +9,7 @@ using System.Collections.ObjectModel;
 
 
 
-using Rfx.Altevio.RalsaBex;
+using Zenronex.Altevio.RalsaBex;
 using System.IO;
 
 public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyChanged
@@ -512,22 +512,22 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
     public double AmplitudeNoiseFactor
     {
-        get { return mw_AnalysisParametersBean.get_AmplitudeNoiseFactor(); }
+        get { return mw_AnalysisParametersBean.AmplitudeNoiseFactor; }
         set
         {
-            if (mw_AnalysisParametersBean.get_AmplitudeNoiseFactor() == value) return;
-            mw_AnalysisParametersBean.set_AmplitudeNoiseFactor(value);
+            if (mw_AnalysisParametersBean.AmplitudeNoiseFactor == value) return;
+            mw_AnalysisParametersBean.AmplitudeNoiseFactor = value;
             RaisePropertyChanged("AmplitudeNoiseFactor");
         }
     }
 
     public double SlopeNoiseFactor
     {
-        get { return mw_AnalysisParametersBean.get_SlopeNoiseFactor(); }
+        get { return mw_AnalysisParametersBean.SlopeNoiseFactor; }
         set
         {
-            if (mw_AnalysisParametersBean.get_SlopeNoiseFactor() == value) return;
-            mw_AnalysisParametersBean.set_SlopeNoiseFactor(value);
+            if (mw_AnalysisParametersBean.SlopeNoiseFactor == value) return;
+            mw_AnalysisParametersBean.SlopeNoiseFactor = value;
             RaisePropertyChanged("SlopeNoiseFactor");
         }
     }

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace AppHost
+{
+    public partial class App : Application
+    {
+    }
+}

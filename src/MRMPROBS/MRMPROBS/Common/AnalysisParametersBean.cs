@@ -1,0 +1,113 @@
+using System.Text.Json.Serialization;
+
+namespace Zenronex.Altevio.RalsaBex
+{
+    /// <summary>
+    /// Parameters of smoothing, peak detection, alignment and peak scoring
+    /// </summary>
+    public sealed class AnalysisParametersBean
+    {
+        public SmoothingMethod SmoothingMethod { get; set; } = SmoothingMethod.LinearWeightedMovingAverage;
+        public int SmoothingLevel { get; set; } = 1;
+        public double MinimumDatapoints { get; set; } = 5;
+        public double MinimumAmplitude { get; set; } = 1000;
+        public double AmplitudeNoiseFactor { get; set; } = 4;
+        public double SlopeNoiseFactor { get; set; } = 2;
+        public double PeaktopNoiseFactor { get; set; } = 2;
+        public double RtTolerance { get; set; } = 0.5;
+        public double AmplitudeTolerance { get; set; } = 15;
+        public double MinimumPosterior { get; set; } = 50;
+        public bool AdvancedMode { get; set; }
+
+        /// <summary>
+        /// Segment length of the alignment in minutes
+        /// </summary>
+        public double SegmentParameter { get; set; } = 1;
+        public int MinSlackParameter { get; set; } = 1;
+        public int MaxSlackParameter { get; set; } = 10;
+        public BorderLimit BorderLimit { get; set; }
+
+        /// <summary>
+        /// Analysis file of the alignment reference, -1 to choose it from the quality control files
+        /// </summary>
+        public int ReferenceFileID { get; set; } = -1;
+        public int ColumnType { get; set; }
+        public int PeakSelectionMode { get; set; }
+        public ChromatogramQuantitativeMode QuantificationMode { get; set; }
+        public bool BaselineCorrection { get; set; }
+        public bool Deconvolution { get; set; }
+
+        [JsonIgnore]
+        public double AmplitudeScoringCutOff
+        {
+            get { return AmplitudeNoiseFactor; }
+            set { AmplitudeNoiseFactor = value; }
+        }
+
+        [JsonIgnore]
+        public double CoefOfDetOfPolFitting
+        {
+            get { return SlopeNoiseFactor; }
+            set { SlopeNoiseFactor = value; }
+        }
+
+        [JsonIgnore]
+        public double PredictionErrorBase
+        {
+            get { return PeaktopNoiseFactor; }
+            set { PeaktopNoiseFactor = value; }
+        }
+
+        [JsonIgnore]
+        public int TargetQuantitativeMethod
+        {
+            get { return ReferenceFileID; }
+            set { ReferenceFileID = value; }
+        }
+
+        public SmoothingMethod getSmoothingMethod()
+        {
+            return SmoothingMethod;
+        }
+
+        public void setSmoothingMethod(SmoothingMethod smoothingMethod)
+        {
+            SmoothingMethod = smoothingMethod;
+        }
+
+        public double getPeaktopNoiseFactor()
+        {
+            return PeaktopNoiseFactor;
+        }
+
+        public void setPeaktopNoiseFactor(double peaktopNoiseFactor)
+        {
+            PeaktopNoiseFactor = peaktopNoiseFactor;
+        }
+
+        public bool getBaselineCorrection()
+        {
+            return BaselineCorrection;
+        }
+
+        public void setBaselineCorrection(bool baselineCorrection)
+        {
+            BaselineCorrection = baselineCorrection;
+        }
+
+        public bool getDeconvolution()
+        {
+            return Deconvolution;
+        }
+
+        public void setDeconvolution(bool deconvolution)
+        {
+            Deconvolution = deconvolution;
+        }
+
+        public void setRefFileID(int referenceFileId)
+        {
+            ReferenceFileID = referenceFileId;
+        }
+    }
+}
