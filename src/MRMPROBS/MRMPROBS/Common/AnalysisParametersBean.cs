@@ -23,7 +23,11 @@ namespace Zenronex.Altevio.RalsaBex
         /// Segment length of the alignment in minutes
         /// </summary>
         public double SegmentParameter { get; set; } = 1;
-        public int MinSlackParameter { get; set; } = 1;
+
+        /// <summary>
+        /// Smallest and largest change, in points, of the length of a segment when the alignment warps it
+        /// </summary>
+        public int MinSlackParameter { get; set; } = -10;
         public int MaxSlackParameter { get; set; } = 10;
         public BorderLimit BorderLimit { get; set; }
 

@@ -7,7 +7,7 @@ namespace Zenronex.Altevio.RalsaBex
     /// <summary>
     /// The chromatogram file store of a project
     /// </summary>
-    public sealed class ChromatogramExtractor
+    public sealed partial class ChromatogramExtractor
     {
         public void WriteChromatogramFile(ObservableCollection<MrmTransitionBean> transitions, string filePath, List<List<double[]>> chromatograms)
         {
@@ -35,11 +35,6 @@ namespace Zenronex.Altevio.RalsaBex
         }
 
         public List<List<double[]>> ReadSmoothedChromatograms(string filePath, AnalysisParametersBean analysisParameters)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void SaveProjectFile(string filePath)
         {
             throw new NotImplementedException();
         }
