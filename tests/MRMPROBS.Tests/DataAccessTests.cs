@@ -1,7 +1,5 @@
 using System;
-using System.Buffers.Binary;
 using System.IO;
-using System.IO.Compression;
 using Reifycs.RDAM;
 using Xunit;
 using Zenronex.Altevio.RalsaBex;
@@ -116,62 +114,28 @@ namespace MRMPROBS.Tests
 
         private void WriteMzml()
         {
-            var isolation = "<isolationWindow>" + Param("MS:1000827", "400") + Param("MS:1000828", "12.5") + Param("MS:1000829", "12.5") + "</isolationWindow>";
+            var isolation = "<isolationWindow>" + TestFiles.Param("MS:1000827", "400") + TestFiles.Param("MS:1000828", "12.5") + TestFiles.Param("MS:1000829", "12.5") + "</isolationWindow>";
             File.WriteAllText(this.path, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n"
                 + "<mzML xmlns=\"http://psi.hupo.org/ms/mzml\" version=\"1.1.0\">\n<run id=\"run\">\n<spectrumList count=\"2\">\n"
-                + "<spectrum index=\"0\" id=\"scan=1\" defaultArrayLength=\"2\">\n" + Param("MS:1000511", "1")
-                + "<scanList count=\"1\"><scan>" + Param("MS:1000016", "6", Seconds) + "</scan></scanList>\n"
-                + "<binaryDataArrayList count=\"2\">\n" + DataArray("MS:1000514", "", new[] { 200.5, 100.25 }, true, false)
-                + DataArray("MS:1000515", "", new[] { 2.0, 1.0 }, false, false) + "</binaryDataArrayList>\n</spectrum>\n"
-                + "<spectrum index=\"1\" id=\"scan=2\" defaultArrayLength=\"2\">\n" + Param("MS:1000511", "2")
-                + "<scanList count=\"1\"><scan>" + Param("MS:1000016", "0.2", Minutes) + "</scan></scanList>\n"
+                + "<spectrum index=\"0\" id=\"scan=1\" defaultArrayLength=\"2\">\n" + TestFiles.Param("MS:1000511", "1")
+                + "<scanList count=\"1\"><scan>" + TestFiles.Param("MS:1000016", "6", Seconds) + "</scan></scanList>\n"
+                + "<binaryDataArrayList count=\"2\">\n" + TestFiles.DataArray("MS:1000514", "", new[] { 200.5, 100.25 }, true, false)
+                + TestFiles.DataArray("MS:1000515", "", new[] { 2.0, 1.0 }, false, false) + "</binaryDataArrayList>\n</spectrum>\n"
+                + "<spectrum index=\"1\" id=\"scan=2\" defaultArrayLength=\"2\">\n" + TestFiles.Param("MS:1000511", "2")
+                + "<scanList count=\"1\"><scan>" + TestFiles.Param("MS:1000016", "0.2", Minutes) + "</scan></scanList>\n"
                 + "<precursorList count=\"1\"><precursor>" + isolation + "</precursor></precursorList>\n"
-                + "<binaryDataArrayList count=\"2\">\n" + DataArray("MS:1000514", "", new[] { 150.0, 50.0 }, false, false)
-                + DataArray("MS:1000515", "", new[] { 3.0, 7.0 }, true, false) + "</binaryDataArrayList>\n</spectrum>\n"
+                + "<binaryDataArrayList count=\"2\">\n" + TestFiles.DataArray("MS:1000514", "", new[] { 150.0, 50.0 }, false, false)
+                + TestFiles.DataArray("MS:1000515", "", new[] { 3.0, 7.0 }, true, false) + "</binaryDataArrayList>\n</spectrum>\n"
                 + "</spectrumList>\n<chromatogramList count=\"2\">\n"
                 + "<chromatogram index=\"0\" id=\"TIC\" defaultArrayLength=\"2\">\n<binaryDataArrayList count=\"2\">\n"
-                + DataArray("MS:1000595", Seconds, new[] { 30.0, 90.0 }, false, false)
-                + DataArray("MS:1000515", "", new[] { 100.0, 250.5 }, false, false) + "</binaryDataArrayList>\n</chromatogram>\n"
+                + TestFiles.DataArray("MS:1000595", Seconds, new[] { 30.0, 90.0 }, false, false)
+                + TestFiles.DataArray("MS:1000515", "", new[] { 100.0, 250.5 }, false, false) + "</binaryDataArrayList>\n</chromatogram>\n"
                 + "<chromatogram index=\"1\" id=\"SRM\" defaultArrayLength=\"2\">\n"
-                + "<precursor><isolationWindow>" + Param("MS:1000827", "90.05") + "</isolationWindow></precursor>\n"
-                + "<product><isolationWindow>" + Param("MS:1000827", "44.05") + "</isolationWindow></product>\n"
-                + "<binaryDataArrayList count=\"2\">\n" + DataArray("MS:1000595", Minutes, new[] { 0.25, 0.75 }, true, true)
-                + DataArray("MS:1000515", "", new[] { 12.5, 48.0 }, true, false) + "</binaryDataArrayList>\n</chromatogram>\n"
+                + "<precursor><isolationWindow>" + TestFiles.Param("MS:1000827", "90.05") + "</isolationWindow></precursor>\n"
+                + "<product><isolationWindow>" + TestFiles.Param("MS:1000827", "44.05") + "</isolationWindow></product>\n"
+                + "<binaryDataArrayList count=\"2\">\n" + TestFiles.DataArray("MS:1000595", Minutes, new[] { 0.25, 0.75 }, true, true)
+                + TestFiles.DataArray("MS:1000515", "", new[] { 12.5, 48.0 }, true, false) + "</binaryDataArrayList>\n</chromatogram>\n"
                 + "</chromatogramList>\n</run>\n</mzML>\n");
-        }
-
-        private static string Param(string accession, string value, string unit = "")
-        {
-            return "<cvParam cvRef=\"MS\" accession=\"" + accession + "\" value=\"" + value + "\"" + unit + "/>\n";
-        }
-
-        private static string DataArray(string accession, string unit, double[] values, bool is64Bit, bool compressed)
-        {
-            var size = is64Bit ? 8 : 4;
-            var bytes = new byte[values.Length * size];
-            for (var i = 0; i < values.Length; i++)
-            {
-                if (is64Bit)
-                {
-                    BinaryPrimitives.WriteDoubleLittleEndian(bytes.AsSpan(i * size), values[i]);
-                }
-                else
-                {
-                    BinaryPrimitives.WriteSingleLittleEndian(bytes.AsSpan(i * size), (float)values[i]);
-                }
-            }
-            if (compressed)
-            {
-                var output = new MemoryStream();
-                using (var zlib = new ZLibStream(output, CompressionLevel.Optimal))
-                {
-                    zlib.Write(bytes, 0, bytes.Length);
-                }
-                bytes = output.ToArray();
-            }
-            return "<binaryDataArray encodedLength=\"0\">\n" + Param(is64Bit ? "MS:1000523" : "MS:1000521", "")
-                + Param(compressed ? "MS:1000574" : "MS:1000576", "") + Param(accession, "", unit)
-                + "<binary>" + Convert.ToBase64String(bytes) + "</binary>\n</binaryDataArray>\n";
         }
     }
 }
