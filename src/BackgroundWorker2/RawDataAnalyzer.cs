@@ -1889,6 +1889,7 @@ public sealed class ChromatogramExtractor2
         quantitativeInformation.MrmrTransitionCollection = new ObservableCollection<MrmTransitionBean>(metabolite.MrmTransitionCollection);
         quantitativeInformation.NormalizedValue = -1.0;
         quantitativeInformation.TargetTransitionIndex = metabolite.TargetTransitionIndex;
+        quantitativeInformation.AnalysisParametersBean = analysisParameters;
         var peakDetection = new PeakDetection();
         var detectedPeaks = peakDetection.GetDetectedPeakInformationCollectionFromDifferentialBasedPeakDetectionAlgorithm(analysisParameters.MinimumDatapoints,
             analysisParameters.MinimumAmplitude, analysisParameters.AmplitudeNoiseFactor, analysisParameters.SlopeNoiseFactor, analysisParameters.PeaktopNoiseFactor,

@@ -365,8 +365,81 @@ namespace AppHost
             UpdateProjectFiles();
         }
 
+        /// <summary>
+        /// Adds the peak of the RT range on the processed chromatogram of the selected file and metabolite, scored as ScorePeakAreas scores, and selects it
+        /// </summary>
         private void AddPeak_Click(object sender, RoutedEventArgs e)
         {
+            var fileIndex = AnalysisFileDataGrid.SelectedIndex;
+            var metaboliteIndex = TargetComboBox.SelectedIndex;
+            double rtBegin;
+            double rtEnd;
+            var hasRange = double.TryParse(RtBeginTextBox.Text, out rtBegin) & double.TryParse(RtEndTextBox.Text, out rtEnd);
+            if (!HasSelection(hasRange && fileIndex >= 0 && metaboliteIndex >= 0 && AnalysisFileBeanCollection[fileIndex].AnalysisResult.Count != 0,
+                "Select a file and a metabolite of the targeted results, and give the RT range."))
+            {
+                return;
+            }
+            var result = AnalysisFileBeanCollection[fileIndex].AnalysisResult[metaboliteIndex];
+            var filePath = string.Concat(ProjectFolderPath, StringTable.GetString(-421173489), ChromatogramKind.processed.ToString(), StringTable.GetString(-421173489),
+                result.MetaboliteName, StringTable.GetString(-421171400), result.MetaboliteID.ToString(), StringTable.GetString(-421173489), result.FileName,
+                StringTable.GetString(-421171400), result.FileId.ToString(), StringTable.GetString(-421175069), ChromatogramKind.processed.ToString());
+            var chromatograms = new ChromatogramExtractor().ReadChromatogramFile(filePath);
+            var target = chromatograms[result.TargetTransitionIndex];
+            var left = -1;
+            var right = -1;
+            for (var i = 0; i < target.Count; i++)
+            {
+                if (target[i][1] >= rtBegin && target[i][1] <= rtEnd)
+                {
+                    left = left < 0 ? i : left;
+                    right = i;
+                }
+            }
+            if (!HasSelection(right - left >= 2, "The RT range holds too few points of the chromatogram."))
+            {
+                return;
+            }
+            var peak = new PeakDetection().GetPeakInformation(target, left, right);
+            var peakInformation = new double[] { 0, peak.ScanNumAtLeftPeakEdge, peak.RtAtLeftPeakEdge, peak.IntensityAtLeftPeakEdge, peak.ScanNumAtRightPeakEdge,
+                peak.RtAtRightPeakEdge, peak.IntensityAtRightPeakEdge, peak.ScanNumAtPeakTop, peak.RtAtPeakTop, peak.IntensityAtPeakTop, peak.AreaAboveZero,
+                peak.AreaAboveBaseline, peak.PeakPureValue, peak.ShapnessValue, peak.GaussianSimilarityValue, peak.IdealSlopeValue, peak.BasePeakValue, peak.SymmetryValue };
+            var margin = 10;
+            var targetIntensities = new List<double>();
+            var neighbourChromatograms = new List<List<double>>();
+            var peakTopIntensities = new List<double>();
+            var isSameLength = true;
+            for (var j = 0; j < chromatograms.Count - 1; j++)
+            {
+                isSameLength = isSameLength && chromatograms[j].Count == chromatograms[j + 1].Count;
+            }
+            for (var j = 0; j < chromatograms.Count && chromatograms.Count != 1 && isSameLength; j++)
+            {
+                peakTopIntensities.Add(chromatograms[j][peak.ScanNumAtPeakTop][3]);
+                var intensities = j == result.TargetTransitionIndex ? targetIntensities : new List<double>();
+                var edge = j == result.TargetTransitionIndex ? 0 : margin;
+                for (var k = left - edge; k <= right + edge; k++)
+                {
+                    intensities.Add(k < 0 || k >= chromatograms[0].Count - 1 ? 0.0 : chromatograms[j][k][3]);
+                }
+                if (j != result.TargetTransitionIndex)
+                {
+                    neighbourChromatograms.Add(intensities);
+                }
+            }
+            result.PeakAreaBeanCollection = new ChromatogramExtractor2().AddPeakArea(peakInformation, result.PeakAreaBeanCollection, metaboliteIndex, result.TargetTransitionIndex,
+                margin, targetIntensities, neighbourChromatograms, peakTopIntensities, true);
+            for (var i = 0; i < result.PeakAreaBeanCollection.Count; i++)
+            {
+                if (result.PeakAreaBeanCollection[i].ScanNumberAtLeftPeakEdge == left && result.PeakAreaBeanCollection[i].ScanNumberAtRightPeakEdge == right)
+                {
+                    result.SelectedPeakIndex = i;
+                    result.QuantificationValue = result.PeakAreaBeanCollection[i].IntensityAtPeakTop;
+                }
+            }
+            IsProjectUpdatedFlag = true;
+            UpdateProjectFiles();
+            RefreshChromatogramViewer();
         }
 
         private void FinalValues_Click(object sender, RoutedEventArgs e)

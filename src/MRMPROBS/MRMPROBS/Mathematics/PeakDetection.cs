@@ -120,6 +120,26 @@ namespace Zenronex.Altevio.RalsaBex
             return peaks;
         }
 
+        /// <summary>
+        /// The peak between the given edges, its top the highest point between them, valued as detected peaks are (a peak added by hand)
+        /// </summary>
+        public DetectedPeakInformationBean GetPeakInformation(List<double[]> chromatogram, int left, int right)
+        {
+            var intensities = new double[chromatogram.Count];
+            var maximumIntensity = double.MinValue;
+            var top = left;
+            for (var i = 0; i < chromatogram.Count; i++)
+            {
+                intensities[i] = chromatogram[i][3];
+                maximumIntensity = Math.Max(maximumIntensity, intensities[i]);
+                if (i >= left && i <= right && intensities[i] > intensities[top])
+                {
+                    top = i;
+                }
+            }
+            return GetPeakInformation(chromatogram, intensities, left, top, right, maximumIntensity);
+        }
+
         private DetectedPeakInformationBean GetPeakInformation(List<double[]> chromatogram, double[] intensities, int left, int top, int right, double maximumIntensity)
         {
             var peak = new DetectedPeakInformationBean();
