@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using Zenronex.Altevio.RalsaBex;
 
@@ -12,7 +13,7 @@ namespace AppHost
         public AnalysisParameterSettingWindow(MainWindow mainWindow)
         {
             InitializeComponent();
-            SmoothingMethodComboBox.ItemsSource = Enum.GetValues(typeof(SmoothingMethod));
+            SmoothingMethodComboBox.ItemsSource = Enum.GetValues(typeof(SmoothingMethod)).Cast<SmoothingMethod>().Distinct();
             BorderLimitComboBox.ItemsSource = Enum.GetValues(typeof(BorderLimit));
             var viewModel = new AnalysisSettingsViewModel(mainWindow.AnalysisFileBeanCollection, mainWindow.CurrentLibraryProperty, mainWindow.CurrentAnalysisParameter, this);
             viewModel.OriginalLibraryFilePath = mainWindow.CurrentLibraryProperty.LibraryFilePath ?? string.Empty;
