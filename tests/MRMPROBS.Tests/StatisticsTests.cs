@@ -8,7 +8,7 @@ namespace MRMPROBS.Tests
     public class StatisticsTests
     {
         [Fact]
-        public void Lowess_OfLineWithOutlier_StaysOnLineInInputOrder()
+        public void LowessOfALineWithAnOutlierStaysOnTheLineInInputOrder()
         {
             var x = new double[20];
             var y = new double[20];
@@ -29,7 +29,7 @@ namespace MRMPROBS.Tests
         }
 
         [Fact]
-        public void Splint_AtKnots_ReturnsKnotValues()
+        public void SplineGoesThroughItsKnots()
         {
             var x = new double[] { 1, 2, 4, 7, 8 };
             var y = new double[] { 3, 1, 4, 1, 5 };
@@ -45,7 +45,7 @@ namespace MRMPROBS.Tests
         }
 
         [Fact]
-        public void Splint_OfStraightLine_IsLineBetweenAndOutsideKnots()
+        public void SplineOfAStraightLineIsTheLineBetweenAndOutsideTheKnots()
         {
             var x = new double[] { 1, 3, 4, 8 };
             var y = new double[] { 2, 6, 8, 16 };
@@ -59,7 +59,7 @@ namespace MRMPROBS.Tests
         }
 
         [Fact]
-        public void Pca_OneDominantDirection_IsFirstComponentWithItsVariance()
+        public void PcaPutsTheDominantDirectionOnTheFirstComponentWithItsVariance()
         {
             // variables 0 and 1 follow t along (1, 2); variable 2 follows e, uncorrelated with t
             var t = new double[] { -2.5, -1.5, -0.5, 0.5, 1.5, 2.5 };
@@ -83,7 +83,7 @@ namespace MRMPROBS.Tests
         }
 
         [Fact]
-        public void Pca_AutoScaling_EqualizesVariableWithLargeScale()
+        public void PcaAutoScalingEqualizesAVariableOfLargeScale()
         {
             var t = new double[] { -2.5, -1.5, -0.5, 0.5, 1.5, 2.5 };
             var e = new double[] { 1, -1, 0, 0, -1, 1 };
@@ -104,7 +104,7 @@ namespace MRMPROBS.Tests
         }
 
         [Fact]
-        public void NominalIsotopeProperty_OfDodecane_HasMPlusOneNear13Percent()
+        public void NominalIsotopeProfileOfDodecaneHasMPlusOneNear13Percent()
         {
             var profile = GetProfile("(M)C12H26");
 
@@ -114,7 +114,7 @@ namespace MRMPROBS.Tests
         }
 
         [Fact]
-        public void NominalIsotopeProperty_WithChlorine_HasChlorine37AtMPlusTwo()
+        public void NominalIsotopeProfileWithChlorineHasChlorine37AtMPlusTwo()
         {
             var profile = GetProfile("C2H5Cl");
 
