@@ -280,14 +280,13 @@ namespace AppHost
             {
                 return;
             }
-            ClearProjectResults();
             var extractor = new ChromatogramExtractor2();
             var projectProperty = CurrentProjectProperty;
-            if (IsMzmlProject() && projectProperty.UseMetaboliteNameKeys)
+            if (!HasSelection(!IsMzmlProject() || !projectProperty.UseMetaboliteNameKeys, "Metabolite-name keys need RDAM files."))
             {
-                MessageBox.Show(this, "Metabolite-name keys need RDAM files.", "Warning", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
+            ClearProjectResults();
             ProgressBehaviorOnTheWindow(true);
             if (IsMzmlProject() && projectProperty.UseTransitionKeys)
             {
@@ -342,7 +341,7 @@ namespace AppHost
 
         private void OfflineParameters_Click(object sender, RoutedEventArgs e)
         {
-            if (HasSelection(IsProjectAnalyzed, "Run the offline extraction first."))
+            if (HasOfflineResults())
             {
                 ShowParameterDialog(true);
             }
@@ -509,6 +508,10 @@ namespace AppHost
 
         private void IsotopeCorrection_Click(object sender, RoutedEventArgs e)
         {
+            if (!HasOfflineResults())
+            {
+                return;
+            }
             new ChromatogramAnalysisForm().CalculateCorrectedIntensities(AnalysisFileBeanCollection, CurrentLibraryProperty);
             ShowOfflineValues(QuantitativeResultDataGrid, false);
             QuantitativeResultTab.IsSelected = true;
@@ -516,6 +519,10 @@ namespace AppHost
 
         private void ResetIsotopeCorrection_Click(object sender, RoutedEventArgs e)
         {
+            if (!HasOfflineResults())
+            {
+                return;
+            }
             new ChromatogramAnalysisForm().ResetCorrectedIntensities(AnalysisFileBeanCollection);
             ShowOfflineValues(QuantitativeResultDataGrid, false);
             QuantitativeResultTab.IsSelected = true;
@@ -526,6 +533,10 @@ namespace AppHost
         /// </summary>
         private void OfflineInternalStandardNormalization_Click(object sender, RoutedEventArgs e)
         {
+            if (!HasOfflineResults())
+            {
+                return;
+            }
             var form = new ChromatogramAnalysisForm();
             var transitions = AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram;
             var peakNames = new List<string>();
@@ -558,12 +569,20 @@ namespace AppHost
 
         private void OfflineNoNormalization_Click(object sender, RoutedEventArgs e)
         {
+            if (!HasOfflineResults())
+            {
+                return;
+            }
             new ChromatogramAnalysisForm().CopyCorrectedToNormalized(AnalysisFileBeanCollection);
             ShowOfflineValues(NormalizedResultDataGrid, true);
         }
 
         private void OfflineLowessNormalization_Click(object sender, RoutedEventArgs e)
         {
+            if (!HasOfflineResults())
+            {
+                return;
+            }
             var form = new ChromatogramAnalysisForm();
             if (form.ValidateAnalysisFiles(AnalysisFileBeanCollection))
             {
@@ -574,6 +593,10 @@ namespace AppHost
 
         private void OfflinePca_Click(object sender, RoutedEventArgs e)
         {
+            if (!HasOfflineResults())
+            {
+                return;
+            }
             new ChromatogramAnalysisForm().RunPrincipalComponentAnalysis(ReadInteger(ComponentCountTextBox), ReadInteger(NormalizingMethodTextBox), ReadInteger(ScalingMethodTextBox));
             ShowPrincipalComponentAnalysis();
         }
@@ -853,6 +876,11 @@ namespace AppHost
         private bool HasProject()
         {
             return HasSelection(AnalysisFileBeanCollection.Count != 0, "Make or open a project first.");
+        }
+
+        private bool HasOfflineResults()
+        {
+            return HasSelection(IsProjectAnalyzed, "Run the offline extraction first.");
         }
 
         private bool HasSelection(bool condition, string message)
