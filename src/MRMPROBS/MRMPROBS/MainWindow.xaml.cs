@@ -356,9 +356,8 @@ namespace AppHost
                 return;
             }
             var metabolite = CurrentLibraryProperty.LibraryMetaboliteMrmTransitionsInformationCollection[index];
-            var filePath = string.Concat(ProjectFolderPath, StringTable.GetString(-421173489), ChromatogramKind.library.ToString(), StringTable.GetString(-421173489),
-                ChromatogramKind.processed.ToString(), StringTable.GetString(-421173489), metabolite.MetaboliteName, StringTable.GetString(-421171400),
-                metabolite.MetaboliteID.ToString(), StringTable.GetString(-421175069), ChromatogramKind.processed.ToString());
+            var filePath = GetProjectPath(ChromatogramKind.library.ToString(), ChromatogramKind.processed.ToString(), metabolite.MetaboliteName +
+                StringTable.GetString(-421171400) + metabolite.MetaboliteID.ToString() + StringTable.GetString(-421175069) + ChromatogramKind.processed.ToString());
             new ChromatogramExtractor2().InsertQuantitativeInformation(index, filePath, CurrentLibraryProperty, referenceFile.AnalysisResult);
             IsLibraryUpdatedFlag = true;
             UpdateProjectFiles();
@@ -380,9 +379,8 @@ namespace AppHost
                 return;
             }
             var result = AnalysisFileBeanCollection[fileIndex].AnalysisResult[metaboliteIndex];
-            var filePath = string.Concat(ProjectFolderPath, StringTable.GetString(-421173489), ChromatogramKind.processed.ToString(), StringTable.GetString(-421173489),
-                result.MetaboliteName, StringTable.GetString(-421171400), result.MetaboliteID.ToString(), StringTable.GetString(-421173489), result.FileName,
-                StringTable.GetString(-421171400), result.FileId.ToString(), StringTable.GetString(-421175069), ChromatogramKind.processed.ToString());
+            var filePath = GetProjectPath(ChromatogramKind.processed.ToString(), result.MetaboliteName + StringTable.GetString(-421171400) + result.MetaboliteID.ToString(),
+                result.FileName + StringTable.GetString(-421171400) + result.FileId.ToString() + StringTable.GetString(-421175069) + ChromatogramKind.processed.ToString());
             var chromatograms = new ChromatogramExtractor().ReadChromatogramFile(filePath);
             var target = chromatograms[result.TargetTransitionIndex];
             var left = -1;
@@ -624,9 +622,8 @@ namespace AppHost
             var referenceFile = CurrentLibraryProperty.ReferenceAnalysisFileBean;
             if (HasSelection(referenceFile != null, "Make the library from a reference file first."))
             {
-                var libraryFolderPath = string.Concat(ProjectFolderPath, StringTable.GetString(-421173489), ChromatogramKind.library.ToString(),
-                    StringTable.GetString(-421173489), ChromatogramKind.processed.ToString());
-                ShowChromatograms(new ChromatogramExtractor2().BuildChromatogramViewModelsForFile(libraryFolderPath, referenceFile, CurrentLibraryProperty));
+                ShowChromatograms(new ChromatogramExtractor2().BuildChromatogramViewModelsForFile(GetProjectPath(ChromatogramKind.library.ToString(),
+                    ChromatogramKind.processed.ToString()), referenceFile, CurrentLibraryProperty));
             }
         }
 
@@ -866,6 +863,19 @@ namespace AppHost
             dialog.Multiselect = true;
             dialog.Filter = "mzML or RDAM files (*.mzML;*.rdam)|*.mzML;*.rdam|All files|*.*";
             return dialog.ShowDialog(this) == true ? dialog.FileNames : null;
+        }
+
+        /// <summary>
+        /// The path of the given folders and file under the project folder
+        /// </summary>
+        private string GetProjectPath(params string[] names)
+        {
+            var path = ProjectFolderPath;
+            for (var i = 0; i < names.Length; i++)
+            {
+                path += StringTable.GetString(-421173489) + names[i];
+            }
+            return path;
         }
 
         private bool IsMzmlProject()

@@ -15,13 +15,8 @@ namespace Zenronex.Altevio.RalsaBex
         {
             var n = x.Length;
             var order = GetSortedOrder(x);
-            var xs = new double[n];
-            var ys = new double[n];
-            for (var i = 0; i < n; i++)
-            {
-                xs[i] = x[order[i]];
-                ys[i] = y[order[i]];
-            }
+            var xs = Reorder(x, order);
+            var ys = Reorder(y, order);
             var fitted = new double[n];
             if (n == 0)
             {
@@ -150,13 +145,8 @@ namespace Zenronex.Altevio.RalsaBex
                 return result;
             }
             var order = GetSortedOrder(x);
-            var xs = new double[n];
-            var ys = new double[n];
-            for (var i = 0; i < n; i++)
-            {
-                xs[i] = x[order[i]];
-                ys[i] = y[order[i]];
-            }
+            var xs = Reorder(x, order);
+            var ys = Reorder(y, order);
             var y2 = new double[n];
             var u = new double[n];
             if (yp1 < 0.99e30)
@@ -199,15 +189,9 @@ namespace Zenronex.Altevio.RalsaBex
         {
             var n = x.Length;
             var order = GetSortedOrder(x);
-            var xs = new double[n];
-            var ys = new double[n];
-            var y2s = new double[n];
-            for (var i = 0; i < n; i++)
-            {
-                xs[i] = x[order[i]];
-                ys[i] = y[order[i]];
-                y2s[i] = y2[order[i]];
-            }
+            var xs = Reorder(x, order);
+            var ys = Reorder(y, order);
+            var y2s = Reorder(y2, order);
             if (n == 1)
             {
                 return ys[0];
@@ -254,6 +238,16 @@ namespace Zenronex.Altevio.RalsaBex
             }
             Array.Sort(keys, order);
             return order;
+        }
+
+        private double[] Reorder(double[] values, int[] order)
+        {
+            var reordered = new double[order.Length];
+            for (var i = 0; i < order.Length; i++)
+            {
+                reordered[i] = values[order[i]];
+            }
+            return reordered;
         }
     }
 }
