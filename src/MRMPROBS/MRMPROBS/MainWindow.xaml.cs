@@ -824,7 +824,7 @@ namespace AppHost
             CurrentProjectProperty.UseMetaboliteNameKeys = ExtractionComboBox.SelectedIndex == 3;
             CurrentLibraryProperty = libraryProperty;
             var extractor = new ChromatogramExtractor();
-            if (System.IO.Path.GetExtension(filePaths[0]).ToLowerInvariant() == ".mzml")
+            if (IsMzmlFile(filePaths[0]))
             {
                 AnalysisFileBeanCollection = extractor.CreateMzmlProject(filePaths, CurrentProjectProperty, CurrentMzmlProperty, CurrentLibraryProperty);
             }
@@ -880,7 +880,12 @@ namespace AppHost
 
         private bool IsMzmlProject()
         {
-            return System.IO.Path.GetExtension(AnalysisFileBeanCollection[0].Information.AnalysisFilePath).ToLowerInvariant() == ".mzml";
+            return IsMzmlFile(AnalysisFileBeanCollection[0].Information.AnalysisFilePath);
+        }
+
+        private bool IsMzmlFile(string filePath)
+        {
+            return System.IO.Path.GetExtension(filePath).ToLowerInvariant() == ".mzml";
         }
 
         private bool HasProject()
