@@ -1543,7 +1543,7 @@ public sealed class ChromatogramExtractor2
         {
             for (var j = 0; j < peakAreas.Count; j++)
             {
-                if (Math.Floor(alignedChromatogram[i][2]) < peakAreas[0].ScanNumberAtPeakTop || Math.Ceiling(alignedChromatogram[i][2]) > peakAreas[peakAreas.Count - 1].ScanNumberAtPeakTop)
+                if (Math.Ceiling(alignedChromatogram[i][2]) < peakAreas[0].ScanNumberAtPeakTop || Math.Floor(alignedChromatogram[i][2]) > peakAreas[peakAreas.Count - 1].ScanNumberAtPeakTop)
                 {
                     break;
                 }
@@ -1669,7 +1669,7 @@ public sealed class ChromatogramExtractor2
         var referenceChromatogram = extractor.ReadChromatogramFile(referenceFilePath)[metabolite.TargetTransitionIndex];
         var segmentSize = (int)(referenceChromatogram.Count / (referenceChromatogram[referenceChromatogram.Count - 1][1] - referenceChromatogram[0][1]) * analysisParameters.SegmentParameter);
         var libraryReferenceFile = AppHost.ApplicationState.MainWindow.CurrentLibraryProperty.ReferenceAnalysisFileBean;
-        if (libraryReferenceFile != null && libraryReferenceFile.AnalysisResult.Count != 0 && libraryReferenceFile.AnalysisResult[metaboliteId].SelectedPeakIndex > 0 &&
+        if (libraryReferenceFile != null && libraryReferenceFile.AnalysisResult.Count != 0 && libraryReferenceFile.AnalysisResult[metaboliteId].SelectedPeakIndex >= 0 &&
             Math.Abs(libraryReferenceFile.AnalysisResult[metaboliteId].PeakAreaBeanCollection[libraryReferenceFile.AnalysisResult[metaboliteId].SelectedPeakIndex].RtAtPeakTop - metabolite.RetentionTime) < 0.001)
         {
             var libraryFilePath = GetLibraryChromatogramFilePath(libraryProcessedFolderPath, metaboliteName, metaboliteId, ChromatogramKind.processed);

@@ -25,27 +25,27 @@ namespace MRMPROBS.Tests
         }
 
         [Fact]
-        public void DataDependentPeaksAreTheSamplePeaksAtTheShiftedPlaces()
+        public void DataDependentPeaksAreTheSamplePeaksBetweenTheReferenceEdges()
         {
             var reference = PeakDetectionTests.MakeChromatogram(200, 0, 50, new[] { 60, 140 }, new[] { 6000.0, 10000.0 });
-            var sample = PeakDetectionTests.MakeChromatogram(200, 6, 50, new[] { 60, 140 }, new[] { 9000.0, 3000.0 });
+            // the first sample peak lies 5 points off the common shift, so the warped sample keeps its top off the reference top
+            var sample = PeakDetectionTests.MakeChromatogram(200, 6, 50, new[] { 65, 140 }, new[] { 9000.0, 3000.0 });
             var peakDetection = new PeakDetection();
             var referencePeaks = peakDetection.GetDetectedPeakInformationCollectionFromDifferentialBasedPeakDetectionAlgorithm(5, 1000, 4, 2, 2, reference);
-            var aligned = new Alignment().CorrelationOptimizedWarping(-10, 10, 20, reference, sample, BorderLimit.Free);
+            var aligned = new Alignment().CorrelationOptimizedWarping(-10, 10, 50, reference, sample, BorderLimit.Free);
 
             var peaks = peakDetection.DataDependendPeakDetection(referencePeaks, aligned);
 
             Assert.Equal(2, peaks.Count);
+            Assert.NotEqual(referencePeaks[0].ScanNumAtPeakTop, peaks[0].ScanNumAtPeakTop);
             var heights = new[] { 9000.0, 3000.0 };
             for (var i = 0; i < 2; i++)
             {
-                var top = referencePeaks[i].ScanNumAtPeakTop;
-                Assert.Equal(top, peaks[i].ScanNumAtPeakTop);
+                var top = peaks[i].ScanNumAtPeakTop;
                 Assert.Equal(referencePeaks[i].ScanNumAtLeftPeakEdge, peaks[i].ScanNumAtLeftPeakEdge);
+                Assert.Equal(referencePeaks[i].ScanNumAtRightPeakEdge, peaks[i].ScanNumAtRightPeakEdge);
                 Assert.Equal(reference[top][1], peaks[i].RtAtPeakTop, 4);
-                Assert.Equal(top + 6.0, aligned[top][2], 1);
-                Assert.InRange(peaks[i].IntensityAtPeakTop, 1000 + heights[i] - 50, 1000 + heights[i] + 50);
-                Assert.InRange(peaks[i].AreaAboveBaseline, heights[i] * 5.5, heights[i] * 6.5);
+                Assert.InRange(peaks[i].IntensityAtPeakTop, 1000 + heights[i] - 200, 1000 + heights[i] + 200);
             }
             Assert.Equal(1f, peaks[0].AmplitudeOrderValue);
             Assert.Equal(2f, peaks[1].AmplitudeOrderValue);

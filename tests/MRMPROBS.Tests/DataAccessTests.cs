@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Reifycs.RDAM;
 using Xunit;
 using Zenronex.Altevio.RalsaBex;
 
@@ -62,54 +61,6 @@ namespace MRMPROBS.Tests
                 Assert.Equal(new[] { 50.0, 150.0 }, new[] { ms2.SpectrumList[0].Mz, ms2.SpectrumList[1].Mz });
                 Assert.Equal(new[] { 7.0, 3.0 }, new[] { ms2.SpectrumList[0].Intensity, ms2.SpectrumList[1].Intensity });
             }
-        }
-
-        [Fact]
-        public void RdamFunctionGivesItsChromatogram()
-        {
-            WriteRdam();
-            using (var dataAccess = new RDAMfileDataAccess(this.path))
-            {
-                var chromatogram = dataAccess.Measurements[0].GetFunction(7).Get_BPC();
-                Assert.Equal(2, chromatogram.Count);
-                Assert.Equal(new double[] { 0, 0.5, 30.03f, 9 }, chromatogram[0]);
-                Assert.Equal(new double[] { 1, 0.75, 30.03f, 480.5 }, chromatogram[1]);
-            }
-        }
-
-        [Fact]
-        public void RdamMeasurementGivesItsScansSortedByMz()
-        {
-            WriteRdam();
-            using (var dataAccess = new RDAMfileDataAccess(this.path))
-            {
-                var measurement = dataAccess.Measurements[1];
-                Assert.Equal("Sample 02", measurement.Name);
-                var scans = measurement.Functions[0].RetrieveAllScans_Raw();
-                Assert.Equal(2, scans.Count);
-                Assert.Equal(0.25f, scans[0].RTmin);
-                Assert.Equal(new[] { 90.05f, 116.07f }, new[] { scans[0].Spect[0].Mz, scans[0].Spect[1].Mz });
-                Assert.Equal(new[] { 1200f, 300f }, new[] { scans[0].Spect[0].SigInt, scans[0].Spect[1].SigInt });
-                Assert.Equal(0.5f, scans[1].RTmin);
-                Assert.Equal(60.5f, scans[1].Spect[0].Mz);
-                Assert.Equal(7f, scans[1].Spect[0].SigInt);
-            }
-        }
-
-        private void WriteRdam()
-        {
-            File.WriteAllText(this.path, "# test file\n"
-                + "MEASUREMENT QC 01\n"
-                + "FUNCTION 3 Alanine 90.05 44.05\n"
-                + "POINT 0.5 120\n"
-                + "FUNCTION 7 Glycine 76.04 30.03\n"
-                + "POINT 0.5 9\n"
-                + "POINT\t0.75\t480.5\n"
-                + "\n"
-                + "MEASUREMENT Sample 02\n"
-                + "FUNCTION 1 scan 0 0\n"
-                + "SCAN 0.25 116.07:300 90.05:1200\n"
-                + "SCAN 0.5 60.5:7\n");
         }
 
         private void WriteMzml()

@@ -224,16 +224,10 @@ namespace AppHost
         {
             var folderPath = SelectProjectFolder();
             var filePaths = folderPath == null ? null : SelectAnalysisFiles();
-            if (filePaths == null)
+            var libraryFilePath = filePaths == null ? null : SelectLibraryFile("Targeted library");
+            if (libraryFilePath != null)
             {
-                return;
-            }
-            var dialog = new OpenFileDialog();
-            dialog.Title = "Targeted library";
-            dialog.Filter = "Library (*.txt;*.tsv)|*.txt;*.tsv|All files|*.*";
-            if (dialog.ShowDialog(this) == true)
-            {
-                CreateProject(folderPath, filePaths, new ChromatogramExtractor().ReadLibraryFile(dialog.FileName));
+                CreateProject(folderPath, filePaths, new ChromatogramExtractor().ReadLibraryFile(libraryFilePath));
             }
         }
 
@@ -243,7 +237,8 @@ namespace AppHost
             var filePaths = folderPath == null ? null : SelectAnalysisFiles();
             if (filePaths != null)
             {
-                CreateProject(folderPath, filePaths, new LibraryPropertyBean());
+                var libraryFilePath = SelectLibraryFile("Offline library (Cancel: no library)");
+                CreateProject(folderPath, filePaths, libraryFilePath == null ? new LibraryPropertyBean() : new ChromatogramExtractor().ReadLibraryFile(libraryFilePath));
             }
         }
 
@@ -333,7 +328,7 @@ namespace AppHost
 
         private void TargetedParameters_Click(object sender, RoutedEventArgs e)
         {
-            if (HasSelection(AnalysisFileBeanCollection.Count != 0 && AnalysisFileBeanCollection[0].AnalysisResult.Count != 0, "Run the targeted analysis first."))
+            if (HasTargetedResults())
             {
                 ShowParameterDialog(false);
             }
@@ -436,17 +431,26 @@ namespace AppHost
             }
             IsProjectUpdatedFlag = true;
             UpdateProjectFiles();
-            RefreshChromatogramViewer();
+            ShowChromatograms(new ChromatogramExtractor2().BuildChromatogramViewModels(ProjectFolderPath, AnalysisMode.MetaboliteView, metaboliteIndex,
+                ChromatogramKind.processed, AnalysisFileBeanCollection, CurrentLibraryProperty));
         }
 
         private void FinalValues_Click(object sender, RoutedEventArgs e)
         {
+            if (!HasTargetedResults())
+            {
+                return;
+            }
             new ChromatogramExtractor2().UpdateFinalRawValues();
             MessageBox.Show(this, "The final values are set; choose a normalization.", "Information", MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
 
         private void FinalValuesWithGapFilling_Click(object sender, RoutedEventArgs e)
         {
+            if (!HasTargetedResults())
+            {
+                return;
+            }
             new ChromatogramExtractor2().ApplyFinalValuesWithFallback();
             MessageBox.Show(this, "The final values are set, missing peaks filled at the average peak top; choose a normalization.", "Information",
                 MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -601,7 +605,7 @@ namespace AppHost
 
         private void ViewMetaboliteChromatograms_Click(object sender, RoutedEventArgs e)
         {
-            if (HasSelection(TargetComboBox.SelectedIndex >= 0, "Select a metabolite."))
+            if (HasTargetedResults() && HasTargetedKind() && HasSelection(TargetComboBox.SelectedIndex >= 0, "Select a metabolite."))
             {
                 ShowChromatograms(new ChromatogramExtractor2().BuildChromatogramViewModels(ProjectFolderPath, AnalysisMode.MetaboliteView, TargetComboBox.SelectedIndex,
                     (ChromatogramKind)ChromatogramKindComboBox.SelectedItem, AnalysisFileBeanCollection, CurrentLibraryProperty));
@@ -610,7 +614,7 @@ namespace AppHost
 
         private void ViewFileChromatograms_Click(object sender, RoutedEventArgs e)
         {
-            if (HasSelection(AnalysisFileDataGrid.SelectedIndex >= 0, "Select a file in the analysis file list."))
+            if (HasTargetedResults() && HasTargetedKind() && HasSelection(AnalysisFileDataGrid.SelectedIndex >= 0, "Select a file in the analysis file list."))
             {
                 ShowChromatograms(new ChromatogramExtractor2().BuildChromatogramViewModels(ProjectFolderPath, AnalysisMode.FileView, AnalysisFileDataGrid.SelectedIndex,
                     (ChromatogramKind)ChromatogramKindComboBox.SelectedItem, AnalysisFileBeanCollection, CurrentLibraryProperty));
@@ -696,8 +700,8 @@ namespace AppHost
         private string GetOfflinePeakName(DifferencialAnalysisQuantitativeInformationBean transition, int transitionIndex, int peakIndex)
         {
             var peak = transition.PeakAreaBeanCollection[peakIndex];
-            return "T" + transitionIndex.ToString() + " P" + peakIndex.ToString() + " " + peak.AnnotatedName + " " + transition.TransitionName + " RT " +
-                Math.Round((double)peak.RtAtPeakTop, 2).ToString(CultureInfo.InvariantCulture).Replace('.', ',');
+            return ("T" + transitionIndex.ToString() + " P" + peakIndex.ToString() + " " + peak.AnnotatedName + " " + transition.TransitionName + " RT " +
+                Math.Round((double)peak.RtAtPeakTop, 2).ToString(CultureInfo.InvariantCulture)).Replace('.', ',');
         }
 
         /// <summary>
@@ -865,6 +869,14 @@ namespace AppHost
             return dialog.ShowDialog(this) == true ? dialog.FileNames : null;
         }
 
+        private string SelectLibraryFile(string title)
+        {
+            var dialog = new OpenFileDialog();
+            dialog.Title = title;
+            dialog.Filter = "Library (*.txt;*.tsv)|*.txt;*.tsv|All files|*.*";
+            return dialog.ShowDialog(this) == true ? dialog.FileName : null;
+        }
+
         /// <summary>
         /// The path of the given folders and file under the project folder
         /// </summary>
@@ -891,6 +903,16 @@ namespace AppHost
         private bool HasProject()
         {
             return HasSelection(AnalysisFileBeanCollection.Count != 0, "Make or open a project first.");
+        }
+
+        private bool HasTargetedResults()
+        {
+            return HasSelection(AnalysisFileBeanCollection.Count != 0 && AnalysisFileBeanCollection[0].AnalysisResult.Count != 0, "Run the targeted analysis first.");
+        }
+
+        private bool HasTargetedKind()
+        {
+            return HasSelection((ChromatogramKind)ChromatogramKindComboBox.SelectedItem != ChromatogramKind.aligned, "The aligned chromatograms belong to the offline extraction.");
         }
 
         private bool HasOfflineResults()

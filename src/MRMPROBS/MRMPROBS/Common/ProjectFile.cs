@@ -103,11 +103,11 @@ namespace Zenronex.Altevio.RalsaBex
                 var filter = new MrmChromatogramFilterInformationBean();
                 if (columns.Length > 10)
                 {
-                    filter.BorderMinimum = ParseFloat(columns[5]);
-                    filter.BorderMaximum = ParseFloat(columns[6]);
-                    filter.Ms1Tolerance = ParseFloat(columns[7]);
-                    filter.Ms2Tolerance = ParseFloat(columns[8]);
-                    filter.ExtractionType = int.Parse(columns[9], CultureInfo.InvariantCulture);
+                    filter.BorderMinimum = columns[5].Length != 0 ? ParseFloat(columns[5]) : filter.BorderMinimum;
+                    filter.BorderMaximum = columns[6].Length != 0 ? ParseFloat(columns[6]) : filter.BorderMaximum;
+                    filter.Ms1Tolerance = columns[7].Length != 0 ? ParseFloat(columns[7]) : filter.Ms1Tolerance;
+                    filter.Ms2Tolerance = columns[8].Length != 0 ? ParseFloat(columns[8]) : filter.Ms2Tolerance;
+                    filter.ExtractionType = columns[9].Length != 0 ? int.Parse(columns[9], CultureInfo.InvariantCulture) : filter.ExtractionType;
                     filter.MetaboliteClass = columns[10];
                 }
                 metabolite.MrmTransitionCollection.Add(transition);

@@ -98,30 +98,22 @@ namespace Zenronex.Altevio.RalsaBex
 
         /// <summary>
         /// The sample's peaks at the reference peaks' places: the aligned chromatogram has one point per reference point,
-        /// so the reference edges and tops index it directly; intensities are the warped ones (index 3).
+        /// so the reference edges index it directly, the top is the highest point between them; intensities are the warped ones (index 3).
         /// </summary>
         public ObservableCollection<DetectedPeakInformationBean> DataDependendPeakDetection(ObservableCollection<DetectedPeakInformationBean> referencePeaks,
             List<double[]> alignedChromatogram)
         {
             var peaks = new ObservableCollection<DetectedPeakInformationBean>();
-            var intensities = new double[alignedChromatogram.Count];
-            var maximumIntensity = double.MinValue;
-            for (var i = 0; i < alignedChromatogram.Count; i++)
-            {
-                intensities[i] = alignedChromatogram[i][3];
-                maximumIntensity = Math.Max(maximumIntensity, intensities[i]);
-            }
             for (var i = 0; i < referencePeaks.Count; i++)
             {
-                peaks.Add(GetPeakInformation(alignedChromatogram, intensities, referencePeaks[i].ScanNumAtLeftPeakEdge, referencePeaks[i].ScanNumAtPeakTop,
-                    referencePeaks[i].ScanNumAtRightPeakEdge, maximumIntensity));
+                peaks.Add(GetPeakInformation(alignedChromatogram, referencePeaks[i].ScanNumAtLeftPeakEdge, referencePeaks[i].ScanNumAtRightPeakEdge));
             }
             SetOrderValues(peaks);
             return peaks;
         }
 
         /// <summary>
-        /// The peak between the given edges, its top the highest point between them, valued as detected peaks are (a peak added by hand)
+        /// The peak between the given edges, its top the highest point between them, valued as detected peaks are
         /// </summary>
         public DetectedPeakInformationBean GetPeakInformation(List<double[]> chromatogram, int left, int right)
         {
