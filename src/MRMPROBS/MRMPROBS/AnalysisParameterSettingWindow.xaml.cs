@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using Zenronex.Altevio.RalsaBex;
@@ -19,21 +18,8 @@ namespace AppHost
             var viewModel = new AnalysisSettingsViewModel(mainWindow.AnalysisFileBeanCollection, mainWindow.CurrentLibraryProperty, mainWindow.CurrentAnalysisParameter, this);
             viewModel.OriginalLibraryFilePath = mainWindow.CurrentLibraryProperty.LibraryFilePath ?? string.Empty;
             viewModel.NewLibraryFilePath = viewModel.OriginalLibraryFilePath;
-            viewModel.PropertyChanged += ViewModel_PropertyChanged;
             DataContext = viewModel;
             Owner = mainWindow;
-        }
-
-        /// <summary>
-        /// Sets the parameter bean again on a new metabolite choice, so that the view model lists its transitions and target transition
-        /// </summary>
-        private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == "SelectedMetaboliteID")
-            {
-                var viewModel = (AnalysisSettingsViewModel)sender;
-                viewModel.AnalysisParametersBean = viewModel.AnalysisParametersBean;
-            }
         }
     }
 }

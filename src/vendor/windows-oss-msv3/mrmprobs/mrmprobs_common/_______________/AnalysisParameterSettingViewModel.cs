@@ -298,6 +298,10 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
                 ltmt.getMrmChromatogramFilterInformation().Add(mcfib);
                 ltmt.setTargetTransitionId(ltmt.getMrmTransitions().Count - 1);
                 ltmt.setTargetTransition(mtb.PrecursorMz.ToString() + "/" + mtb.ProductMz.ToString());
+                if (cnt == lines.Count - 1)
+                {
+                    newLibraryPropertyBean.getTargetMetabolites().Add(ltmt);
+                }
 
             }
 
@@ -305,7 +309,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
             {
                 if (lines[cnt][0] == subClassString)
                 {
-                    if (ltmt.getTargetTransitionId() != -1)
+                    if (ltmt.getMrmTransitions().Any(transition => transition.PrecursorMz == mtb.PrecursorMz && transition.ProductMz == mtb.ProductMz))
                     {
                         System.Windows.MessageBox.Show("The 'MRM TRANSITION' is found out twice. The first one is used." + subClassString + " group.", "Metabolic Profiling Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                         return false;
@@ -382,6 +386,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
             if (mw_SelectedMetaboliteId == value) return;
             mw_SelectedMetaboliteId = value;
             RaisePropertyChanged("SelectedMetaboliteID");
+            RenewUI();
         }
 
     }
@@ -788,6 +793,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
                     if (newLibraryproperty == null)
                     {
                         System.Windows.MessageBox.Show("Library file assignment : Error.", "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                        return;
                     }
                     this.mw_LibraryPropertyBean = newLibraryproperty;
                 }
