@@ -328,6 +328,12 @@ public sealed class ChromatogramAnalysisForm
         AppHost.ApplicationState.MainWindow.IsEnabled = true;
         AppHost.ApplicationState.MainWindow.IsProcessing = false;
         this.progressWindow.Close();
+        if (e.Error != null)
+        {
+            MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            AppHost.ApplicationState.MainWindow.ClearProjectResults();
+            return;
+        }
         if (!e.Cancelled)
         {
             MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -489,6 +495,12 @@ public sealed class ChromatogramAnalysisForm
         AppHost.ApplicationState.MainWindow.IsEnabled = true;
         AppHost.ApplicationState.MainWindow.IsProcessing = false;
         this.progressWindow.Close();
+        if (e.Error != null)
+        {
+            MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            AppHost.ApplicationState.MainWindow.ClearProjectResults();
+            return;
+        }
         if (!e.Cancelled)
         {
             MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -759,6 +771,11 @@ public sealed class ChromatogramAnalysisForm
         AppHost.ApplicationState.MainWindow.IsEnabled = true;
         AppHost.ApplicationState.MainWindow.IsProcessing = false;
         this.progressWindow.Close();
+        if (e.Error != null)
+        {
+            MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            return;
+        }
         if (!e.Cancelled)
         {
             MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, StringTable.GetString(-421174150), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -1755,8 +1772,8 @@ public sealed class ChromatogramAnalysisForm
                 return false;
             }
         }
-        int minimumAnalyticalOrder = analyticalOrderList[0];
-        int maximumAnalyticalOrder = analyticalOrderList[analyticalOrderList.Count - 1];
+        int minimumAnalyticalOrder = analysisFileBeanCollection.Where(file => file.AnalysisFilePropertyBean.AnalysisFileType == AnalysisFileType.QC).Min(file => file.AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder);
+        int maximumAnalyticalOrder = analysisFileBeanCollection.Where(file => file.AnalysisFilePropertyBean.AnalysisFileType == AnalysisFileType.QC).Max(file => file.AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder);
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
             if (analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder < minimumAnalyticalOrder && analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileType != AnalysisFileType.QC)
