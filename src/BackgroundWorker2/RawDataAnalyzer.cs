@@ -481,6 +481,12 @@ public sealed class ChromatogramExtractor2
         mainWindow.IsEnabled = true;
         mainWindow.ProgressBehaviorOnTheWindow(false);
         processProgressWindow.Close();
+        if (e.Error != null)
+        {
+            MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            return;
+        }
         if (!e.Cancelled)
         {
             var result = (object[])e.Result;
@@ -615,6 +621,12 @@ public sealed class ChromatogramExtractor2
         mainWindow.IsEnabled = true;
         mainWindow.ProgressBehaviorOnTheWindow(false);
         processProgressWindow.Close();
+        if (e.Error != null)
+        {
+            MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            return;
+        }
         if (!e.Cancelled)
         {
             var result = (object[])e.Result;
@@ -752,6 +764,12 @@ public sealed class ChromatogramExtractor2
         mainWindow.IsEnabled = true;
         mainWindow.ProgressBehaviorOnTheWindow(false);
         processProgressWindow.Close();
+        if (e.Error != null)
+        {
+            MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            return;
+        }
         if (!e.Cancelled)
         {
             var result = (object[])e.Result;
@@ -886,6 +904,12 @@ public sealed class ChromatogramExtractor2
         mainWindow.IsEnabled = true;
         mainWindow.ProgressBehaviorOnTheWindow(false);
         processProgressWindow.Close();
+        if (e.Error != null)
+        {
+            MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            return;
+        }
         if (!e.Cancelled)
         {
             var result = (object[])e.Result;
@@ -1035,6 +1059,12 @@ public sealed class ChromatogramExtractor2
         mainWindow.IsEnabled = true;
         mainWindow.ProgressBehaviorOnTheWindow(false);
         processProgressWindow.Close();
+        if (e.Error != null)
+        {
+            MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            return;
+        }
         if (!e.Cancelled)
         {
             var result = (object[])e.Result;
@@ -1216,6 +1246,11 @@ public sealed class ChromatogramExtractor2
         mainWindow.IsEnabled = true;
         mainWindow.ProgressBehaviorOnTheWindow(false);
         chromatogramProgressWindow.Close();
+        if (e.Error != null)
+        {
+            MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            return;
+        }
         var messageBoxResult = MessageBox.Show(mainWindow, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
         if (messageBoxResult == MessageBoxResult.OK)
         {
@@ -1337,6 +1372,11 @@ public sealed class ChromatogramExtractor2
         mainWindow.IsEnabled = true;
         mainWindow.ProgressBehaviorOnTheWindow(false);
         chromatogramProgressWindow.Close();
+        if (e.Error != null)
+        {
+            MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            return;
+        }
         if (!e.Cancelled)
         {
             var messageBoxResult = MessageBox.Show(mainWindow, StringTable.GetString(-421180317), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -1449,6 +1489,11 @@ public sealed class ChromatogramExtractor2
         mainWindow.IsEnabled = true;
         mainWindow.ProgressBehaviorOnTheWindow(false);
         chromatogramProgressWindow.Close();
+        if (e.Error != null)
+        {
+            MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            return;
+        }
         if (!e.Cancelled)
         {
             var messageBoxResult = MessageBox.Show(mainWindow, StringTable.GetString(-421180317), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -2454,6 +2499,7 @@ public sealed class ChromatogramExtractor2
             peakArea.PeakID = peakId;
             peakArea.AmplitudeOrderValue = amplitudeOrder;
             peakArea.AmplitudeScoreValue = (float)(peakArea.IntensityAtPeakTop / maximumIntensity);
+            peakArea.RtSimilarityValue = (float)Math.Exp(-0.5 * Math.Pow((retentionTime - peakArea.RtAtPeakTop) / rtTolerance, 2.0));
             if (neighbourChromatograms == null || neighbourChromatograms.Count == 0)
             {
                 peakArea.AmplitudeRatioSimilatiryValue = -1000f;
