@@ -39,7 +39,7 @@ namespace MRMPROBS.Tests
         {
             var filePath = Path.Combine(folderPath, "sample_raw");
             extractor.WriteChromatogramFile(transitions, filePath, chromatograms);
-            var read = extractor.ReadChromatograms(filePath);
+            var read = extractor.ReadChromatogramFile(filePath);
             Assert.Equal(2, read.Count);
             Assert.Equal(new double[] { 0, 1.5, 0, 11 }, read[0][0]);
             Assert.Equal(new double[] { 1, 1.75, 0, 99 }, read[0][1]);
@@ -51,7 +51,7 @@ namespace MRMPROBS.Tests
         public void WrittenFileHasTheFixedLayout()
         {
             var filePath = Path.Combine(folderPath, "sample_raw");
-            extractor.WriteChromatograms(transitions, filePath, chromatograms);
+            extractor.WriteChromatogramFile(transitions, filePath, chromatograms);
             var bytes = File.ReadAllBytes(filePath);
             Assert.Equal(4 + 2 * 12 + 5 * 12, bytes.Length);
             Assert.Equal(2, BitConverter.ToInt32(bytes, 0));
@@ -69,7 +69,7 @@ namespace MRMPROBS.Tests
         public void WriteCreatesTheMissingFolder()
         {
             var filePath = Path.Combine(folderPath, "processed", "180_90_0", "proc\\a_1_processed");
-            extractor.WriteChromatograms(transitions, filePath, chromatograms);
+            extractor.WriteChromatogramFile(transitions, filePath, chromatograms);
             Assert.Equal(2, extractor.ReadChromatogramFile(filePath).Count);
         }
 

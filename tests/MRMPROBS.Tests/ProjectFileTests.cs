@@ -62,7 +62,7 @@ namespace MRMPROBS.Tests
             Assert.Equal(2, analysisFiles.Count);
             Assert.Equal("S1", analysisFiles[1].Information.AnalysisFileName);
             Assert.Equal(1, analysisFiles[1].Information.AnalysisFileID);
-            Assert.Equal(1, mzmlProperty.MzmlFileNameDictionary[filePaths[1]]);
+            Assert.Equal(1, mzmlProperty.MzmlFilePathDictionary[filePaths[1]]);
             Assert.Equal(2, mzmlProperty.TransitionChromatogramIndexDictionary["90_44"]);
             Assert.Equal(2, mzmlProperty.MzMLPropertyBeanCollection.Count);
             Assert.Equal(new int[] { 1, 2 }, libraryProperty.LibraryMetaboliteMrmTransitionsInformationCollection[0].ChromatogramIndexCollection);
@@ -106,7 +106,7 @@ namespace MRMPROBS.Tests
             project.RdamProperty = new RdamPropertyBean();
             project.LibraryProperty = new ChromatogramExtractor().ReadLibraryFile(WriteLibrary());
             project.AnalysisParameters = new AnalysisParametersBean();
-            project.AnalysisParameters.TargetQuantitativeMethod = 3;
+            project.AnalysisParameters.ReferenceFileID = 3;
             var analysisFile = new AnalysisFileBean();
             analysisFile.Information.AnalysisFileType = AnalysisFileType.QC;
             var result = new ChromatogramQuantitativeInformationBean();

@@ -51,8 +51,8 @@ namespace MRMPROBS.Tests
         [Fact]
         public void SavitzkyGolayKeepsAStraightLineToTheEndsAndLowersAPeak()
         {
-            Assert.Equal(new double[] { 2, 5, 8, 11, 14, 17 }, Intensities(smoothing.SavitxkyGolayFilter(Chromatogram(2, 5, 8, 11, 14, 17), 2)));
-            Assert.Equal(17, smoothing.SavitxkyGolayFilter(Chromatogram(0, 0, 35, 0, 0), 2)[2][3], 9);
+            Assert.Equal(new double[] { 2, 5, 8, 11, 14, 17 }, Intensities(smoothing.SavitzkyGolayFilter(Chromatogram(2, 5, 8, 11, 14, 17), 2)));
+            Assert.Equal(17, smoothing.SavitzkyGolayFilter(Chromatogram(0, 0, 35, 0, 0), 2)[2][3], 9);
         }
 
         [Fact]
@@ -71,7 +71,7 @@ namespace MRMPROBS.Tests
         {
             var filters = new List<Func<List<double[]>, int, List<double[]>>>
             {
-                smoothing.SimpleMovingAverage, smoothing.LinearWeightedMovingAverage, smoothing.SavitxkyGolayFilter,
+                smoothing.SimpleMovingAverage, smoothing.LinearWeightedMovingAverage, smoothing.SavitzkyGolayFilter,
                 smoothing.BinomialFilter, smoothing.LowessFilter, smoothing.LoessFilter
             };
             foreach (var filter in filters)

@@ -31,37 +31,37 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
         ReferenceFileCollection.Add("DEFAULT");
 
         int cnt = 0;
-        if (AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSExecuteTargetMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSInspectTargetMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSExecuteAllMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSInspectAllMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSReanalysis())
+        if (AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSReanalysis)
         {
             for (int afFileCnt = 0; afFileCnt < analysisFileBeanCollection.Count; afFileCnt++)
             {
-                this.FileCollection.Add(analysisFileBeanCollection[afFileCnt].getAnalysisFileProperty().AnalysisFileName);
+                this.FileCollection.Add(analysisFileBeanCollection[afFileCnt].Information.AnalysisFileName);
             }
-            for (int metCnt = 0; metCnt < libraryPropertyBean.getTargetMetabolites().Count; metCnt++)
+            for (int metCnt = 0; metCnt < libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Count; metCnt++)
             {
-                MetaboliteCollection.Add(libraryPropertyBean.getTargetMetabolites()[metCnt].MetaboliteName);
+                MetaboliteCollection.Add(libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[metCnt].MetaboliteName);
             }
             for (int sampleCnt = 0; sampleCnt < analysisFileBeanCollection.Count; sampleCnt++)
             {
-                if (analysisFileBeanCollection[sampleCnt].getAnalysisFileProperty().AnalysisFileType == AnalysisFileType.QC)
+                if (analysisFileBeanCollection[sampleCnt].Information.AnalysisFileType == AnalysisFileType.QC)
                 {
-                   ReferenceFileCollection.Add(analysisFileBeanCollection[sampleCnt].getAnalysisFileProperty().AnalysisFileName);
+                   ReferenceFileCollection.Add(analysisFileBeanCollection[sampleCnt].Information.AnalysisFileName);
                    mw_referenceSampleCollectionToAnalysisFileBeanCollection[cnt] = sampleCnt;
                    cnt++;
                 }
             }
         }
-        else if (AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedOfflineMRMPROBSProcess())
+        else if (AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedOfflineMRMPROBSProcess)
         {
-            for (int metCnt = 0; metCnt < analysisFileBeanCollection[0].getMrmTransitions().Count; metCnt++)
+            for (int metCnt = 0; metCnt < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; metCnt++)
             {
-                MetaboliteCollection.Add(analysisFileBeanCollection[0].getMrmTransitions()[metCnt].MrmTransitionBean.PrecursorMz.ToString() + "_" + analysisFileBeanCollection[0].getMrmTransitions()[metCnt].MrmTransitionBean.ProductMz.ToString());
+                MetaboliteCollection.Add(analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[metCnt].MrmTransitionBean.PrecursorMz.ToString() + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[metCnt].MrmTransitionBean.ProductMz.ToString());
             }
             for (int sampleCnt = 0; sampleCnt < analysisFileBeanCollection.Count; sampleCnt++)
             {
-                if (analysisFileBeanCollection[sampleCnt].getAnalysisFileProperty().AnalysisFileType == AnalysisFileType.QC)
+                if (analysisFileBeanCollection[sampleCnt].Information.AnalysisFileType == AnalysisFileType.QC)
                 {
-                    ReferenceFileCollection.Add(analysisFileBeanCollection[sampleCnt].getAnalysisFileProperty().AnalysisFileName);
+                    ReferenceFileCollection.Add(analysisFileBeanCollection[sampleCnt].Information.AnalysisFileName);
                     mw_referenceSampleCollectionToAnalysisFileBeanCollection[cnt] = sampleCnt;
                     cnt++;
                 }
@@ -72,19 +72,19 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
     private void RenewUI()
     {
         InvokeProperty();
-        if (AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSExecuteTargetMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSInspectTargetMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSExecuteAllMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSInspectAllMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSReanalysis())
+        if (AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSReanalysis)
         {
             if (mw_SelectedMetaboliteId != 0)
             {
                 ObservableCollection<string> transitionCollection = new ObservableCollection<string>();
-                ObservableCollection<MrmTransitionBean> transitions = mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMrmTransitions();
+                ObservableCollection<MrmTransitionBean> transitions = mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].MrmTransitionCollection;
                 for (int cnt = 0; cnt < transitions.Count; cnt++)
                 {
                     transitionCollection.Add(transitions[cnt].PrecursorMz.ToString()+"_"+transitions[cnt].ProductMz.ToString());
                 }
                 MrmTransitions = transitionCollection;
-                m_TargetTransitionId = mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getTargetTransitionId();
-                m_DefaultTargetTransitionId = mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getTargetTransitionId();
+                m_TargetTransitionId = mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].TargetTransitionIndex;
+                m_DefaultTargetTransitionId = mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].TargetTransitionIndex;
                 RaisePropertyChanged("TargetTransitionId");
             }
             else
@@ -132,7 +132,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
         bool isIncluded = false;
         for (int analysisFileCnt = 0; analysisFileCnt < analysisFiles.Count; analysisFileCnt++)
         {
-            if (analysisFiles[analysisFileCnt].getAnalysisFileProperty().AnalysisFileType == AnalysisFileType.QC)
+            if (analysisFiles[analysisFileCnt].Information.AnalysisFileType == AnalysisFileType.QC)
             {
                 isIncluded = true;
                 break;
@@ -164,7 +164,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
         r.Close();
         if (lines.Count < 2)
         {
-            if (!AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedOfflineMRMPROBSProcess())
+            if (!AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedOfflineMRMPROBSProcess)
             {
                 System.Windows.MessageBox.Show("This library file doesn't have enough number of data.", "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 return null;
@@ -246,29 +246,29 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
             if (lines[cnt].Length >= 6)
             {
-                mcfib.SetBasePeakChromatogram(float.Parse(lines[cnt][5]));
+                mcfib.BorderMinimum = float.Parse(lines[cnt][5]);
             }
             if (lines[cnt].Length >= 7)
             {
-                mcfib.SetBaseRt(float.Parse(lines[cnt][6]));
+                mcfib.BorderMaximum = float.Parse(lines[cnt][6]);
             }
             if (lines[cnt].Length >= 8)
             {
-                mcfib.SetBaseMz(float.Parse(lines[cnt][7]));
+                mcfib.Ms1Tolerance = float.Parse(lines[cnt][7]);
             }
             if (lines[cnt].Length >= 9)
             {
-                mcfib.SetIntensity(float.Parse(lines[cnt][8]));
+                mcfib.Ms2Tolerance = float.Parse(lines[cnt][8]);
             }
 
             if (lines[cnt].Length >= 10)
             {
-                mcfib.SetCollisionEnergy(int.Parse(lines[cnt][9]));
+                mcfib.ExtractionType = int.Parse(lines[cnt][9]);
             }
 
             if (lines[cnt].Length >= 11)
             {
-                mcfib.SetCENote((lines[cnt][10]));
+                mcfib.MetaboliteClass = lines[cnt][10];
             }
 
             float transitionReagent;
@@ -276,7 +276,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
             {
                 ltmt = new LibraryMetaboliteMrmTransitionsInformationBean();
                 ltmt.MetaboliteName = subClassString;
-                ltmt.setMetaboliteId(cnt2);
+                ltmt.MetaboliteID = cnt2;
                 newLibraryPropertyBean.getMetaboliteIndex()[cnt2] = subClassString;
                 newLibraryPropertyBean.getMetaboliteId()[subClassString] = cnt2;
 
@@ -292,15 +292,15 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
                 cnt2++;
                 transitionReagent = Single.Parse(lines[1][3]);
-                ltmt.setRelativeReagentIntensity(transitionReagent);
-                ltmt.getMrmTransitions().Add(mtb);
-                ltmt.getMetaboliteExactMasses().Add(100f);
-                ltmt.getMrmChromatogramFilterInformation().Add(mcfib);
-                ltmt.setTargetTransitionId(ltmt.getMrmTransitions().Count - 1);
-                ltmt.setTargetTransition(mtb.PrecursorMz.ToString() + "/" + mtb.ProductMz.ToString());
+                ltmt.RetentionTime = transitionReagent;
+                ltmt.MrmTransitionCollection.Add(mtb);
+                ltmt.AmplitudeRatioCollection.Add(100f);
+                ltmt.MrmChromatogramFilterInformationCollection.Add(mcfib);
+                ltmt.TargetTransitionIndex = ltmt.MrmTransitionCollection.Count - 1;
+                ltmt.TargetTransition = mtb.PrecursorMz.ToString() + "/" + mtb.ProductMz.ToString();
                 if (cnt == lines.Count - 1)
                 {
-                    newLibraryPropertyBean.getTargetMetabolites().Add(ltmt);
+                    newLibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Add(ltmt);
                 }
 
             }
@@ -309,35 +309,35 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
             {
                 if (lines[cnt][0] == subClassString)
                 {
-                    if (ltmt.getMrmTransitions().Any(transition => transition.PrecursorMz == mtb.PrecursorMz && transition.ProductMz == mtb.ProductMz))
+                    if (ltmt.MrmTransitionCollection.Any(transition => transition.PrecursorMz == mtb.PrecursorMz && transition.ProductMz == mtb.ProductMz))
                     {
                         System.Windows.MessageBox.Show("The 'MRM TRANSITION' is found out twice. The first one is used." + subClassString + " group.", "Metabolic Profiling Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                         return false;
                     }
 
-                    ltmt.getMrmTransitions().Add(mtb);
-                    ltmt.getMetaboliteExactMasses().Add(100f);
-                    ltmt.getMrmChromatogramFilterInformation().Add(mcfib);
-                    ltmt.setTargetTransitionId(ltmt.getMrmTransitions().Count - 1);
-                    ltmt.setTargetTransition(mtb.PrecursorMz.ToString() + "/" + mtb.ProductMz.ToString());
+                    ltmt.MrmTransitionCollection.Add(mtb);
+                    ltmt.AmplitudeRatioCollection.Add(100f);
+                    ltmt.MrmChromatogramFilterInformationCollection.Add(mcfib);
+                    ltmt.TargetTransitionIndex = ltmt.MrmTransitionCollection.Count - 1;
+                    ltmt.TargetTransition = mtb.PrecursorMz.ToString() + "/" + mtb.ProductMz.ToString();
                     if (cnt == lines.Count - 1)
                     {
-                        newLibraryPropertyBean.getTargetMetabolites().Add(ltmt);
+                        newLibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Add(ltmt);
                     }
                 }
                 else
                 {
-                    if (ltmt.getTargetTransitionId() == -1)
+                    if (ltmt.TargetTransitionIndex == -1)
                     {
                         System.Windows.MessageBox.Show("Targeted 'MRM TRANSITION' was not found out : " + subClassString + " group.", "Metabolic Profiling Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                         return false;
                     }
-                    newLibraryPropertyBean.getTargetMetabolites().Add(ltmt);
+                    newLibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Add(ltmt);
                     subClassString = lines[cnt][0];
 
                     ltmt = new LibraryMetaboliteMrmTransitionsInformationBean();
                     ltmt.MetaboliteName = subClassString;
-                    ltmt.setMetaboliteId(cnt2);
+                    ltmt.MetaboliteID = cnt2;
                     newLibraryPropertyBean.getMetaboliteIndex()[cnt2] = subClassString;
                     newLibraryPropertyBean.getMetaboliteId()[subClassString] = cnt2;
 
@@ -354,16 +354,16 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
                     
                     cnt2++;
                     transitionReagent = Single.Parse(lines[cnt][3]);
-                    ltmt.setRelativeReagentIntensity(transitionReagent);
-                    ltmt.getMrmTransitions().Add(mtb);
-                    ltmt.getMetaboliteExactMasses().Add(100f);
-                    ltmt.getMrmChromatogramFilterInformation().Add(mcfib);
-                    ltmt.setTargetTransitionId(ltmt.getMrmTransitions().Count - 1);
-                    ltmt.setTargetTransition(mtb.PrecursorMz.ToString() + "/" + mtb.ProductMz.ToString());
+                    ltmt.RetentionTime = transitionReagent;
+                    ltmt.MrmTransitionCollection.Add(mtb);
+                    ltmt.AmplitudeRatioCollection.Add(100f);
+                    ltmt.MrmChromatogramFilterInformationCollection.Add(mcfib);
+                    ltmt.TargetTransitionIndex = ltmt.MrmTransitionCollection.Count - 1;
+                    ltmt.TargetTransition = mtb.PrecursorMz.ToString() + "/" + mtb.ProductMz.ToString();
 
                     if (cnt == lines.Count - 1)
                     {
-                        newLibraryPropertyBean.getTargetMetabolites().Add(ltmt);
+                        newLibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Add(ltmt);
                     }
 
                 }
@@ -484,11 +484,11 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
     [Required(ErrorMessage = "Enter a value.")]
     public SmoothingMethod SmoothingMethod
     {
-        get { return mw_AnalysisParametersBean.getSmoothingMethod(); }
+        get { return mw_AnalysisParametersBean.SmoothingMethod; }
         set
         {
-            if (mw_AnalysisParametersBean.getSmoothingMethod() == value) return;
-            mw_AnalysisParametersBean.setSmoothingMethod(value);
+            if (mw_AnalysisParametersBean.SmoothingMethod == value) return;
+            mw_AnalysisParametersBean.SmoothingMethod = value;
             RaisePropertyChanged("SmoothingMethod");
         }
     }
@@ -550,11 +550,11 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
     public double PeaktopNoiseFactor
     {
-        get { return mw_AnalysisParametersBean.getPeaktopNoiseFactor(); }
+        get { return mw_AnalysisParametersBean.PeaktopNoiseFactor; }
         set
         {
-            if (mw_AnalysisParametersBean.getPeaktopNoiseFactor() == value) return;
-            mw_AnalysisParametersBean.setPeaktopNoiseFactor(value);
+            if (mw_AnalysisParametersBean.PeaktopNoiseFactor == value) return;
+            mw_AnalysisParametersBean.PeaktopNoiseFactor = value;
             RaisePropertyChanged("PeaktopNoiseFactor");
         }
     }
@@ -664,22 +664,22 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
     public bool BaselineCorrection
     {
-        get { return mw_AnalysisParametersBean.getBaselineCorrection(); }
+        get { return mw_AnalysisParametersBean.BaselineCorrection; }
         set
         {
-            if (mw_AnalysisParametersBean.getBaselineCorrection() == value) return;
-            mw_AnalysisParametersBean.setBaselineCorrection(value);
+            if (mw_AnalysisParametersBean.BaselineCorrection == value) return;
+            mw_AnalysisParametersBean.BaselineCorrection = value;
             RaisePropertyChanged("BaselineCorrection");
         }
     }
 
     public bool Deconvolution
     {
-        get { return mw_AnalysisParametersBean.getDeconvolution(); }
+        get { return mw_AnalysisParametersBean.Deconvolution; }
         set
         {
-            if (mw_AnalysisParametersBean.getDeconvolution() == value) return;
-            mw_AnalysisParametersBean.setDeconvolution(value);
+            if (mw_AnalysisParametersBean.Deconvolution == value) return;
+            mw_AnalysisParametersBean.Deconvolution = value;
             RaisePropertyChanged("Deconvolution");
         }
     }
@@ -746,41 +746,41 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
         if (mw_SelectedReferenceId == 0)
         {
-            mw_AnalysisParametersBean.setRefFileID(-1);
+            mw_AnalysisParametersBean.ReferenceFileID = -1;
         }
         else
         {
-            mw_AnalysisParametersBean.setRefFileID(mw_referenceSampleCollectionToAnalysisFileBeanCollection[mw_SelectedReferenceId - 1]);
+            mw_AnalysisParametersBean.ReferenceFileID = mw_referenceSampleCollectionToAnalysisFileBeanCollection[mw_SelectedReferenceId - 1];
         }
 
-        if (AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSInspectTargetMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSExecuteTargetMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSExecuteAllMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSInspectAllMetabolites() || AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedMRMPROBSReanalysis())
+        if (AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSReanalysis)
         {
             if (m_TargetTransitionId != -1 && m_TargetTransitionId != m_DefaultTargetTransitionId)
             {
 
                 float coe = 0f;
 
-                mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].setTargetTransitionId(m_TargetTransitionId);
-                if (mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMetaboliteExactMasses()[m_TargetTransitionId] > 0f)
+                mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].TargetTransitionIndex = m_TargetTransitionId;
+                if (mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].AmplitudeRatioCollection[m_TargetTransitionId] > 0f)
                 {
-                    coe = (float)(100f / mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMetaboliteExactMasses()[m_TargetTransitionId]);
+                    coe = (float)(100f / mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].AmplitudeRatioCollection[m_TargetTransitionId]);
                 }
-                for (int cnt = 0; cnt < mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMetaboliteExactMasses().Count; cnt++)
+                for (int cnt = 0; cnt < mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].AmplitudeRatioCollection.Count; cnt++)
                 {
                     if (cnt == m_TargetTransitionId)
                     {
-                        mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMetaboliteExactMasses()[cnt] = 100f;
+                        mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].AmplitudeRatioCollection[cnt] = 100f;
                     }
                     else
                     {
-                        mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMetaboliteExactMasses()[cnt] = (float)(mw_LibraryPropertyBean.getTargetMetabolites()[mw_SelectedMetaboliteId - 1].getMetaboliteExactMasses()[cnt] * coe);
+                        mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].AmplitudeRatioCollection[cnt] = (float)(mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].AmplitudeRatioCollection[cnt] * coe);
                     }
                 }
             }
             ChromatogramExtractor2 analysisResult = new ChromatogramExtractor2();
-            analysisResult.StartChromatogramExtraction(AppHost.ApplicationState.GetInstance().ProjectFolderPath, mw_SelectedFileId - 1, mw_SelectedMetaboliteId - 1, mw_AnalysisParametersBean, mw_AnalysisFileBeanCollection, mw_LibraryPropertyBean);
+            analysisResult.StartChromatogramExtraction(AppHost.ApplicationState.MainWindow.ProjectFolderPath, mw_SelectedFileId - 1, mw_SelectedMetaboliteId - 1, mw_AnalysisParametersBean, mw_AnalysisFileBeanCollection, mw_LibraryPropertyBean);
         }
-        else if (AppHost.ApplicationState.GetInstance().GetMSDecResultsToAnalysis().GetIsUsedOfflineMRMPROBSProcess())
+        else if (AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedOfflineMRMPROBSProcess)
         {
             ChromatogramAnalysisForm identification = new ChromatogramAnalysisForm();
             if (this.m_NewLibraryFilePath != string.Empty)
@@ -806,7 +806,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
             }
             else
             {
-                identification.StartPeakProcessing(AppHost.ApplicationState.GetInstance().ProjectFolderPath, mw_SelectedMetaboliteId - 1, mw_AnalysisParametersBean, mw_AnalysisFileBeanCollection, mw_LibraryPropertyBean);
+                identification.StartPeakProcessing(AppHost.ApplicationState.MainWindow.ProjectFolderPath, mw_SelectedMetaboliteId - 1, mw_AnalysisParametersBean, mw_AnalysisFileBeanCollection, mw_LibraryPropertyBean);
             }
             
         }

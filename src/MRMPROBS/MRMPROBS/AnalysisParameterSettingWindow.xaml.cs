@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows;
 using Zenronex.Altevio.RalsaBex;
 
@@ -13,7 +12,7 @@ namespace AppHost
         public AnalysisParameterSettingWindow(MainWindow mainWindow)
         {
             InitializeComponent();
-            SmoothingMethodComboBox.ItemsSource = Enum.GetValues(typeof(SmoothingMethod)).Cast<SmoothingMethod>().Distinct();
+            SmoothingMethodComboBox.ItemsSource = Enum.GetValues(typeof(SmoothingMethod));
             BorderLimitComboBox.ItemsSource = Enum.GetValues(typeof(BorderLimit));
             var viewModel = new AnalysisSettingsViewModel(mainWindow.AnalysisFileBeanCollection, mainWindow.CurrentLibraryProperty, mainWindow.CurrentAnalysisParameter, this);
             viewModel.OriginalLibraryFilePath = mainWindow.CurrentLibraryProperty.LibraryFilePath ?? string.Empty;

@@ -6,7 +6,7 @@ namespace AppHost
     public sealed class ApplicationState
     {
         private static readonly ApplicationState instance = new ApplicationState();
-        private readonly MSDecResultsToAnalysis resultsToAnalysis = new MSDecResultsToAnalysis();
+        private readonly ParameterDialogProcess parameterDialogProcess = new ParameterDialogProcess();
 
         public static MainWindow MainWindow { get; set; }
 
@@ -15,21 +15,16 @@ namespace AppHost
             return instance;
         }
 
-        public string ProjectFolderPath
+        public ParameterDialogProcess GetParameterDialogProcess()
         {
-            get { return MainWindow.ProjectFolderPath; }
-        }
-
-        public MSDecResultsToAnalysis GetMSDecResultsToAnalysis()
-        {
-            return resultsToAnalysis;
+            return parameterDialogProcess;
         }
     }
 
     /// <summary>
     /// Which process the analysis parameter dialog runs
     /// </summary>
-    public sealed class MSDecResultsToAnalysis
+    public sealed class ParameterDialogProcess
     {
         public bool IsUsedMRMPROBSExecuteTargetMetabolites { get; set; }
         public bool IsUsedMRMPROBSInspectTargetMetabolites { get; set; }
@@ -37,35 +32,5 @@ namespace AppHost
         public bool IsUsedMRMPROBSInspectAllMetabolites { get; set; }
         public bool IsUsedMRMPROBSReanalysis { get; set; }
         public bool IsUsedOfflineMRMPROBSProcess { get; set; }
-
-        public bool GetIsUsedMRMPROBSExecuteTargetMetabolites()
-        {
-            return IsUsedMRMPROBSExecuteTargetMetabolites;
-        }
-
-        public bool GetIsUsedMRMPROBSInspectTargetMetabolites()
-        {
-            return IsUsedMRMPROBSInspectTargetMetabolites;
-        }
-
-        public bool GetIsUsedMRMPROBSExecuteAllMetabolites()
-        {
-            return IsUsedMRMPROBSExecuteAllMetabolites;
-        }
-
-        public bool GetIsUsedMRMPROBSInspectAllMetabolites()
-        {
-            return IsUsedMRMPROBSInspectAllMetabolites;
-        }
-
-        public bool GetIsUsedMRMPROBSReanalysis()
-        {
-            return IsUsedMRMPROBSReanalysis;
-        }
-
-        public bool GetIsUsedOfflineMRMPROBSProcess()
-        {
-            return IsUsedOfflineMRMPROBSProcess;
-        }
     }
 }

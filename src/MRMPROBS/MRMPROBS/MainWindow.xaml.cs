@@ -55,23 +55,6 @@ namespace AppHost
         public bool IsProjectAnalyzed { get; set; }
         public bool IsCancellationRequested { get; set; }
 
-        public ObservableCollection<AnalysisFileBean> AnalysisFileCollection
-        {
-            get { return AnalysisFileBeanCollection; }
-        }
-
-        public PrincipalComponentAnalysisResult ImagingMsStatisticsAnalysisViewModelCollection
-        {
-            get { return PrincipalComponentAnalysisResult; }
-            set { PrincipalComponentAnalysisResult = value; }
-        }
-
-        public ChromatogramResultSet DisplayedChromatogramResultSet
-        {
-            get { return CurrentChromatogramResultSet; }
-            set { CurrentChromatogramResultSet = value; }
-        }
-
         public bool IsProcessing
         {
             get { return isProcessing; }
@@ -85,31 +68,6 @@ namespace AppHost
         /// <summary>
         /// The analysis files the file navigator lists
         /// </summary>
-        public IEnumerable FileNavigatorSource
-        {
-            get { return AnalysisFileBeanCollection; }
-        }
-
-        public IEnumerable FileNavigatorItems
-        {
-            get { return AnalysisFileDataGrid.ItemsSource; }
-            set { AnalysisFileDataGrid.ItemsSource = value; }
-        }
-
-        public bool IsCancelRequest()
-        {
-            return IsCancellationRequested;
-        }
-
-        public void ProgressBehaviorOnTheWindow(bool processing)
-        {
-            IsProcessing = processing;
-        }
-
-        public void DataPreprocessingBehaviorWhenAnalysingIsCancelled()
-        {
-            ClearProjectResults();
-        }
 
         /// <summary>
         /// Removes the results of both pipelines from every analysis file
@@ -164,7 +122,7 @@ namespace AppHost
         public void RefreshAnalysisFileView()
         {
             AnalysisFileDataGrid.ItemsSource = null;
-            AnalysisFileDataGrid.ItemsSource = FileNavigatorSource;
+            AnalysisFileDataGrid.ItemsSource = AnalysisFileBeanCollection;
             var targets = new List<string>();
             if (AnalysisFileBeanCollection.Count != 0 && AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count != 0)
             {
@@ -213,11 +171,6 @@ namespace AppHost
                 ChromatogramPanel.Children.Add(CreateChromatogramCanvas(viewModel.GraphTitle, new List<ChromatogramBean>(viewModel.ChromatogramBeanCollection),
                     viewModel.SelectedPeakIndex, 330, 220));
             }
-        }
-
-        public void RefreshChromatogramView()
-        {
-            RefreshChromatogramViewer();
         }
 
         private void NewTargetedProject_Click(object sender, RoutedEventArgs e)
@@ -282,7 +235,7 @@ namespace AppHost
                 return;
             }
             ClearProjectResults();
-            ProgressBehaviorOnTheWindow(true);
+            IsProcessing = true;
             if (IsMzmlProject() && projectProperty.UseTransitionKeys)
             {
                 extractor.StartMzmlPipeline(ProjectFolderPath, projectProperty, CurrentMzmlProperty, AnalysisFileBeanCollection, CurrentLibraryProperty, CurrentAnalysisParameter);
@@ -314,7 +267,7 @@ namespace AppHost
             }
             libraryReferenceFile = new AnalysisFileBean();
             libraryReferenceFile.Information = selectedFile.Information;
-            ProgressBehaviorOnTheWindow(true);
+            IsProcessing = true;
             var extractor = new ChromatogramExtractor2();
             if (IsMzmlProject())
             {
@@ -497,7 +450,7 @@ namespace AppHost
                 return;
             }
             ClearProjectResults();
-            ProgressBehaviorOnTheWindow(true);
+            IsProcessing = true;
             if (IsMzmlProject())
             {
                 new ChromatogramAnalysisForm().StartMzmlExtraction(ProjectFolderPath, CurrentProjectProperty, CurrentMzmlProperty, AnalysisFileBeanCollection, CurrentLibraryProperty, CurrentAnalysisParameter);
@@ -649,9 +602,9 @@ namespace AppHost
 
         private void ShowParameterDialog(bool offline)
         {
-            var resultsToAnalysis = ApplicationState.GetInstance().GetMSDecResultsToAnalysis();
-            resultsToAnalysis.IsUsedMRMPROBSReanalysis = !offline;
-            resultsToAnalysis.IsUsedOfflineMRMPROBSProcess = offline;
+            var parameterDialogProcess = ApplicationState.GetInstance().GetParameterDialogProcess();
+            parameterDialogProcess.IsUsedMRMPROBSReanalysis = !offline;
+            parameterDialogProcess.IsUsedOfflineMRMPROBSProcess = offline;
             new AnalysisParameterSettingWindow(this).ShowDialog();
         }
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using System.Windows.Controls;
 
 namespace AppHost
 {
@@ -12,21 +11,6 @@ namespace AppHost
         {
             InitializeComponent();
             ApplicationState.MainWindow.IsCancellationRequested = false;
-        }
-
-        public ProgressBar MainProgressBar
-        {
-            get { return MsAcquisitionProgressBar; }
-        }
-
-        public ProgressBar SubProgressBar
-        {
-            get { return AnalysisProgressBar; }
-        }
-
-        public Button CancelButton
-        {
-            get { return StopButton; }
         }
 
         private void StopButton_Click(object sender, RoutedEventArgs e)

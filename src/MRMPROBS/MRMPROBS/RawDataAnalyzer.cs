@@ -43,9 +43,9 @@ public sealed class ChromatogramExtractor2
     {
         processProgressWindow = new AppHost.ProcessProgressWindow();
         processProgressWindow.Owner = AppHost.ApplicationState.MainWindow;
-        processProgressWindow.MsAcquisitionProgressBar.Maximum = 100.0;
-        processProgressWindow.MsAcquisitionProgressBar.Minimum = 0.0;
-        processProgressWindow.MsAcquisitionProgressBar.Value = 0.0;
+        processProgressWindow.MainProgressBar.Maximum = 100.0;
+        processProgressWindow.MainProgressBar.Minimum = 0.0;
+        processProgressWindow.MainProgressBar.Value = 0.0;
         processProgressWindow.AnalysisProgressBar.Maximum = 100.0;
         processProgressWindow.AnalysisProgressBar.Minimum = 0.0;
         processProgressWindow.AnalysisProgressBar.Value = 0.0;
@@ -69,9 +69,9 @@ public sealed class ChromatogramExtractor2
     {
         processProgressWindow = new AppHost.ProcessProgressWindow();
         processProgressWindow.Owner = AppHost.ApplicationState.MainWindow;
-        processProgressWindow.MsAcquisitionProgressBar.Maximum = 100.0;
-        processProgressWindow.MsAcquisitionProgressBar.Minimum = 0.0;
-        processProgressWindow.MsAcquisitionProgressBar.Value = 0.0;
+        processProgressWindow.MainProgressBar.Maximum = 100.0;
+        processProgressWindow.MainProgressBar.Minimum = 0.0;
+        processProgressWindow.MainProgressBar.Value = 0.0;
         processProgressWindow.AnalysisProgressBar.Maximum = 100.0;
         processProgressWindow.AnalysisProgressBar.Minimum = 0.0;
         processProgressWindow.AnalysisProgressBar.Value = 0.0;
@@ -96,9 +96,9 @@ public sealed class ChromatogramExtractor2
     {
         processProgressWindow = new AppHost.ProcessProgressWindow();
         processProgressWindow.Owner = AppHost.ApplicationState.MainWindow;
-        processProgressWindow.MsAcquisitionProgressBar.Maximum = 100.0;
-        processProgressWindow.MsAcquisitionProgressBar.Minimum = 0.0;
-        processProgressWindow.MsAcquisitionProgressBar.Value = 0.0;
+        processProgressWindow.MainProgressBar.Maximum = 100.0;
+        processProgressWindow.MainProgressBar.Minimum = 0.0;
+        processProgressWindow.MainProgressBar.Value = 0.0;
         processProgressWindow.AnalysisProgressBar.Maximum = 100.0;
         processProgressWindow.AnalysisProgressBar.Minimum = 0.0;
         processProgressWindow.AnalysisProgressBar.Value = 0.0;
@@ -123,9 +123,9 @@ public sealed class ChromatogramExtractor2
     {
         processProgressWindow = new AppHost.ProcessProgressWindow();
         processProgressWindow.Owner = AppHost.ApplicationState.MainWindow;
-        processProgressWindow.MsAcquisitionProgressBar.Maximum = 100.0;
-        processProgressWindow.MsAcquisitionProgressBar.Minimum = 0.0;
-        processProgressWindow.MsAcquisitionProgressBar.Value = 0.0;
+        processProgressWindow.MainProgressBar.Maximum = 100.0;
+        processProgressWindow.MainProgressBar.Minimum = 0.0;
+        processProgressWindow.MainProgressBar.Value = 0.0;
         processProgressWindow.AnalysisProgressBar.Maximum = 100.0;
         processProgressWindow.AnalysisProgressBar.Minimum = 0.0;
         processProgressWindow.AnalysisProgressBar.Value = 0.0;
@@ -149,9 +149,9 @@ public sealed class ChromatogramExtractor2
     {
         processProgressWindow = new AppHost.ProcessProgressWindow();
         processProgressWindow.Owner = AppHost.ApplicationState.MainWindow;
-        processProgressWindow.MsAcquisitionProgressBar.Maximum = 100.0;
-        processProgressWindow.MsAcquisitionProgressBar.Minimum = 0.0;
-        processProgressWindow.MsAcquisitionProgressBar.Value = 0.0;
+        processProgressWindow.MainProgressBar.Maximum = 100.0;
+        processProgressWindow.MainProgressBar.Minimum = 0.0;
+        processProgressWindow.MainProgressBar.Value = 0.0;
         processProgressWindow.AnalysisProgressBar.Maximum = 100.0;
         processProgressWindow.AnalysisProgressBar.Minimum = 0.0;
         processProgressWindow.AnalysisProgressBar.Value = 0.0;
@@ -386,7 +386,7 @@ public sealed class ChromatogramExtractor2
             using (var dataAccess = new MZML_DataAccess(analysisFiles[fileIndex].Information.AnalysisFilePath))
             {
                 var chromatograms = dataAccess.GetAllMZML_Chromatogram();
-                _ = mzmlProperty.MzmlFileNameDictionary[analysisFiles[fileIndex].Information.AnalysisFilePath];
+                _ = mzmlProperty.MzmlFilePathDictionary[analysisFiles[fileIndex].Information.AnalysisFilePath];
                 for (var metaboliteIndex = 0; metaboliteIndex < metabolites.Count; metaboliteIndex++)
                 {
                     var fileName = analysisFiles[fileIndex].Information.AnalysisFileName;
@@ -419,7 +419,7 @@ public sealed class ChromatogramExtractor2
                         analysisFiles[fileIndex].Information.AnalysisFileName, analysisFiles[fileIndex].Information.AnalysisFileID, metabolites[metaboliteIndex]));
                 }
             }
-            if (mainWindow.IsCancelRequest())
+            if (mainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -448,7 +448,7 @@ public sealed class ChromatogramExtractor2
             {
                 DetectPeaksWithoutAlignment(projectFolderPath, analysisFiles, metabolites[metaboliteIndex], analysisParameters);
             }
-            if (mainWindow.IsCancelRequest())
+            if (mainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -467,11 +467,11 @@ public sealed class ChromatogramExtractor2
 
     private void MzmlTransitionWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
     {
-        processProgressWindow.MsAcquisitionProgressBar.Value = e.ProgressPercentage;
+        processProgressWindow.MainProgressBar.Value = e.ProgressPercentage;
         if (e.ProgressPercentage == 100)
         {
             processProgressWindow.AnalysisProgressBar.Value += 50.0;
-            processProgressWindow.MsAcquisitionProgressBar.Value = 0.0;
+            processProgressWindow.MainProgressBar.Value = 0.0;
         }
     }
 
@@ -479,12 +479,12 @@ public sealed class ChromatogramExtractor2
     {
         var mainWindow = AppHost.ApplicationState.MainWindow;
         mainWindow.IsEnabled = true;
-        mainWindow.ProgressBehaviorOnTheWindow(false);
+        mainWindow.IsProcessing = false;
         processProgressWindow.Close();
         if (e.Error != null)
         {
             MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            mainWindow.ClearProjectResults();
             return;
         }
         if (!e.Cancelled)
@@ -505,7 +505,7 @@ public sealed class ChromatogramExtractor2
         else
         {
             MessageBox.Show(StringTable.GetString(-421173327), StringTable.GetString(-421173353), MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            mainWindow.ClearProjectResults();
         }
     }
 
@@ -528,7 +528,7 @@ public sealed class ChromatogramExtractor2
             using (var dataAccess = new MZML_DataAccess(analysisFiles[fileIndex].Information.AnalysisFilePath))
             {
                 var chromatograms = dataAccess.GetAllMZML_Chromatogram();
-                _ = mzmlProperty.MzmlFileNameDictionary[analysisFiles[fileIndex].Information.AnalysisFilePath];
+                _ = mzmlProperty.MzmlFilePathDictionary[analysisFiles[fileIndex].Information.AnalysisFilePath];
                 for (var metaboliteIndex = 0; metaboliteIndex < metabolites.Count; metaboliteIndex++)
                 {
                     var fileName = analysisFiles[fileIndex].Information.AnalysisFileName;
@@ -559,7 +559,7 @@ public sealed class ChromatogramExtractor2
                         analysisFiles[fileIndex].Information.AnalysisFileName, analysisFiles[fileIndex].Information.AnalysisFileID, metabolites[metaboliteIndex]));
                 }
             }
-            if (mainWindow.IsCancelRequest())
+            if (mainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -588,7 +588,7 @@ public sealed class ChromatogramExtractor2
             {
                 DetectPeaksWithoutAlignment(projectFolderPath, analysisFiles, metabolites[metaboliteIndex], analysisParameters);
             }
-            if (mainWindow.IsCancelRequest())
+            if (mainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -607,11 +607,11 @@ public sealed class ChromatogramExtractor2
 
     private void MzmlIndexWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
     {
-        processProgressWindow.MsAcquisitionProgressBar.Value = e.ProgressPercentage;
+        processProgressWindow.MainProgressBar.Value = e.ProgressPercentage;
         if (e.ProgressPercentage == 100)
         {
             processProgressWindow.AnalysisProgressBar.Value += 50.0;
-            processProgressWindow.MsAcquisitionProgressBar.Value = 0.0;
+            processProgressWindow.MainProgressBar.Value = 0.0;
         }
     }
 
@@ -619,12 +619,12 @@ public sealed class ChromatogramExtractor2
     {
         var mainWindow = AppHost.ApplicationState.MainWindow;
         mainWindow.IsEnabled = true;
-        mainWindow.ProgressBehaviorOnTheWindow(false);
+        mainWindow.IsProcessing = false;
         processProgressWindow.Close();
         if (e.Error != null)
         {
             MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            mainWindow.ClearProjectResults();
             return;
         }
         if (!e.Cancelled)
@@ -645,7 +645,7 @@ public sealed class ChromatogramExtractor2
         else
         {
             MessageBox.Show(StringTable.GetString(-421173327), StringTable.GetString(-421173353), MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            mainWindow.ClearProjectResults();
         }
     }
 
@@ -695,7 +695,7 @@ public sealed class ChromatogramExtractor2
                     extractor.WriteChromatogramFile(transitions, rawFilePath, rawChromatograms);
                     extractor.WriteChromatogramFile(transitions, processedFilePath, smoothedChromatograms);
                     analysisFiles[fileIndex].AnalysisResult.Add(CreateQuantitativeInformation(analysisParameters, fileName, fileId, metabolites[metaboliteIndex]));
-                    if (mainWindow.IsCancelRequest())
+                    if (mainWindow.IsCancellationRequested)
                     {
                         e.Cancel = true;
                         return;
@@ -726,7 +726,7 @@ public sealed class ChromatogramExtractor2
             {
                 DetectPeaksWithoutAlignment(projectFolderPath, analysisFiles, metabolites[metaboliteIndex], analysisParameters);
             }
-            if (mainWindow.IsCancelRequest())
+            if (mainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -745,16 +745,16 @@ public sealed class ChromatogramExtractor2
 
     private void RdamSpectrumWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
     {
-        processProgressWindow.MsAcquisitionProgressBar.Value = e.ProgressPercentage;
+        processProgressWindow.MainProgressBar.Value = e.ProgressPercentage;
         if (e.ProgressPercentage == 100)
         {
             processProgressWindow.AnalysisProgressBar.Value += progressStep;
-            processProgressWindow.MsAcquisitionProgressBar.Value = 0.0;
+            processProgressWindow.MainProgressBar.Value = 0.0;
         }
         if (processProgressWindow.AnalysisProgressBar.Value >= 100.0)
         {
             progressStep = 0.0;
-            processProgressWindow.MsAcquisitionProgressBar.Value = 0.0;
+            processProgressWindow.MainProgressBar.Value = 0.0;
         }
     }
 
@@ -762,12 +762,12 @@ public sealed class ChromatogramExtractor2
     {
         var mainWindow = AppHost.ApplicationState.MainWindow;
         mainWindow.IsEnabled = true;
-        mainWindow.ProgressBehaviorOnTheWindow(false);
+        mainWindow.IsProcessing = false;
         processProgressWindow.Close();
         if (e.Error != null)
         {
             MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            mainWindow.ClearProjectResults();
             return;
         }
         if (!e.Cancelled)
@@ -788,7 +788,7 @@ public sealed class ChromatogramExtractor2
         else
         {
             MessageBox.Show(StringTable.GetString(-421173327), StringTable.GetString(-421173353), MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            mainWindow.ClearProjectResults();
         }
     }
 
@@ -811,7 +811,7 @@ public sealed class ChromatogramExtractor2
         {
             using (var dataAccess = new MZML_DataAccess(analysisFiles[fileIndex].Information.AnalysisFilePath))
             {
-                _ = mzmlProperty.MzmlFileNameDictionary[analysisFiles[fileIndex].Information.AnalysisFilePath];
+                _ = mzmlProperty.MzmlFilePathDictionary[analysisFiles[fileIndex].Information.AnalysisFilePath];
                 var spectra = dataAccess.GetAllMZML_Spectrum();
                 for (var metaboliteIndex = 0; metaboliteIndex < metabolites.Count; metaboliteIndex++)
                 {
@@ -835,7 +835,7 @@ public sealed class ChromatogramExtractor2
                     extractor.WriteChromatogramFile(transitions, rawFilePath, rawChromatograms);
                     extractor.WriteChromatogramFile(transitions, processedFilePath, smoothedChromatograms);
                     analysisFiles[fileIndex].AnalysisResult.Add(CreateQuantitativeInformation(analysisParameters, fileName, fileId, metabolites[metaboliteIndex]));
-                    if (mainWindow.IsCancelRequest())
+                    if (mainWindow.IsCancellationRequested)
                     {
                         e.Cancel = true;
                         return;
@@ -866,7 +866,7 @@ public sealed class ChromatogramExtractor2
             {
                 DetectPeaksWithoutAlignment(projectFolderPath, analysisFiles, metabolites[metaboliteIndex], analysisParameters);
             }
-            if (mainWindow.IsCancelRequest())
+            if (mainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -885,16 +885,16 @@ public sealed class ChromatogramExtractor2
 
     private void MzmlSpectrumWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
     {
-        processProgressWindow.MsAcquisitionProgressBar.Value = e.ProgressPercentage;
+        processProgressWindow.MainProgressBar.Value = e.ProgressPercentage;
         if (e.ProgressPercentage == 100)
         {
             processProgressWindow.AnalysisProgressBar.Value += progressStep;
-            processProgressWindow.MsAcquisitionProgressBar.Value = 0.0;
+            processProgressWindow.MainProgressBar.Value = 0.0;
         }
         if (processProgressWindow.AnalysisProgressBar.Value >= 100.0)
         {
             progressStep = 0.0;
-            processProgressWindow.MsAcquisitionProgressBar.Value = 0.0;
+            processProgressWindow.MainProgressBar.Value = 0.0;
         }
     }
 
@@ -902,12 +902,12 @@ public sealed class ChromatogramExtractor2
     {
         var mainWindow = AppHost.ApplicationState.MainWindow;
         mainWindow.IsEnabled = true;
-        mainWindow.ProgressBehaviorOnTheWindow(false);
+        mainWindow.IsProcessing = false;
         processProgressWindow.Close();
         if (e.Error != null)
         {
             MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            mainWindow.ClearProjectResults();
             return;
         }
         if (!e.Cancelled)
@@ -928,7 +928,7 @@ public sealed class ChromatogramExtractor2
         else
         {
             MessageBox.Show(StringTable.GetString(-421173327), StringTable.GetString(-421173353), MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            mainWindow.ClearProjectResults();
         }
     }
 
@@ -997,7 +997,7 @@ public sealed class ChromatogramExtractor2
                         analysisFiles[fileIndex].Information.AnalysisFileName, analysisFiles[fileIndex].Information.AnalysisFileID, metabolites[metaboliteIndex]));
                 }
             }
-            if (mainWindow.IsCancelRequest())
+            if (mainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -1026,7 +1026,7 @@ public sealed class ChromatogramExtractor2
             {
                 DetectPeaksWithoutAlignment(projectFolderPath, analysisFiles, metabolites[metaboliteIndex], analysisParameters);
             }
-            if (mainWindow.IsCancelRequest())
+            if (mainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -1045,11 +1045,11 @@ public sealed class ChromatogramExtractor2
 
     private void RdamFunctionWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
     {
-        processProgressWindow.MsAcquisitionProgressBar.Value = e.ProgressPercentage;
+        processProgressWindow.MainProgressBar.Value = e.ProgressPercentage;
         if (e.ProgressPercentage == 100)
         {
             processProgressWindow.AnalysisProgressBar.Value += 50.0;
-            processProgressWindow.MsAcquisitionProgressBar.Value = 0.0;
+            processProgressWindow.MainProgressBar.Value = 0.0;
         }
     }
 
@@ -1057,12 +1057,12 @@ public sealed class ChromatogramExtractor2
     {
         var mainWindow = AppHost.ApplicationState.MainWindow;
         mainWindow.IsEnabled = true;
-        mainWindow.ProgressBehaviorOnTheWindow(false);
+        mainWindow.IsProcessing = false;
         processProgressWindow.Close();
         if (e.Error != null)
         {
             MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            mainWindow.ClearProjectResults();
             return;
         }
         if (!e.Cancelled)
@@ -1083,7 +1083,7 @@ public sealed class ChromatogramExtractor2
         else
         {
             MessageBox.Show(StringTable.GetString(-421173327), StringTable.GetString(-421173353), MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            mainWindow.DataPreprocessingBehaviorWhenAnalysingIsCancelled();
+            mainWindow.ClearProjectResults();
         }
     }
 
@@ -1116,7 +1116,7 @@ public sealed class ChromatogramExtractor2
                     var processedFilePath = GetChromatogramFilePath(processedFolderPath, metaboliteName, metaboliteId, fileName, fileId, ChromatogramKind.processed);
                     analysisFiles[j].AnalysisResult[metaboliteId].AnalysisParametersBean = analysisParameters;
                     analysisFiles[j].AnalysisResult[metaboliteId].TargetTransitionIndex = metabolites[i].TargetTransitionIndex;
-                    chromatograms = extractor.ReadSmoothedChromatogram(rawFilePath, analysisParameters);
+                    chromatograms = extractor.ReadSmoothedChromatograms(rawFilePath, analysisParameters);
                     extractor.WriteChromatogramFile(metabolites[i].MrmTransitionCollection, processedFilePath, chromatograms);
                 }
             }
@@ -1135,7 +1135,7 @@ public sealed class ChromatogramExtractor2
                 {
                     DetectPeaksWithoutAlignment(projectFolderPath, analysisFiles, metabolites[i], analysisParameters);
                 }
-                if (mainWindow.IsCancelRequest())
+                if (mainWindow.IsCancellationRequested)
                 {
                     e.Cancel = true;
                     return;
@@ -1162,7 +1162,7 @@ public sealed class ChromatogramExtractor2
                 var processedFilePath = GetChromatogramFilePath(processedFolderPath, metaboliteName, metaboliteId, fileName, fileId, ChromatogramKind.processed);
                 analysisFiles[i].AnalysisResult[metaboliteId].AnalysisParametersBean = analysisParameters;
                 analysisFiles[i].AnalysisResult[metaboliteId].TargetTransitionIndex = metabolites[metaboliteId].TargetTransitionIndex;
-                chromatograms = extractor.ReadSmoothedChromatogram(rawFilePath, analysisParameters);
+                chromatograms = extractor.ReadSmoothedChromatograms(rawFilePath, analysisParameters);
                 extractor.WriteChromatogramFile(metabolites[metaboliteId].MrmTransitionCollection, processedFilePath, chromatograms);
             }
             var referenceFileId = 0;
@@ -1187,7 +1187,7 @@ public sealed class ChromatogramExtractor2
             {
                 DetectPeaksWithoutAlignment(projectFolderPath, analysisFiles, metabolites[metaboliteId], analysisParameters);
             }
-            if (mainWindow.IsCancelRequest())
+            if (mainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
                 return;
@@ -1205,7 +1205,7 @@ public sealed class ChromatogramExtractor2
                 var processedFilePath = GetChromatogramFilePath(processedFolderPath, metaboliteName, metaboliteId, fileName, fileIndex, ChromatogramKind.processed);
                 analysisFiles[fileIndex].AnalysisResult[metaboliteId].AnalysisParametersBean = analysisParameters;
                 analysisFiles[fileIndex].AnalysisResult[metaboliteId].TargetTransitionIndex = metabolites[metaboliteId].TargetTransitionIndex;
-                chromatograms = extractor.ReadSmoothedChromatogram(rawFilePath, analysisParameters);
+                chromatograms = extractor.ReadSmoothedChromatograms(rawFilePath, analysisParameters);
                 extractor.WriteChromatogramFile(metabolites[i].MrmTransitionCollection, processedFilePath, chromatograms);
                 analysisFiles[fileIndex].AnalysisResult[i].PeakAreaBeanCollection = DetectPeakAreas(analysisFiles[fileIndex].AnalysisResult[i], metabolites[metaboliteId], chromatograms);
                 SelectBestPeak(analysisFiles[fileIndex].AnalysisResult[i]);
@@ -1222,7 +1222,7 @@ public sealed class ChromatogramExtractor2
             var processedFilePath = GetChromatogramFilePath(processedFolderPath, metaboliteName, metaboliteId, fileName, fileId, ChromatogramKind.processed);
             analysisFiles[fileId].AnalysisResult[metaboliteId].AnalysisParametersBean = analysisParameters;
             analysisFiles[fileId].AnalysisResult[metaboliteId].TargetTransitionIndex = metabolites[metaboliteId].TargetTransitionIndex;
-            chromatograms = extractor.ReadSmoothedChromatogram(rawFilePath, analysisParameters);
+            chromatograms = extractor.ReadSmoothedChromatograms(rawFilePath, analysisParameters);
             extractor.WriteChromatogramFile(metabolites[metaboliteId].MrmTransitionCollection, processedFilePath, chromatograms);
             analysisFiles[fileId].AnalysisResult[metaboliteId].PeakAreaBeanCollection = DetectPeakAreas(analysisFiles[fileId].AnalysisResult[metaboliteId], metabolites[metaboliteId], chromatograms);
             SelectBestPeak(analysisFiles[fileId].AnalysisResult[metaboliteId]);
@@ -1244,7 +1244,7 @@ public sealed class ChromatogramExtractor2
     {
         var mainWindow = AppHost.ApplicationState.MainWindow;
         mainWindow.IsEnabled = true;
-        mainWindow.ProgressBehaviorOnTheWindow(false);
+        mainWindow.IsProcessing = false;
         chromatogramProgressWindow.Close();
         if (e.Error != null)
         {
@@ -1351,7 +1351,7 @@ public sealed class ChromatogramExtractor2
                 extractor.WriteChromatogramFile(transitions, processedFilePath, smoothedChromatograms);
                 analysisFile.AnalysisResult.Add(CreateQuantitativeInformationFromLibrary(analysisParameters, analysisFile.Information.AnalysisFileName,
                     analysisFile.Information.AnalysisFileID, metabolites[metaboliteIndex], smoothedChromatograms));
-                if (mainWindow.IsCancelRequest())
+                if (mainWindow.IsCancellationRequested)
                 {
                     e.Cancel = true;
                     return;
@@ -1370,7 +1370,7 @@ public sealed class ChromatogramExtractor2
     {
         var mainWindow = AppHost.ApplicationState.MainWindow;
         mainWindow.IsEnabled = true;
-        mainWindow.ProgressBehaviorOnTheWindow(false);
+        mainWindow.IsProcessing = false;
         chromatogramProgressWindow.Close();
         if (e.Error != null)
         {
@@ -1410,7 +1410,7 @@ public sealed class ChromatogramExtractor2
         var extractor = new ChromatogramExtractor();
         using (var dataAccess = new MZML_DataAccess(analysisFile.Information.AnalysisFilePath))
         {
-            _ = mzmlProperty.MzmlFileNameDictionary[analysisFile.Information.AnalysisFilePath];
+            _ = mzmlProperty.MzmlFilePathDictionary[analysisFile.Information.AnalysisFilePath];
             var spectra = new List<MZML_Spectrum>();
             var chromatograms = new List<MZML_Chromatogram>();
             if (projectProperty.UseSpectrumData)
@@ -1468,7 +1468,7 @@ public sealed class ChromatogramExtractor2
                 extractor.WriteChromatogramFile(transitions, processedFilePath, smoothedChromatograms);
                 analysisFile.AnalysisResult.Add(CreateQuantitativeInformationFromLibrary(analysisParameters, analysisFile.Information.AnalysisFileName,
                     analysisFile.Information.AnalysisFileID, metabolites[metaboliteIndex], smoothedChromatograms));
-                if (mainWindow.IsCancelRequest())
+                if (mainWindow.IsCancellationRequested)
                 {
                     e.Cancel = true;
                     return;
@@ -1487,7 +1487,7 @@ public sealed class ChromatogramExtractor2
     {
         var mainWindow = AppHost.ApplicationState.MainWindow;
         mainWindow.IsEnabled = true;
-        mainWindow.ProgressBehaviorOnTheWindow(false);
+        mainWindow.IsProcessing = false;
         chromatogramProgressWindow.Close();
         if (e.Error != null)
         {
@@ -2397,7 +2397,7 @@ public sealed class ChromatogramExtractor2
                 smoothedChromatogram = smoothing.LinearWeightedMovingAverage(chromatogram, smoothingLevel);
                 break;
             case SmoothingMethod.SavitzkyGolayFilter:
-                smoothedChromatogram = smoothing.SavitxkyGolayFilter(chromatogram, smoothingLevel);
+                smoothedChromatogram = smoothing.SavitzkyGolayFilter(chromatogram, smoothingLevel);
                 break;
             case SmoothingMethod.BinomialFilter:
                 smoothedChromatogram = smoothing.BinomialFilter(chromatogram, smoothingLevel);

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Text.Json.Serialization;
 
 namespace Zenronex.Altevio.RalsaBex
 {
@@ -19,22 +18,6 @@ namespace Zenronex.Altevio.RalsaBex
         /// Offline results, one per transition
         /// </summary>
         public ObservableCollection<DifferencialAnalysisQuantitativeInformationBean> AnalysisFileIncludedChromatogram { get; set; } = new ObservableCollection<DifferencialAnalysisQuantitativeInformationBean>();
-
-        [JsonIgnore]
-        public AnalysisFilePropertyBean AnalysisFilePropertyBean
-        {
-            get { return Information; }
-        }
-
-        public AnalysisFilePropertyBean getAnalysisFileProperty()
-        {
-            return Information;
-        }
-
-        public ObservableCollection<DifferencialAnalysisQuantitativeInformationBean> getMrmTransitions()
-        {
-            return AnalysisFileIncludedChromatogram;
-        }
     }
 
     public sealed class AnalysisFilePropertyBean
@@ -46,11 +29,5 @@ namespace Zenronex.Altevio.RalsaBex
         public string AnalysisFileClass { get; set; }
         public int AnalysisFileAnalyticalOrder { get; set; }
         public bool AnalysisFileIncluded { get; set; } = true;
-
-        [JsonIgnore]
-        public int AnalysisFileId
-        {
-            get { return AnalysisFileID; }
-        }
     }
 }

@@ -1,5 +1,3 @@
-using System.Text.Json.Serialization;
-
 namespace Zenronex.Altevio.RalsaBex
 {
     /// <summary>
@@ -40,78 +38,5 @@ namespace Zenronex.Altevio.RalsaBex
         public ChromatogramQuantitativeMode QuantificationMode { get; set; }
         public bool BaselineCorrection { get; set; }
         public bool Deconvolution { get; set; }
-
-        [JsonIgnore]
-        public double AmplitudeScoringCutOff
-        {
-            get { return AmplitudeNoiseFactor; }
-            set { AmplitudeNoiseFactor = value; }
-        }
-
-        [JsonIgnore]
-        public double CoefOfDetOfPolFitting
-        {
-            get { return SlopeNoiseFactor; }
-            set { SlopeNoiseFactor = value; }
-        }
-
-        [JsonIgnore]
-        public double PredictionErrorBase
-        {
-            get { return PeaktopNoiseFactor; }
-            set { PeaktopNoiseFactor = value; }
-        }
-
-        [JsonIgnore]
-        public int TargetQuantitativeMethod
-        {
-            get { return ReferenceFileID; }
-            set { ReferenceFileID = value; }
-        }
-
-        public SmoothingMethod getSmoothingMethod()
-        {
-            return SmoothingMethod;
-        }
-
-        public void setSmoothingMethod(SmoothingMethod smoothingMethod)
-        {
-            SmoothingMethod = smoothingMethod;
-        }
-
-        public double getPeaktopNoiseFactor()
-        {
-            return PeaktopNoiseFactor;
-        }
-
-        public void setPeaktopNoiseFactor(double peaktopNoiseFactor)
-        {
-            PeaktopNoiseFactor = peaktopNoiseFactor;
-        }
-
-        public bool getBaselineCorrection()
-        {
-            return BaselineCorrection;
-        }
-
-        public void setBaselineCorrection(bool baselineCorrection)
-        {
-            BaselineCorrection = baselineCorrection;
-        }
-
-        public bool getDeconvolution()
-        {
-            return Deconvolution;
-        }
-
-        public void setDeconvolution(bool deconvolution)
-        {
-            Deconvolution = deconvolution;
-        }
-
-        public void setRefFileID(int referenceFileId)
-        {
-            ReferenceFileID = referenceFileId;
-        }
     }
 }

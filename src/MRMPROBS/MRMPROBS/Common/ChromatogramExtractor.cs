@@ -42,11 +42,6 @@ namespace Zenronex.Altevio.RalsaBex
             }
         }
 
-        public void WriteChromatograms(ObservableCollection<MrmTransitionBean> transitions, string filePath, List<List<double[]>> chromatograms)
-        {
-            WriteChromatogramFile(transitions, filePath, chromatograms);
-        }
-
         /// <summary>
         /// Reads the points of each transition as { scan, rt, 0, intensity }; the m/z is not stored
         /// </summary>
@@ -79,12 +74,7 @@ namespace Zenronex.Altevio.RalsaBex
             return chromatograms;
         }
 
-        public List<List<double[]>> ReadChromatograms(string filePath)
-        {
-            return ReadChromatogramFile(filePath);
-        }
-
-        public List<List<double[]>> ReadSmoothedChromatogram(string filePath, AnalysisParametersBean analysisParameters)
+        public List<List<double[]>> ReadSmoothedChromatograms(string filePath, AnalysisParametersBean analysisParameters)
         {
             var chromatograms = ReadChromatogramFile(filePath);
             for (var i = 0; i < chromatograms.Count; i++)
@@ -92,11 +82,6 @@ namespace Zenronex.Altevio.RalsaBex
                 chromatograms[i] = Smooth(chromatograms[i], analysisParameters.SmoothingMethod, analysisParameters.SmoothingLevel);
             }
             return chromatograms;
-        }
-
-        public List<List<double[]>> ReadSmoothedChromatograms(string filePath, AnalysisParametersBean analysisParameters)
-        {
-            return ReadSmoothedChromatogram(filePath, analysisParameters);
         }
 
         private static List<double[]> Smooth(List<double[]> chromatogram, SmoothingMethod smoothingMethod, int smoothingLevel)
@@ -107,7 +92,7 @@ namespace Zenronex.Altevio.RalsaBex
                 case SmoothingMethod.SimpleMovingAverage:
                     return smoothing.SimpleMovingAverage(chromatogram, smoothingLevel);
                 case SmoothingMethod.SavitzkyGolayFilter:
-                    return smoothing.SavitxkyGolayFilter(chromatogram, smoothingLevel);
+                    return smoothing.SavitzkyGolayFilter(chromatogram, smoothingLevel);
                 case SmoothingMethod.BinomialFilter:
                     return smoothing.BinomialFilter(chromatogram, smoothingLevel);
                 case SmoothingMethod.LowessFilter:

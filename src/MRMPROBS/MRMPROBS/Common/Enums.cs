@@ -30,8 +30,7 @@ namespace Zenronex.Altevio.RalsaBex
         SavitzkyGolayFilter,
         BinomialFilter,
         LowessFilter,
-        LoessFilter,
-        SavitxkyGolayFilter = SavitzkyGolayFilter
+        LoessFilter
     }
 
     public enum BorderLimit

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Text.Json.Serialization;
 
 namespace Zenronex.Altevio.RalsaBex
 {
@@ -23,17 +22,6 @@ namespace Zenronex.Altevio.RalsaBex
         public AnalysisFileBean ReferenceAnalysisFileBean { get; set; }
         public List<MolecularFormulaInformationBean> MolecularFormulaInformationBeanCollection { get; set; } = new List<MolecularFormulaInformationBean>();
         public bool ImaOption { get; set; }
-
-        [JsonIgnore]
-        public ObservableCollection<LibraryMetaboliteMrmTransitionsInformationBean> LibraryPropertyBeanCollection
-        {
-            get { return LibraryMetaboliteMrmTransitionsInformationCollection; }
-        }
-
-        public ObservableCollection<LibraryMetaboliteMrmTransitionsInformationBean> getTargetMetabolites()
-        {
-            return LibraryMetaboliteMrmTransitionsInformationCollection;
-        }
 
         public List<string> getSubClasses()
         {
@@ -73,58 +61,6 @@ namespace Zenronex.Altevio.RalsaBex
         public ObservableCollection<int> ChromatogramIndexCollection { get; set; } = new ObservableCollection<int>();
         public int InternalStandardID { get; set; } = -1;
         public bool Included { get; set; } = true;
-
-        [JsonIgnore]
-        public float RtBasedRetentionTime
-        {
-            get { return RetentionTime; }
-        }
-
-        [JsonIgnore]
-        public ObservableCollection<MrmTransitionBean> MrmTransitionBeanCollection
-        {
-            get { return MrmTransitionCollection; }
-        }
-
-        public void setMetaboliteId(int id)
-        {
-            MetaboliteID = id;
-        }
-
-        public void setRelativeReagentIntensity(float retentionTime)
-        {
-            RetentionTime = retentionTime;
-        }
-
-        public void setTargetTransitionId(int index)
-        {
-            TargetTransitionIndex = index;
-        }
-
-        public int getTargetTransitionId()
-        {
-            return TargetTransitionIndex;
-        }
-
-        public void setTargetTransition(string transition)
-        {
-            TargetTransition = transition;
-        }
-
-        public ObservableCollection<MrmTransitionBean> getMrmTransitions()
-        {
-            return MrmTransitionCollection;
-        }
-
-        public ObservableCollection<MrmChromatogramFilterInformationBean> getMrmChromatogramFilterInformation()
-        {
-            return MrmChromatogramFilterInformationCollection;
-        }
-
-        public ObservableCollection<float> getMetaboliteExactMasses()
-        {
-            return AmplitudeRatioCollection;
-        }
     }
 
     public sealed class MrmTransitionBean
@@ -148,36 +84,6 @@ namespace Zenronex.Altevio.RalsaBex
         /// </summary>
         public int ExtractionType { get; set; }
         public string MetaboliteClass { get; set; }
-
-        public void SetBasePeakChromatogram(float rtBegin)
-        {
-            BorderMinimum = rtBegin;
-        }
-
-        public void SetBaseRt(float rtEnd)
-        {
-            BorderMaximum = rtEnd;
-        }
-
-        public void SetBaseMz(float ms1Tolerance)
-        {
-            Ms1Tolerance = ms1Tolerance;
-        }
-
-        public void SetIntensity(float ms2Tolerance)
-        {
-            Ms2Tolerance = ms2Tolerance;
-        }
-
-        public void SetCollisionEnergy(int msLevel)
-        {
-            ExtractionType = msLevel;
-        }
-
-        public void SetCENote(string metaboliteClass)
-        {
-            MetaboliteClass = metaboliteClass;
-        }
     }
 
     public sealed class MolecularFormulaInformationBean

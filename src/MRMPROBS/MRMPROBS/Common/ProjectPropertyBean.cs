@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Text.Json.Serialization;
 
 namespace Zenronex.Altevio.RalsaBex
 {
@@ -34,12 +33,6 @@ namespace Zenronex.Altevio.RalsaBex
         public Dictionary<string, int> MzmlFilePathDictionary { get; set; } = new Dictionary<string, int>();
         public Dictionary<string, int> TransitionChromatogramIndexDictionary { get; set; } = new Dictionary<string, int>();
         public ObservableCollection<MzmlTransitionBean> MzMLPropertyBeanCollection { get; set; } = new ObservableCollection<MzmlTransitionBean>();
-
-        [JsonIgnore]
-        public Dictionary<string, int> MzmlFileNameDictionary
-        {
-            get { return MzmlFilePathDictionary; }
-        }
     }
 
     /// <summary>
@@ -70,12 +63,6 @@ namespace Zenronex.Altevio.RalsaBex
     public sealed class RdamFileContentBean
     {
         public Dictionary<int, int> FileIdMeasurementIdDictionary { get; set; } = new Dictionary<int, int>();
-
-        [JsonIgnore]
-        public Dictionary<int, int> MeasurementIdDictionary
-        {
-            get { return FileIdMeasurementIdDictionary; }
-        }
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ namespace Zenronex.Altevio.RalsaBex
         /// <summary>
         /// Quadratic least-squares fit over the window, evaluated at its centre
         /// </summary>
-        public List<double[]> SavitxkyGolayFilter(List<double[]> chromatogram, int smoothingLevel)
+        public List<double[]> SavitzkyGolayFilter(List<double[]> chromatogram, int smoothingLevel)
         {
             return LocalRegression(chromatogram, smoothingLevel, 2, false);
         }

@@ -107,46 +107,46 @@ public sealed class ChromatogramAnalysisForm
 
         string transitionName = analysisFileCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionName;
         int AnalysisFileID = analysisFileCollection[0].AnalysisFileIncludedChromatogram[transitionID].AnalysisFileQuantitativeMethod;
-        string chromatogramUniqueIdTarget = projectDirectlyPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileName + "_" + AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
+        string chromatogramUniqueIdTarget = projectDirectlyPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[AnalysisFileID].Information.AnalysisFileName + "_" + AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
 
         ChromatogramBean target;
         if (chromatogramKind == ChromatogramKind.raw)
         {
-            target = new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileClass], 2, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileName, AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatograms(chromatogramUniqueIdTarget)[0]), null);
+            target = new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[AnalysisFileID].Information.AnalysisFileClass], 2, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[AnalysisFileID].Information.AnalysisFileName, AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatogramFile(chromatogramUniqueIdTarget)[0]), null);
         }
         else if (chromatogramKind == ChromatogramKind.processed)
         {
-            target = new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileClass], 2, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileName, AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatograms(chromatogramUniqueIdTarget)[0]), null);
+            target = new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[AnalysisFileID].Information.AnalysisFileClass], 2, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[AnalysisFileID].Information.AnalysisFileName, AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatogramFile(chromatogramUniqueIdTarget)[0]), null);
         }
         else
         {
-            target = new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileClass], 2, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileName, AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatograms(chromatogramUniqueIdTarget)[0]), analysisFileCollection[AnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection);
+            target = new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[AnalysisFileID].Information.AnalysisFileClass], 2, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[AnalysisFileID].Information.AnalysisFileName, AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatogramFile(chromatogramUniqueIdTarget)[0]), analysisFileCollection[AnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection);
         }
         ObservableCollection<ChromatogramBean> refChromatograms = new ObservableCollection<ChromatogramBean>();
 
         for (int i = 0; i < analysisFileCollection.Count; i++)
         {
-            if (analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileId != AnalysisFileID)
+            if (analysisFileCollection[i].Information.AnalysisFileID != AnalysisFileID)
             {
-                string chromatogramUniqueIdRef = projectDirectlyPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileName + "_" + analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileId.ToString() + "_" + chromatogramKind.ToString();
+                string chromatogramUniqueIdRef = projectDirectlyPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[i].Information.AnalysisFileName + "_" + analysisFileCollection[i].Information.AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
                 if (chromatogramKind == ChromatogramKind.raw)
                 {
-                    refChromatograms.Add(new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileClass], 1, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileName, analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileId, new ObservableCollection<double[]>(model.ReadChromatograms(chromatogramUniqueIdRef)[0]), null));
+                    refChromatograms.Add(new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[i].Information.AnalysisFileClass], 1, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[i].Information.AnalysisFileName, analysisFileCollection[i].Information.AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatogramFile(chromatogramUniqueIdRef)[0]), null));
                 }
                 else if (chromatogramKind == ChromatogramKind.processed)
                 {
-                    refChromatograms.Add(new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileClass], 1, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileName, analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileId, new ObservableCollection<double[]>(model.ReadChromatograms(chromatogramUniqueIdRef)[0]), null));
+                    refChromatograms.Add(new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[i].Information.AnalysisFileClass], 1, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[i].Information.AnalysisFileName, analysisFileCollection[i].Information.AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatogramFile(chromatogramUniqueIdRef)[0]), null));
                 }
                 else
                 {
-                    refChromatograms.Add(new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileClass], 1, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileName, analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileId, new ObservableCollection<double[]>(model.ReadChromatograms(chromatogramUniqueIdRef)[0]), analysisFileCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection));
+                    refChromatograms.Add(new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[i].Information.AnalysisFileClass], 1, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[i].Information.AnalysisFileName, analysisFileCollection[i].Information.AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatogramFile(chromatogramUniqueIdRef)[0]), analysisFileCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection));
                 }
             }
         }
         ChromatogramResultSet resultSet = new ChromatogramResultSet();
         resultSet.ChromatogramKind = chromatogramKind;
         resultSet.AnalysisMode = AnalysisMode.Default;
-        resultSet.ViewModel = new ChromatogramDifferencialAnalysisViewModel(target, refChromatograms, sectionBrushDictionary, ChromatogramEditMode.EditMode, ChromatogramDisplayLabel.None, analysisFileCollection[AnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].AnalysisFileName, ChromatogramIntensityMode.SignalToNoiseRatio, -1, "Transition", transitionName, analysisFileCollection[AnalysisFileID].AnalysisFilePropertyBean.AnalysisFileName, transitionID, AnalysisFileID, 0f, 0f);
+        resultSet.ViewModel = new ChromatogramDifferencialAnalysisViewModel(target, refChromatograms, sectionBrushDictionary, ChromatogramEditMode.EditMode, ChromatogramDisplayLabel.None, analysisFileCollection[AnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].AnalysisFileName, ChromatogramIntensityMode.SignalToNoiseRatio, -1, "Transition", transitionName, analysisFileCollection[AnalysisFileID].Information.AnalysisFileName, transitionID, AnalysisFileID, 0f, 0f);
         return resultSet;
     }
 
@@ -159,12 +159,12 @@ public sealed class ChromatogramAnalysisForm
     {
         Dictionary<string, SolidColorBrush> sectionBrushDictionary = new Dictionary<string, SolidColorBrush>();
         int usedIndexNum = 0;
-        string tempStr = analysisFileCollection[0].AnalysisFilePropertyBean.AnalysisFileClass;
+        string tempStr = analysisFileCollection[0].Information.AnalysisFileClass;
         sectionBrushDictionary[tempStr] = colorBrushForQc[usedIndexNum];
         usedIndexNum++;
         for (int i = 0; i < analysisFileCollection.Count; i++)
         {
-            tempStr = analysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileClass;
+            tempStr = analysisFileCollection[i].Information.AnalysisFileClass;
             if (!sectionBrushDictionary.ContainsKey(tempStr))
             {
                 sectionBrushDictionary[tempStr] = colorBrushForQc[usedIndexNum];
@@ -190,9 +190,9 @@ public sealed class ChromatogramAnalysisForm
         this.progressWindow.MainProgressBar.Maximum = 100;
         this.progressWindow.MainProgressBar.Minimum = 0;
         this.progressWindow.MainProgressBar.Value = 0;
-        this.progressWindow.SubProgressBar.Maximum = 100;
-        this.progressWindow.SubProgressBar.Minimum = 0;
-        this.progressWindow.SubProgressBar.Value = 0;
+        this.progressWindow.AnalysisProgressBar.Maximum = 100;
+        this.progressWindow.AnalysisProgressBar.Minimum = 0;
+        this.progressWindow.AnalysisProgressBar.Value = 0;
         this.progressWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
         this.progressWindow.Show();
         this.bw = new BackgroundWorker();
@@ -233,15 +233,15 @@ public sealed class ChromatogramAnalysisForm
 
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
-            using (MZML_DataAccess mzmlDataAccess = new MZML_DataAccess(analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFilePath))
+            using (MZML_DataAccess mzmlDataAccess = new MZML_DataAccess(analysisFileBeanCollection[i].Information.AnalysisFilePath))
             {
-                int targetAnalysisFileId = mzmlPropertyBean.MzmlFilePathDictionary[analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFilePath];
+                int targetAnalysisFileId = mzmlPropertyBean.MzmlFilePathDictionary[analysisFileBeanCollection[i].Information.AnalysisFilePath];
                 List<MZML_Chromatogram> mzmlChromatogramCollection = mzmlDataAccess.GetAllMZML_Chromatogram();
                 for (int j = 0; j < mzmlPropertyBean.MzMLPropertyBeanCollection.Count; j++)
                 {
                     int targetTransitionId = j;
-                    string targetSampleTableDownstreamName = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName;
-                    targetAnalysisFileId = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId;
+                    string targetSampleTableDownstreamName = analysisFileBeanCollection[i].Information.AnalysisFileName;
+                    targetAnalysisFileId = analysisFileBeanCollection[i].Information.AnalysisFileID;
                     float targetPrecursorMZ = mzmlPropertyBean.MzMLPropertyBeanCollection[j].PrecursorMz;
                     float targetProductMZ = mzmlPropertyBean.MzMLPropertyBeanCollection[j].ProductMz;
 
@@ -259,10 +259,10 @@ public sealed class ChromatogramAnalysisForm
                     smoothedChromatogramInformationCollection = this.SmootherForChromatogram(chromatogramInformationCollection, analysisParametersBean.SmoothingMethod, analysisParametersBean.SmoothingLevel);
                     chromatogramInformationCollectionFromMSDataFile.Add(chromatogramInformationCollection);
                     smoothedChromatogramInformationCollectionFromMSDataFile.Add(smoothedChromatogramInformationCollection);
-                    model.WriteChromatograms(tempMRMparaList, tableNameRaw, chromatogramInformationCollectionFromMSDataFile);
-                    model.WriteChromatograms(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollectionFromMSDataFile);
+                    model.WriteChromatogramFile(tempMRMparaList, tableNameRaw, chromatogramInformationCollectionFromMSDataFile);
+                    model.WriteChromatogramFile(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollectionFromMSDataFile);
 
-                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Add(this.LoadmzMLQuantitativeInformation(analysisParametersBean, tempMRMparaList[0], analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName, analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId, targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString(), targetTransitionId));
+                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Add(this.LoadmzMLQuantitativeInformation(analysisParametersBean, tempMRMparaList[0], analysisFileBeanCollection[i].Information.AnalysisFileName, analysisFileBeanCollection[i].Information.AnalysisFileID, targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString(), targetTransitionId));
                 }
             }
             if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
@@ -313,7 +313,7 @@ public sealed class ChromatogramAnalysisForm
         this.progressWindow.MainProgressBar.Value = e.ProgressPercentage;
         if (e.ProgressPercentage == 100)
         {
-            this.progressWindow.SubProgressBar.Value += 50;
+            this.progressWindow.AnalysisProgressBar.Value += 50;
             this.progressWindow.MainProgressBar.Value = 0;
         }
     }
@@ -339,7 +339,7 @@ public sealed class ChromatogramAnalysisForm
             MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
             if (result == MessageBoxResult.OK)
             {
-                AppHost.ApplicationState.MainWindow.FileNavigatorItems = AppHost.ApplicationState.MainWindow.FileNavigatorSource;
+                AppHost.ApplicationState.MainWindow.AnalysisFileDataGrid.ItemsSource = AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection;
                 AppHost.ApplicationState.MainWindow.IsProjectAnalyzed = true;
                 AppHost.ApplicationState.MainWindow.RefreshAnalysisFileView();
                 return;
@@ -368,9 +368,9 @@ public sealed class ChromatogramAnalysisForm
         this.progressWindow.MainProgressBar.Maximum = 100;
         this.progressWindow.MainProgressBar.Minimum = 0;
         this.progressWindow.MainProgressBar.Value = 0;
-        this.progressWindow.SubProgressBar.Maximum = 100;
-        this.progressWindow.SubProgressBar.Minimum = 0;
-        this.progressWindow.SubProgressBar.Value = 0;
+        this.progressWindow.AnalysisProgressBar.Maximum = 100;
+        this.progressWindow.AnalysisProgressBar.Minimum = 0;
+        this.progressWindow.AnalysisProgressBar.Value = 0;
         this.progressWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
         this.progressWindow.Show();
         this.bw = new BackgroundWorker();
@@ -410,16 +410,16 @@ public sealed class ChromatogramAnalysisForm
 
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
-            using (RDAMfileDataAccess rdamDataAccess = new RDAMfileDataAccess(analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFilePath))
+            using (RDAMfileDataAccess rdamDataAccess = new RDAMfileDataAccess(analysisFileBeanCollection[i].Information.AnalysisFilePath))
             {
-                int rdamFileId = rdamPropertyBean.RdamFilePathDictionary[analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFilePath];
-                int measurementId = rdamPropertyBean.RdamFileContentBeanCollection[rdamFileId].MeasurementIdDictionary[analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId];
+                int rdamFileId = rdamPropertyBean.RdamFilePathDictionary[analysisFileBeanCollection[i].Information.AnalysisFilePath];
+                int measurementId = rdamPropertyBean.RdamFileContentBeanCollection[rdamFileId].FileIdMeasurementIdDictionary[analysisFileBeanCollection[i].Information.AnalysisFileID];
                 RDAM_Measurement measurement = rdamDataAccess.Measurements[measurementId];
                 for (int j = 0; j < rdamPropertyBean.RdamFunctionElementCollection.Count; j++)
                 {
                     int targetTransitionId = j;
-                    string targetSampleTableDownstreamName = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName;
-                    int targetAnalysisFileId = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId;
+                    string targetSampleTableDownstreamName = analysisFileBeanCollection[i].Information.AnalysisFileName;
+                    int targetAnalysisFileId = analysisFileBeanCollection[i].Information.AnalysisFileID;
                     float targetPrecursorMZ = rdamPropertyBean.RdamFunctionElementCollection[j].PrecursorMz;
                     float targetProductMZ = rdamPropertyBean.RdamFunctionElementCollection[j].ProductMz;
 
@@ -441,10 +441,10 @@ public sealed class ChromatogramAnalysisForm
                         chromatogramInformationCollectionFromMSDataFile.Add(chromatogramInformationCollection);
                         smoothedChromatogramInformationCollectionFromMSDataFile.Add(smoothedChromatogramInformationCollection);
                     }
-                    model.WriteChromatograms(tempMRMparaList, tableNameRaw, chromatogramInformationCollectionFromMSDataFile);
-                    model.WriteChromatograms(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollectionFromMSDataFile);
+                    model.WriteChromatogramFile(tempMRMparaList, tableNameRaw, chromatogramInformationCollectionFromMSDataFile);
+                    model.WriteChromatogramFile(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollectionFromMSDataFile);
 
-                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Add(this.LoadmzMLQuantitativeInformation(analysisParametersBean, tempMRMparaList[0], analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName, analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId, targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString(), targetTransitionId));
+                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Add(this.LoadmzMLQuantitativeInformation(analysisParametersBean, tempMRMparaList[0], analysisFileBeanCollection[i].Information.AnalysisFileName, analysisFileBeanCollection[i].Information.AnalysisFileID, targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString(), targetTransitionId));
                 }
             }
             if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
@@ -506,7 +506,7 @@ public sealed class ChromatogramAnalysisForm
             MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
             if (result == MessageBoxResult.OK)
             {
-                AppHost.ApplicationState.MainWindow.FileNavigatorItems = AppHost.ApplicationState.MainWindow.FileNavigatorSource;
+                AppHost.ApplicationState.MainWindow.AnalysisFileDataGrid.ItemsSource = AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection;
                 AppHost.ApplicationState.MainWindow.IsProjectAnalyzed = true;
                 AppHost.ApplicationState.MainWindow.RefreshAnalysisFileView();
                 return;
@@ -529,7 +529,7 @@ public sealed class ChromatogramAnalysisForm
         this.progressWindow.MainProgressBar.Value = e.ProgressPercentage;
         if (e.ProgressPercentage == 100)
         {
-            this.progressWindow.SubProgressBar.Value += 50;
+            this.progressWindow.AnalysisProgressBar.Value += 50;
             this.progressWindow.MainProgressBar.Value = 0;
         }
     }
@@ -549,11 +549,11 @@ public sealed class ChromatogramAnalysisForm
         this.progressWindow.MainProgressBar.Maximum = 100;
         this.progressWindow.MainProgressBar.Minimum = 0;
         this.progressWindow.MainProgressBar.Value = 0;
-        this.progressWindow.SubProgressBar.Maximum = 100;
-        this.progressWindow.SubProgressBar.Minimum = 0;
-        this.progressWindow.SubProgressBar.Value = 0;
+        this.progressWindow.AnalysisProgressBar.Maximum = 100;
+        this.progressWindow.AnalysisProgressBar.Minimum = 0;
+        this.progressWindow.AnalysisProgressBar.Value = 0;
         this.progressWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
-        this.progressWindow.CancelButton.IsEnabled = false;
+        this.progressWindow.StopButton.IsEnabled = false;
         this.progressWindow.Show();
         this.bw = new BackgroundWorker();
         this.bw.WorkerReportsProgress = true;
@@ -579,11 +579,11 @@ public sealed class ChromatogramAnalysisForm
         this.progressWindow.MainProgressBar.Maximum = 100;
         this.progressWindow.MainProgressBar.Minimum = 0;
         this.progressWindow.MainProgressBar.Value = 0;
-        this.progressWindow.SubProgressBar.Maximum = 100;
-        this.progressWindow.SubProgressBar.Minimum = 0;
-        this.progressWindow.SubProgressBar.Value = 0;
+        this.progressWindow.AnalysisProgressBar.Maximum = 100;
+        this.progressWindow.AnalysisProgressBar.Minimum = 0;
+        this.progressWindow.AnalysisProgressBar.Value = 0;
         this.progressWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
-        this.progressWindow.CancelButton.IsEnabled = false;
+        this.progressWindow.StopButton.IsEnabled = false;
         this.progressWindow.Show();
         this.bw = new BackgroundWorker();
         this.bw.WorkerReportsProgress = true;
@@ -626,8 +626,8 @@ public sealed class ChromatogramAnalysisForm
             {
                 for (int j = 0; j < analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Count; j++)
                 {
-                    analysisFileName = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName;
-                    analysisFileId = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId;
+                    analysisFileName = analysisFileBeanCollection[i].Information.AnalysisFileName;
+                    analysisFileId = analysisFileBeanCollection[i].Information.AnalysisFileID;
                     transitionName = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].TransitionName;
                     int currentTransitionId = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].TransitionId;
                     tempMRMparaList = new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].MrmTransitionBean };
@@ -635,7 +635,7 @@ public sealed class ChromatogramAnalysisForm
                     tableNameProcessed = processedDirPath + "\\" + transitionName + "_" + currentTransitionId.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
                     analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisParameterElemnet = analysisParametersBean;
                     smoothedChromatogramInformationCollection = model.ReadSmoothedChromatograms(tableNameRaw, analysisParametersBean);
-                    model.WriteChromatograms(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollection);
+                    model.WriteChromatogramFile(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollection);
                 }
                 if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
                 {
@@ -653,7 +653,7 @@ public sealed class ChromatogramAnalysisForm
             }
 
             List<int> referenceAnalysisFileIds = new List<int>();
-            if (analysisParametersBean.TargetQuantitativeMethod == -1)
+            if (analysisParametersBean.ReferenceFileID == -1)
             {
                 referenceAnalysisFileIds = this.GetReferenceQualityControlIds(projectDirectlyPath, analysisFileBeanCollection);
             }
@@ -661,7 +661,7 @@ public sealed class ChromatogramAnalysisForm
             {
                 for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
                 {
-                    referenceAnalysisFileIds.Add(analysisParametersBean.TargetQuantitativeMethod);
+                    referenceAnalysisFileIds.Add(analysisParametersBean.ReferenceFileID);
                 }
             }
             for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
@@ -689,15 +689,15 @@ public sealed class ChromatogramAnalysisForm
 
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
-            analysisFileName = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName;
-            analysisFileId = analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId;
+            analysisFileName = analysisFileBeanCollection[i].Information.AnalysisFileName;
+            analysisFileId = analysisFileBeanCollection[i].Information.AnalysisFileID;
             transitionName = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].TransitionName;
             tempMRMparaList = new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].MrmTransitionBean };
             tableNameRaw = rawDirPath + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
             tableNameProcessed = processedDirPath + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
             analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].AnalysisParameterElemnet = analysisParametersBean;
             smoothedChromatogramInformationCollection = model.ReadSmoothedChromatograms(tableNameRaw, analysisParametersBean);
-            model.WriteChromatograms(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollection);
+            model.WriteChromatogramFile(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollection);
             if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
@@ -714,14 +714,14 @@ public sealed class ChromatogramAnalysisForm
         }
 
         int referenceAnalysisFileId;
-        if (analysisParametersBean.TargetQuantitativeMethod == -1)
+        if (analysisParametersBean.ReferenceFileID == -1)
         {
             string transitionDirPath = processedDirPath + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionId.ToString();
             referenceAnalysisFileId = this.GetReferenceQualityControlId(transitionDirPath, ChromatogramKind.processed, analysisFileBeanCollection);
         }
         else
         {
-            referenceAnalysisFileId = analysisParametersBean.TargetQuantitativeMethod;
+            referenceAnalysisFileId = analysisParametersBean.ReferenceFileID;
         }
         this.ExecuteDifferencialAnalysis(projectDirectlyPath, referenceAnalysisFileId, transitionID, analysisParametersBean, analysisFileBeanCollection);
         this.ResetDetectedPeakInformationBean(analysisFileBeanCollection, transitionID);
@@ -756,7 +756,7 @@ public sealed class ChromatogramAnalysisForm
         this.progressWindow.MainProgressBar.Value = e.ProgressPercentage;
         if (e.ProgressPercentage == 100)
         {
-            this.progressWindow.SubProgressBar.Value += 50;
+            this.progressWindow.AnalysisProgressBar.Value += 50;
             this.progressWindow.MainProgressBar.Value = 0;
         }
     }
@@ -782,12 +782,12 @@ public sealed class ChromatogramAnalysisForm
             if (result == MessageBoxResult.OK)
             {
                 AppHost.ApplicationState.MainWindow.RefreshAnalysisFileView();
-                if (AppHost.ApplicationState.MainWindow.DisplayedChromatogramResultSet != null && AppHost.ApplicationState.MainWindow.DisplayedChromatogramResultSet.ViewModel != null)
+                if (AppHost.ApplicationState.MainWindow.CurrentChromatogramResultSet != null && AppHost.ApplicationState.MainWindow.CurrentChromatogramResultSet.ViewModel != null)
                 {
-                    int transitionID = AppHost.ApplicationState.MainWindow.DisplayedChromatogramResultSet.ViewModel.TransitionId;
-                    ChromatogramKind chromatogramKind = AppHost.ApplicationState.MainWindow.DisplayedChromatogramResultSet.ChromatogramKind;
-                    AppHost.ApplicationState.MainWindow.DisplayedChromatogramResultSet = this.CreateChromatogramViewModels(AppHost.ApplicationState.MainWindow.ProjectFolderPath, chromatogramKind, AppHost.ApplicationState.MainWindow.AnalysisFileCollection, transitionID);
-                    AppHost.ApplicationState.MainWindow.RefreshChromatogramView();
+                    int transitionID = AppHost.ApplicationState.MainWindow.CurrentChromatogramResultSet.ViewModel.TransitionId;
+                    ChromatogramKind chromatogramKind = AppHost.ApplicationState.MainWindow.CurrentChromatogramResultSet.ChromatogramKind;
+                    AppHost.ApplicationState.MainWindow.CurrentChromatogramResultSet = this.CreateChromatogramViewModels(AppHost.ApplicationState.MainWindow.ProjectFolderPath, chromatogramKind, AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection, transitionID);
+                    AppHost.ApplicationState.MainWindow.RefreshChromatogramViewer();
                 }
             }
         }
@@ -843,12 +843,12 @@ public sealed class ChromatogramAnalysisForm
         List<int> qualityControlIds = new List<int>();
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
-            if (analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileType == AnalysisFileType.QC)
+            if (analysisFileBeanCollection[i].Information.AnalysisFileType == AnalysisFileType.QC)
             {
-                string tableName = transitionDirPath + "\\" + analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName + "_" + analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId.ToString() + "_" + chromatogramKind.ToString();
-                chromatogramInformationCollection = model.ReadChromatograms(tableName)[0];
+                string tableName = transitionDirPath + "\\" + analysisFileBeanCollection[i].Information.AnalysisFileName + "_" + analysisFileBeanCollection[i].Information.AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
+                chromatogramInformationCollection = model.ReadChromatogramFile(tableName)[0];
                 gravityCollection.Add(bMath.Gravity(chromatogramInformationCollection, 1, 3));
-                qualityControlIds.Add(analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId);
+                qualityControlIds.Add(analysisFileBeanCollection[i].Information.AnalysisFileID);
             }
         }
         if (gravityCollection.Count == 1 || gravityCollection.Count == 2)
@@ -878,41 +878,41 @@ public sealed class ChromatogramAnalysisForm
         string processedTransitionDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString() + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transtionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transtionID].TransitionId.ToString();
         string alignedTransitionDirPath = projectDirectlyPath + "\\" + ChromatogramKind.aligned.ToString() + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transtionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transtionID].TransitionId.ToString();
 
-        string beneathAnalysisFileNameProcessed = processedTransitionDirPath + "\\" + analysisFileBeanCollection[beneathId].AnalysisFilePropertyBean.AnalysisFileName + "_" + beneathId.ToString() + "_" + ChromatogramKind.processed.ToString();
-        string beneathAnalysisFileNameAligned = alignedTransitionDirPath + "\\" + analysisFileBeanCollection[beneathId].AnalysisFilePropertyBean.AnalysisFileName + "_" + beneathId.ToString() + "_" + ChromatogramKind.aligned.ToString();
+        string beneathAnalysisFileNameProcessed = processedTransitionDirPath + "\\" + analysisFileBeanCollection[beneathId].Information.AnalysisFileName + "_" + beneathId.ToString() + "_" + ChromatogramKind.processed.ToString();
+        string beneathAnalysisFileNameAligned = alignedTransitionDirPath + "\\" + analysisFileBeanCollection[beneathId].Information.AnalysisFileName + "_" + beneathId.ToString() + "_" + ChromatogramKind.aligned.ToString();
 
         File.Copy(beneathAnalysisFileNameProcessed, beneathAnalysisFileNameAligned, true);
 
-        List<double[]> chromatogramInformationCollection = model.ReadChromatograms(beneathAnalysisFileNameProcessed)[0];
+        List<double[]> chromatogramInformationCollection = model.ReadChromatogramFile(beneathAnalysisFileNameProcessed)[0];
 
         List<double[]> chromatogramAlignmentInformation = new List<double[]>();
 
-        ObservableCollection<DetectedPeakInformationBean> detectedPeakInformationCollection = peakDetection.GetDetectedPeakInformationCollectionFromDifferentialBasedPeakDetectionAlgorithm(analysisParametersBean.MinimumDatapoints, analysisParametersBean.MinimumAmplitude, analysisParametersBean.AmplitudeScoringCutOff, analysisParametersBean.CoefOfDetOfPolFitting, analysisParametersBean.PredictionErrorBase, chromatogramInformationCollection);
+        ObservableCollection<DetectedPeakInformationBean> detectedPeakInformationCollection = peakDetection.GetDetectedPeakInformationCollectionFromDifferentialBasedPeakDetectionAlgorithm(analysisParametersBean.MinimumDatapoints, analysisParametersBean.MinimumAmplitude, analysisParametersBean.AmplitudeNoiseFactor, analysisParametersBean.SlopeNoiseFactor, analysisParametersBean.PeaktopNoiseFactor, chromatogramInformationCollection);
 
         int segNumPara = 100;
 
         analysisFileBeanCollection[beneathId].AnalysisFileIncludedChromatogram[transtionID].PeakAreaBeanCollection = this.ConvertDetectedPeakInformationIntoPeakAreaBean(detectedPeakInformationCollection);
         analysisFileBeanCollection[beneathId].AnalysisFileIncludedChromatogram[transtionID].AnalysisFileQuantitativeMethod = beneathId;
-        analysisFileBeanCollection[beneathId].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.TargetQuantitativeMethod = beneathId;
+        analysisFileBeanCollection[beneathId].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.ReferenceFileID = beneathId;
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
-            if (beneathId != analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId)
+            if (beneathId != analysisFileBeanCollection[i].Information.AnalysisFileID)
             {
-                string targetAnalysisFileNameProcessed = processedTransitionDirPath + "\\" + analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName + "_" + analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
-                string targetAnalysisFileNameAligned = alignedTransitionDirPath + "\\" + analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileName + "_" + analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileId.ToString() + "_" + ChromatogramKind.aligned.ToString();
+                string targetAnalysisFileNameProcessed = processedTransitionDirPath + "\\" + analysisFileBeanCollection[i].Information.AnalysisFileName + "_" + analysisFileBeanCollection[i].Information.AnalysisFileID.ToString() + "_" + ChromatogramKind.processed.ToString();
+                string targetAnalysisFileNameAligned = alignedTransitionDirPath + "\\" + analysisFileBeanCollection[i].Information.AnalysisFileName + "_" + analysisFileBeanCollection[i].Information.AnalysisFileID.ToString() + "_" + ChromatogramKind.aligned.ToString();
 
-                List<double[]> SampleTableCollection = model.ReadChromatograms(targetAnalysisFileNameProcessed)[0];
+                List<double[]> SampleTableCollection = model.ReadChromatogramFile(targetAnalysisFileNameProcessed)[0];
 
                 segNumPara = (int)(chromatogramInformationCollection.Count / (chromatogramInformationCollection[chromatogramInformationCollection.Count - 1][1] - chromatogramInformationCollection[0][1]) * analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.SegmentParameter);
 
                 chromatogramAlignmentInformation = alignment.CorrelationOptimizedWarping(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.MinSlackParameter, analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.MaxSlackParameter, segNumPara, chromatogramInformationCollection, SampleTableCollection, analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.BorderLimit);
 
-                model.WriteChromatograms(new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].MrmTransitionBean }, targetAnalysisFileNameAligned, new List<List<double[]>> { chromatogramAlignmentInformation });
+                model.WriteChromatogramFile(new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].MrmTransitionBean }, targetAnalysisFileNameAligned, new List<List<double[]>> { chromatogramAlignmentInformation });
 
                 ObservableCollection<DetectedPeakInformationBean> detectedPeakInformationCollectionSample = peakDetection.DataDependendPeakDetection(detectedPeakInformationCollection, chromatogramAlignmentInformation);
                 analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].PeakAreaBeanCollection = this.ConvertDetectedPeakInformationIntoPeakAreaBean(detectedPeakInformationCollectionSample);
                 analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisFileQuantitativeMethod = beneathId;
-                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.TargetQuantitativeMethod = beneathId;
+                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.ReferenceFileID = beneathId;
 
                 this.CorrectPeakAreaBean(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].PeakAreaBeanCollection, SampleTableCollection, chromatogramAlignmentInformation);
             }
@@ -941,16 +941,16 @@ public sealed class ChromatogramAnalysisForm
         differencialAnalysisQuantitativeInformationBeanIn.MrmTransitionBean = mrmTransitionBean;
 
         AnalysisParametersBean parameterTemp = new AnalysisParametersBean();
-        parameterTemp.AmplitudeScoringCutOff = analysisParametersBean.AmplitudeScoringCutOff;
+        parameterTemp.AmplitudeNoiseFactor = analysisParametersBean.AmplitudeNoiseFactor;
         parameterTemp.AmplitudeTolerance = analysisParametersBean.AmplitudeTolerance;
-        parameterTemp.CoefOfDetOfPolFitting = analysisParametersBean.CoefOfDetOfPolFitting;
+        parameterTemp.SlopeNoiseFactor = analysisParametersBean.SlopeNoiseFactor;
         parameterTemp.MinimumAmplitude = analysisParametersBean.MinimumAmplitude;
         parameterTemp.MinimumDatapoints = analysisParametersBean.MinimumDatapoints;
         parameterTemp.RtTolerance = analysisParametersBean.RtTolerance;
         parameterTemp.SmoothingLevel = analysisParametersBean.SmoothingLevel;
         parameterTemp.SmoothingMethod = analysisParametersBean.SmoothingMethod;
         parameterTemp.MinimumPosterior = analysisParametersBean.MinimumPosterior;
-        parameterTemp.PredictionErrorBase = analysisParametersBean.PredictionErrorBase;
+        parameterTemp.PeaktopNoiseFactor = analysisParametersBean.PeaktopNoiseFactor;
         parameterTemp.AdvancedMode = analysisParametersBean.AdvancedMode;
         parameterTemp.MinSlackParameter = analysisParametersBean.MinSlackParameter;
         parameterTemp.SegmentParameter = analysisParametersBean.SegmentParameter;
@@ -1171,7 +1171,7 @@ public sealed class ChromatogramAnalysisForm
                 }
                 for (int j = 0; j < analysisFileBeanCollection.Count; j++)
                 {
-                    if (analysisFileBeanCollection[j].AnalysisFilePropertyBean.AnalysisFileId != baseAnalysisFileID)
+                    if (analysisFileBeanCollection[j].Information.AnalysisFileID != baseAnalysisFileID)
                     {
                         for (int z = 0; z < analysisFileBeanCollection[j].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count; z++)
                         {
@@ -1207,7 +1207,7 @@ public sealed class ChromatogramAnalysisForm
         }
         for (int j = 0; j < analysisFileBeanCollection.Count; j++)
         {
-            if (analysisFileBeanCollection[j].AnalysisFilePropertyBean.AnalysisFileId != baseAnalysisFileID)
+            if (analysisFileBeanCollection[j].Information.AnalysisFileID != baseAnalysisFileID)
             {
                 for (int z = 0; z < analysisFileBeanCollection[j].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection.Count; z++)
                 {
@@ -1306,21 +1306,21 @@ public sealed class ChromatogramAnalysisForm
     private string GetMolecularName(float mzPrecursorQuery, float mzProductQuery, float timeQuery, LibraryPropertyBean libraryPropertyBean, float timeTolerance)
     {
         string compoundName = "Unmatched";
-        if (libraryPropertyBean.LibraryPropertyBeanCollection.Count == 0)
+        if (libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Count == 0)
         {
             return compoundName;
         }
-        for (int i = 0; i < libraryPropertyBean.LibraryPropertyBeanCollection.Count; i++)
+        for (int i = 0; i < libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Count; i++)
         {
-            if (Math.Round((double)libraryPropertyBean.LibraryPropertyBeanCollection[i].MrmTransitionBeanCollection[0].PrecursorMz, 0) == Math.Round((double)mzPrecursorQuery, 0))
+            if (Math.Round((double)libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[i].MrmTransitionCollection[0].PrecursorMz, 0) == Math.Round((double)mzPrecursorQuery, 0))
             {
-                if (Math.Round((double)libraryPropertyBean.LibraryPropertyBeanCollection[i].MrmTransitionBeanCollection[0].ProductMz, 0) == Math.Round((double)mzProductQuery, 0))
+                if (Math.Round((double)libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[i].MrmTransitionCollection[0].ProductMz, 0) == Math.Round((double)mzProductQuery, 0))
                 {
-                    if (libraryPropertyBean.LibraryPropertyBeanCollection[i].RtBasedRetentionTime - timeTolerance <= timeQuery)
+                    if (libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[i].RetentionTime - timeTolerance <= timeQuery)
                     {
-                        if (timeQuery <= libraryPropertyBean.LibraryPropertyBeanCollection[i].RtBasedRetentionTime + timeTolerance)
+                        if (timeQuery <= libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[i].RetentionTime + timeTolerance)
                         {
-                            return libraryPropertyBean.LibraryPropertyBeanCollection[i].MetaboliteName;
+                            return libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[i].MetaboliteName;
                         }
                     }
                 }
@@ -1351,8 +1351,8 @@ public sealed class ChromatogramAnalysisForm
             case SmoothingMethod.LinearWeightedMovingAverage:
                 smoothedVectors = smoother.LinearWeightedMovingAverage(vectors, smoothingLevel);
                 break;
-            case SmoothingMethod.SavitxkyGolayFilter:
-                smoothedVectors = smoother.SavitxkyGolayFilter(vectors, smoothingLevel);
+            case SmoothingMethod.SavitzkyGolayFilter:
+                smoothedVectors = smoother.SavitzkyGolayFilter(vectors, smoothingLevel);
                 break;
             case SmoothingMethod.BinomialFilter:
                 smoothedVectors = smoother.BinomialFilter(vectors, smoothingLevel);
@@ -1425,7 +1425,7 @@ public sealed class ChromatogramAnalysisForm
         Dictionary<int, bool> fileTypeFlags = new Dictionary<int, bool>();
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
-            if (analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileType == analysisFileType)
+            if (analysisFileBeanCollection[i].Information.AnalysisFileType == analysisFileType)
             {
                 fileTypeFlags[i] = true;
             }
@@ -1701,9 +1701,9 @@ public sealed class ChromatogramAnalysisForm
                     tempVector = new List<double[]>();
                     for (z = 0; z < analysisFileBeanCollection.Count; z++)
                     {
-                        if (analysisFileBeanCollection[z].AnalysisFilePropertyBean.AnalysisFileType == AnalysisFileType.QC && analysisFileBeanCollection[z].AnalysisFilePropertyBean.AnalysisFileIncluded == true)
+                        if (analysisFileBeanCollection[z].Information.AnalysisFileType == AnalysisFileType.QC && analysisFileBeanCollection[z].Information.AnalysisFileIncluded == true)
                         {
-                            tempVector.Add(new double[] { analysisFileBeanCollection[z].AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder, analysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity });
+                            tempVector.Add(new double[] { analysisFileBeanCollection[z].Information.AnalysisFileAnalyticalOrder, analysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity });
                         }
                     }
                     xAxis = new double[tempVector.Count];
@@ -1718,9 +1718,9 @@ public sealed class ChromatogramAnalysisForm
                     x = 0;
                     for (v = 0; v < analysisFileBeanCollection.Count; v++)
                     {
-                        if (analysisFileBeanCollection[v].AnalysisFilePropertyBean.AnalysisFileIncluded == true)
+                        if (analysisFileBeanCollection[v].Information.AnalysisFileIncluded == true)
                         {
-                            x = smath.Splint(xAxis, mu, fu, (double)analysisFileBeanCollection[v].AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder);
+                            x = smath.Splint(xAxis, mu, fu, (double)analysisFileBeanCollection[v].Information.AnalysisFileAnalyticalOrder);
                             if (x <= 0)
                             {
                                 x = 1;
@@ -1761,7 +1761,7 @@ public sealed class ChromatogramAnalysisForm
         List<int> analyticalOrderList = new List<int>();
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
-            analyticalOrderList.Add(analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder);
+            analyticalOrderList.Add(analysisFileBeanCollection[i].Information.AnalysisFileAnalyticalOrder);
         }
         analyticalOrderList = analyticalOrderList.OrderBy(value => value).ToList();
         for (int i = 0; i < analyticalOrderList.Count - 1; i++)
@@ -1772,16 +1772,16 @@ public sealed class ChromatogramAnalysisForm
                 return false;
             }
         }
-        int minimumAnalyticalOrder = analysisFileBeanCollection.Where(file => file.AnalysisFilePropertyBean.AnalysisFileType == AnalysisFileType.QC).Min(file => file.AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder);
-        int maximumAnalyticalOrder = analysisFileBeanCollection.Where(file => file.AnalysisFilePropertyBean.AnalysisFileType == AnalysisFileType.QC).Max(file => file.AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder);
+        int minimumAnalyticalOrder = analysisFileBeanCollection.Where(file => file.Information.AnalysisFileType == AnalysisFileType.QC).Min(file => file.Information.AnalysisFileAnalyticalOrder);
+        int maximumAnalyticalOrder = analysisFileBeanCollection.Where(file => file.Information.AnalysisFileType == AnalysisFileType.QC).Max(file => file.Information.AnalysisFileAnalyticalOrder);
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
-            if (analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder < minimumAnalyticalOrder && analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileType != AnalysisFileType.QC)
+            if (analysisFileBeanCollection[i].Information.AnalysisFileAnalyticalOrder < minimumAnalyticalOrder && analysisFileBeanCollection[i].Information.AnalysisFileType != AnalysisFileType.QC)
             {
                 MessageBox.Show("Analytical order of sample is smaller than qulity control sample.", "Warning", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;
             }
-            if (analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileAnalyticalOrder > maximumAnalyticalOrder && analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileType != AnalysisFileType.QC)
+            if (analysisFileBeanCollection[i].Information.AnalysisFileAnalyticalOrder > maximumAnalyticalOrder && analysisFileBeanCollection[i].Information.AnalysisFileType != AnalysisFileType.QC)
             {
                 MessageBox.Show("Analytical order of sample is larger than qulity control sample.", "Warning", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;
@@ -1800,7 +1800,7 @@ public sealed class ChromatogramAnalysisForm
         int qcNumber = 0;
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
-            if (analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileType == AnalysisFileType.QC && analysisFileBeanCollection[i].AnalysisFilePropertyBean.AnalysisFileIncluded)
+            if (analysisFileBeanCollection[i].Information.AnalysisFileType == AnalysisFileType.QC && analysisFileBeanCollection[i].Information.AnalysisFileIncluded)
             {
                 qcNumber++;
             }
@@ -1826,52 +1826,52 @@ public sealed class ChromatogramAnalysisForm
         int index3;
         ObservableCollection<string> sampleList = new ObservableCollection<string>();
         ObservableCollection<string> peakList = new ObservableCollection<string>();
-        for (int i = 0; i < AppHost.ApplicationState.MainWindow.AnalysisFileCollection.Count; i++)
+        for (int i = 0; i < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection.Count; i++)
         {
-            if (AppHost.ApplicationState.MainWindow.AnalysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileIncluded)
+            if (AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[i].Information.AnalysisFileIncluded)
             {
-                sampleList.Add(AppHost.ApplicationState.MainWindow.AnalysisFileCollection[i].AnalysisFilePropertyBean.AnalysisFileName);
+                sampleList.Add(AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[i].Information.AnalysisFileName);
             }
         }
-        for (int i = 0; i < AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
+        for (int i = 0; i < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
         {
-            if (AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection != null && AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count != 0)
+            if (AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection != null && AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count != 0)
             {
-                for (int j = 0; j < AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count; j++)
+                for (int j = 0; j < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count; j++)
                 {
-                    if (!AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].InternalStandardChecker)
+                    if (!AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].InternalStandardChecker)
                     {
-                        peakList.Add(AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].AnnotatedName + "_" + Math.Round((double)AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].RtAtPeakTop, 3).ToString() + "_" + AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.PrecursorMz.ToString() + "_" + AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.ProductMz.ToString());
+                        peakList.Add(AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].AnnotatedName + "_" + Math.Round((double)AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].RtAtPeakTop, 3).ToString() + "_" + AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.PrecursorMz.ToString() + "_" + AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.ProductMz.ToString());
                     }
                 }
             }
         }
         double[,] valueTable;
-        Dictionary<string, SolidColorBrush> tempDictionary = this.GetClassColorDictionary(AppHost.ApplicationState.MainWindow.AnalysisFileCollection);
+        Dictionary<string, SolidColorBrush> tempDictionary = this.GetClassColorDictionary(AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection);
         ObservableCollection<SolidColorBrush> tempBrushCollection = new ObservableCollection<SolidColorBrush>();
-        for (index = 0; index < AppHost.ApplicationState.MainWindow.AnalysisFileCollection.Count; index++)
+        for (index = 0; index < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection.Count; index++)
         {
-            if (AppHost.ApplicationState.MainWindow.AnalysisFileCollection[index].AnalysisFilePropertyBean.AnalysisFileIncluded)
+            if (AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[index].Information.AnalysisFileIncluded)
             {
-                tempBrushCollection.Add(tempDictionary[AppHost.ApplicationState.MainWindow.AnalysisFileCollection[index].AnalysisFilePropertyBean.AnalysisFileClass]);
+                tempBrushCollection.Add(tempDictionary[AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[index].Information.AnalysisFileClass]);
             }
         }
         valueTable = new double[sampleList.Count, peakList.Count];
         index3 = 0;
-        for (index = 0; index < AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram.Count; index++)
+        for (index = 0; index < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; index++)
         {
-            if (AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection != null && AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection.Count != 0)
+            if (AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection != null && AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection.Count != 0)
             {
-                for (index2 = 0; index2 < AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection.Count; index2++)
+                for (index2 = 0; index2 < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection.Count; index2++)
                 {
-                    if (!AppHost.ApplicationState.MainWindow.AnalysisFileCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[index2].InternalStandardChecker)
+                    if (!AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[index2].InternalStandardChecker)
                     {
                         int index4 = 0;
-                        for (int index5 = 0; index5 < AppHost.ApplicationState.MainWindow.AnalysisFileCollection.Count; index5++)
+                        for (int index5 = 0; index5 < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection.Count; index5++)
                         {
-                            if (AppHost.ApplicationState.MainWindow.AnalysisFileCollection[index5].AnalysisFilePropertyBean.AnalysisFileIncluded)
+                            if (AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[index5].Information.AnalysisFileIncluded)
                             {
-                                valueTable[index4, index3] = AppHost.ApplicationState.MainWindow.AnalysisFileCollection[index5].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[index2].NormalizedIntensity;
+                                valueTable[index4, index3] = AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[index5].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[index2].NormalizedIntensity;
                                 index4++;
 
                             }
@@ -1882,6 +1882,6 @@ public sealed class ChromatogramAnalysisForm
             }
         }
         StatisticsMathematics stMathmatics = new StatisticsMathematics();
-        AppHost.ApplicationState.MainWindow.ImagingMsStatisticsAnalysisViewModelCollection = stMathmatics.PrincipalComponentAnalysis(valueTable, sampleList, peakList, tempBrushCollection, numberOfPCA, normalizingMethodNumber, scalingMethodNumber);
+        AppHost.ApplicationState.MainWindow.PrincipalComponentAnalysisResult = stMathmatics.PrincipalComponentAnalysis(valueTable, sampleList, peakList, tempBrushCollection, numberOfPCA, normalizingMethodNumber, scalingMethodNumber);
     }
 }
