@@ -104,7 +104,7 @@ namespace AppHost
             RefreshAnalysisFileView();
             if (AnalysisFileBeanCollection.Count != 0 && AnalysisFileBeanCollection[0].AnalysisResult.Count != 0)
             {
-                new ChromatogramExtractor2().FillDataTableForExport(CurrentLibraryProperty, AnalysisFileBeanCollection);
+                new ChromatogramExtractor2().FillQuantitativeResultTable(CurrentLibraryProperty, AnalysisFileBeanCollection);
             }
         }
 
@@ -238,23 +238,23 @@ namespace AppHost
             IsProcessing = true;
             if (IsMzmlProject() && projectProperty.UseTransitionKeys)
             {
-                extractor.StartMzmlPipeline(ProjectFolderPath, projectProperty, CurrentMzmlProperty, AnalysisFileBeanCollection, CurrentLibraryProperty, CurrentAnalysisParameter);
+                extractor.StartMzmlTransitionKeyAnalysis(ProjectFolderPath, projectProperty, CurrentMzmlProperty, AnalysisFileBeanCollection, CurrentLibraryProperty, CurrentAnalysisParameter);
             }
             else if (IsMzmlProject() && projectProperty.UseChromatogramIndexes)
             {
-                extractor.StartMzmlAnalysisWithCounts(ProjectFolderPath, projectProperty, CurrentMzmlProperty, AnalysisFileBeanCollection, CurrentLibraryProperty, CurrentAnalysisParameter);
+                extractor.StartMzmlChromatogramIndexAnalysis(ProjectFolderPath, projectProperty, CurrentMzmlProperty, AnalysisFileBeanCollection, CurrentLibraryProperty, CurrentAnalysisParameter);
             }
             else if (IsMzmlProject())
             {
-                extractor.StartMzmlAnalysis(ProjectFolderPath, projectProperty, CurrentMzmlProperty, AnalysisFileBeanCollection, CurrentLibraryProperty, CurrentAnalysisParameter);
+                extractor.StartMzmlSpectrumAnalysis(ProjectFolderPath, projectProperty, CurrentMzmlProperty, AnalysisFileBeanCollection, CurrentLibraryProperty, CurrentAnalysisParameter);
             }
             else if (projectProperty.UseSpectrumData)
             {
-                extractor.StartRdamAnalysisWithCounts(ProjectFolderPath, projectProperty, CurrentRdamProperty, AnalysisFileBeanCollection, CurrentLibraryProperty, CurrentAnalysisParameter);
+                extractor.StartRdamSpectrumAnalysis(ProjectFolderPath, projectProperty, CurrentRdamProperty, AnalysisFileBeanCollection, CurrentLibraryProperty, CurrentAnalysisParameter);
             }
             else
             {
-                extractor.StartRdamAnalysis(ProjectFolderPath, projectProperty, CurrentRdamProperty, AnalysisFileBeanCollection, CurrentLibraryProperty, CurrentAnalysisParameter);
+                extractor.StartRdamFunctionAnalysis(ProjectFolderPath, projectProperty, CurrentRdamProperty, AnalysisFileBeanCollection, CurrentLibraryProperty, CurrentAnalysisParameter);
             }
         }
 
@@ -404,7 +404,7 @@ namespace AppHost
             {
                 return;
             }
-            new ChromatogramExtractor2().ApplyFinalValuesWithFallback();
+            new ChromatogramExtractor2().ApplyFinalValuesWithGapFilling();
             MessageBox.Show(this, "The final values are set, missing peaks filled at the average peak top; choose a normalization.", "Information",
                 MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
@@ -419,7 +419,7 @@ namespace AppHost
         private void InternalStandardNormalization_Click(object sender, RoutedEventArgs e)
         {
             var extractor = new ChromatogramExtractor2();
-            if (extractor.NormalizeAllValues())
+            if (extractor.NormalizeByInternalStandards())
             {
                 ShowNormalizedResults(extractor);
             }
@@ -428,7 +428,7 @@ namespace AppHost
         private void QcLowessNormalization_Click(object sender, RoutedEventArgs e)
         {
             var extractor = new ChromatogramExtractor2();
-            if (extractor.RunNormalizationChecks())
+            if (extractor.RunQcLowessNormalization())
             {
                 ShowNormalizedResults(extractor);
             }
@@ -438,7 +438,7 @@ namespace AppHost
         {
             if (HasSelection(NormalizedResultTable != null, "Normalize the values first."))
             {
-                new ChromatogramExtractor2().ComputePcaAndShow(ReadInteger(ComponentCountTextBox), ReadInteger(NormalizingMethodTextBox), ReadInteger(ScalingMethodTextBox));
+                new ChromatogramExtractor2().RunPrincipalComponentAnalysis(ReadInteger(ComponentCountTextBox), ReadInteger(NormalizingMethodTextBox), ReadInteger(ScalingMethodTextBox));
                 ShowPrincipalComponentAnalysis();
             }
         }
@@ -579,7 +579,7 @@ namespace AppHost
             var referenceFile = CurrentLibraryProperty.ReferenceAnalysisFileBean;
             if (HasSelection(referenceFile != null, "Make the library from a reference file first."))
             {
-                ShowChromatograms(new ChromatogramExtractor2().BuildChromatogramViewModelsForFile(GetProjectPath(ChromatogramKind.library.ToString(),
+                ShowChromatograms(new ChromatogramExtractor2().BuildLibraryChromatogramViewModels(GetProjectPath(ChromatogramKind.library.ToString(),
                     ChromatogramKind.processed.ToString()), referenceFile, CurrentLibraryProperty));
             }
         }
@@ -610,7 +610,7 @@ namespace AppHost
 
         private void ShowNormalizedResults(ChromatogramExtractor2 extractor)
         {
-            extractor.FillDataTableForChart(CurrentLibraryProperty, AnalysisFileBeanCollection);
+            extractor.FillNormalizedResultTable(CurrentLibraryProperty, AnalysisFileBeanCollection);
             NormalizedResultTab.IsSelected = true;
         }
 

@@ -34,11 +34,7 @@ public sealed class ChromatogramExtractor2
     private double[] fiveParameterScoreCoefficients = new double[] { 14.69022, -6.607988, -5.385056, -1.017949, -2.338567, -5.036344 };
     private double[] fourParameterScoreCoefficients = new double[] { 15.75401, -8.07008, -5.451413, -2.908282, -4.979312 };
 
-    public ChromatogramExtractor2()
-    {
-    }
-
-    public void StartRdamAnalysis(string projectFolderPath, ProjectPropertyBean projectProperty, RdamPropertyBean rdamProperty,
+    public void StartRdamFunctionAnalysis(string projectFolderPath, ProjectPropertyBean projectProperty, RdamPropertyBean rdamProperty,
         ObservableCollection<AnalysisFileBean> analysisFiles, LibraryPropertyBean libraryProperty, AnalysisParametersBean analysisParameters)
     {
         processProgressWindow = new AppHost.ProcessProgressWindow();
@@ -59,12 +55,11 @@ public sealed class ChromatogramExtractor2
         backgroundWorker.ProgressChanged += RdamFunctionWorker_ProgressChanged;
         backgroundWorker.RunWorkerCompleted += RdamFunctionWorker_RunWorkerCompleted;
         AppHost.ApplicationState.MainWindow.IsEnabled = false;
-        var worker = backgroundWorker;
         var arguments = new object[] { projectFolderPath, projectProperty, rdamProperty, analysisFiles, libraryProperty, analysisParameters };
-        worker.RunWorkerAsync(arguments);
+        backgroundWorker.RunWorkerAsync(arguments);
     }
 
-    public void StartRdamAnalysisWithCounts(string projectFolderPath, ProjectPropertyBean projectProperty, RdamPropertyBean rdamProperty,
+    public void StartRdamSpectrumAnalysis(string projectFolderPath, ProjectPropertyBean projectProperty, RdamPropertyBean rdamProperty,
         ObservableCollection<AnalysisFileBean> analysisFiles, LibraryPropertyBean libraryProperty, AnalysisParametersBean analysisParameters)
     {
         processProgressWindow = new AppHost.ProcessProgressWindow();
@@ -86,12 +81,11 @@ public sealed class ChromatogramExtractor2
         backgroundWorker.ProgressChanged += RdamSpectrumWorker_ProgressChanged;
         backgroundWorker.RunWorkerCompleted += RdamSpectrumWorker_RunWorkerCompleted;
         AppHost.ApplicationState.MainWindow.IsEnabled = false;
-        var worker = backgroundWorker;
         var arguments = new object[] { projectFolderPath, projectProperty, rdamProperty, analysisFiles, libraryProperty, analysisParameters };
-        worker.RunWorkerAsync(arguments);
+        backgroundWorker.RunWorkerAsync(arguments);
     }
 
-    public void StartMzmlAnalysis(string projectFolderPath, ProjectPropertyBean projectProperty, MzmlPropertyBean mzmlProperty,
+    public void StartMzmlSpectrumAnalysis(string projectFolderPath, ProjectPropertyBean projectProperty, MzmlPropertyBean mzmlProperty,
         ObservableCollection<AnalysisFileBean> analysisFiles, LibraryPropertyBean libraryProperty, AnalysisParametersBean analysisParameters)
     {
         processProgressWindow = new AppHost.ProcessProgressWindow();
@@ -113,12 +107,11 @@ public sealed class ChromatogramExtractor2
         backgroundWorker.ProgressChanged += MzmlSpectrumWorker_ProgressChanged;
         backgroundWorker.RunWorkerCompleted += MzmlSpectrumWorker_RunWorkerCompleted;
         AppHost.ApplicationState.MainWindow.IsEnabled = false;
-        var worker = backgroundWorker;
         var arguments = new object[] { projectFolderPath, projectProperty, mzmlProperty, analysisFiles, libraryProperty, analysisParameters };
-        worker.RunWorkerAsync(arguments);
+        backgroundWorker.RunWorkerAsync(arguments);
     }
 
-    public void StartMzmlAnalysisWithCounts(string projectFolderPath, ProjectPropertyBean projectProperty, MzmlPropertyBean mzmlProperty,
+    public void StartMzmlChromatogramIndexAnalysis(string projectFolderPath, ProjectPropertyBean projectProperty, MzmlPropertyBean mzmlProperty,
         ObservableCollection<AnalysisFileBean> analysisFiles, LibraryPropertyBean libraryProperty, AnalysisParametersBean analysisParameters)
     {
         processProgressWindow = new AppHost.ProcessProgressWindow();
@@ -139,12 +132,11 @@ public sealed class ChromatogramExtractor2
         backgroundWorker.ProgressChanged += MzmlIndexWorker_ProgressChanged;
         backgroundWorker.RunWorkerCompleted += MzmlIndexWorker_RunWorkerCompleted;
         AppHost.ApplicationState.MainWindow.IsEnabled = false;
-        var worker = backgroundWorker;
         var arguments = new object[] { projectFolderPath, projectProperty, mzmlProperty, analysisFiles, libraryProperty, analysisParameters };
-        worker.RunWorkerAsync(arguments);
+        backgroundWorker.RunWorkerAsync(arguments);
     }
 
-    public void StartMzmlPipeline(string projectFolderPath, ProjectPropertyBean projectProperty, MzmlPropertyBean mzmlProperty,
+    public void StartMzmlTransitionKeyAnalysis(string projectFolderPath, ProjectPropertyBean projectProperty, MzmlPropertyBean mzmlProperty,
         ObservableCollection<AnalysisFileBean> analysisFiles, LibraryPropertyBean libraryProperty, AnalysisParametersBean analysisParameters)
     {
         processProgressWindow = new AppHost.ProcessProgressWindow();
@@ -165,9 +157,8 @@ public sealed class ChromatogramExtractor2
         backgroundWorker.ProgressChanged += MzmlTransitionWorker_ProgressChanged;
         backgroundWorker.RunWorkerCompleted += MzmlTransitionWorker_RunWorkerCompleted;
         AppHost.ApplicationState.MainWindow.IsEnabled = false;
-        var worker = backgroundWorker;
         var arguments = new object[] { projectFolderPath, projectProperty, mzmlProperty, analysisFiles, libraryProperty, analysisParameters };
-        worker.RunWorkerAsync(arguments);
+        backgroundWorker.RunWorkerAsync(arguments);
     }
 
     public void StartChromatogramExtraction(string projectFolderPath, int fileIndex, int metaboliteIndex, AnalysisParametersBean analysisParameters,
@@ -187,9 +178,8 @@ public sealed class ChromatogramExtractor2
         backgroundWorker.ProgressChanged += ChromatogramExtractionWorker_ProgressChanged;
         backgroundWorker.RunWorkerCompleted += ChromatogramExtractionWorker_RunWorkerCompleted;
         AppHost.ApplicationState.MainWindow.IsEnabled = false;
-        var worker = backgroundWorker;
         var arguments = new object[] { projectFolderPath, fileIndex, metaboliteIndex, analysisFiles, libraryProperty, analysisParameters };
-        worker.RunWorkerAsync(arguments);
+        backgroundWorker.RunWorkerAsync(arguments);
     }
 
     public void StartSingleFileRdam(string projectFolderPath, AnalysisFileBean analysisFile, ProjectPropertyBean projectProperty,
@@ -209,9 +199,8 @@ public sealed class ChromatogramExtractor2
         backgroundWorker.ProgressChanged += SingleRdamFileWorker_ProgressChanged;
         backgroundWorker.RunWorkerCompleted += SingleRdamFileWorker_RunWorkerCompleted;
         AppHost.ApplicationState.MainWindow.IsEnabled = false;
-        var worker = backgroundWorker;
         var arguments = new object[] { projectFolderPath, projectProperty, rdamProperty, analysisFile, libraryProperty, analysisParameters };
-        worker.RunWorkerAsync(arguments);
+        backgroundWorker.RunWorkerAsync(arguments);
     }
 
     public void StartSingleFileMzml(string projectFolderPath, AnalysisFileBean analysisFile, ProjectPropertyBean projectProperty,
@@ -231,9 +220,8 @@ public sealed class ChromatogramExtractor2
         backgroundWorker.ProgressChanged += SingleMzmlFileWorker_ProgressChanged;
         backgroundWorker.RunWorkerCompleted += SingleMzmlFileWorker_RunWorkerCompleted;
         AppHost.ApplicationState.MainWindow.IsEnabled = false;
-        var worker = backgroundWorker;
         var arguments = new object[] { projectFolderPath, projectProperty, mzmlProperty, analysisFile, libraryProperty, analysisParameters };
-        worker.RunWorkerAsync(arguments);
+        backgroundWorker.RunWorkerAsync(arguments);
     }
 
     public ChromatogramResultSet BuildChromatogramViewModels(string projectFolderPath, AnalysisMode analysisMode, int index, ChromatogramKind chromatogramKind,
@@ -272,7 +260,7 @@ public sealed class ChromatogramExtractor2
         return resultSet;
     }
 
-    public ChromatogramResultSet BuildChromatogramViewModelsForFile(string libraryFolderPath, AnalysisFileBean analysisFile, LibraryPropertyBean libraryProperty)
+    public ChromatogramResultSet BuildLibraryChromatogramViewModels(string libraryFolderPath, AnalysisFileBean analysisFile, LibraryPropertyBean libraryProperty)
     {
         var metabolites = libraryProperty.LibraryMetaboliteMrmTransitionsInformationCollection;
         var resultSet = new ChromatogramResultSet();
@@ -291,7 +279,7 @@ public sealed class ChromatogramExtractor2
         var extractor = new ChromatogramExtractor();
         var chromatograms = extractor.ReadChromatogramFile(filePath);
         var mainWindow = AppHost.ApplicationState.MainWindow;
-        quantitativeInformationCollection.Insert(index, CreateQuantitativeInformationFromLibrary(mainWindow.CurrentAnalysisParameter,
+        quantitativeInformationCollection.Insert(index, CreateLibraryQuantitativeInformation(mainWindow.CurrentAnalysisParameter,
             mainWindow.CurrentLibraryProperty.ReferenceAnalysisFileBean.Information.AnalysisFileName, 0,
             libraryProperty.LibraryMetaboliteMrmTransitionsInformationCollection[index], chromatograms));
         quantitativeInformationCollection.RemoveAt(index + 1);
@@ -496,10 +484,9 @@ public sealed class ChromatogramExtractor2
             if (messageBoxResult == MessageBoxResult.OK)
             {
                 mainWindow.AnalyzedProjectProperty = mainWindow.CurrentProjectProperty;
-                FillDataTableForExport(libraryProperty, analysisFiles);
+                FillQuantitativeResultTable(libraryProperty, analysisFiles);
                 mainWindow.IsProjectUpdatedFlag = true;
                 mainWindow.UpdateProjectFiles();
-                return;
             }
         }
         else
@@ -636,10 +623,9 @@ public sealed class ChromatogramExtractor2
             if (messageBoxResult == MessageBoxResult.OK)
             {
                 mainWindow.AnalyzedProjectProperty = mainWindow.CurrentProjectProperty;
-                FillDataTableForExport(libraryProperty, analysisFiles);
+                FillQuantitativeResultTable(libraryProperty, analysisFiles);
                 mainWindow.IsProjectUpdatedFlag = true;
                 mainWindow.UpdateProjectFiles();
-                return;
             }
         }
         else
@@ -779,10 +765,9 @@ public sealed class ChromatogramExtractor2
             if (messageBoxResult == MessageBoxResult.OK)
             {
                 mainWindow.AnalyzedProjectProperty = mainWindow.CurrentProjectProperty;
-                FillDataTableForExport(libraryProperty, analysisFiles);
+                FillQuantitativeResultTable(libraryProperty, analysisFiles);
                 mainWindow.IsProjectUpdatedFlag = true;
                 mainWindow.UpdateProjectFiles();
-                return;
             }
         }
         else
@@ -919,10 +904,9 @@ public sealed class ChromatogramExtractor2
             if (messageBoxResult == MessageBoxResult.OK)
             {
                 mainWindow.AnalyzedProjectProperty = mainWindow.CurrentProjectProperty;
-                FillDataTableForExport(libraryProperty, analysisFiles);
+                FillQuantitativeResultTable(libraryProperty, analysisFiles);
                 mainWindow.IsProjectUpdatedFlag = true;
                 mainWindow.UpdateProjectFiles();
-                return;
             }
         }
         else
@@ -971,15 +955,15 @@ public sealed class ChromatogramExtractor2
                         if (projectProperty.UseMetaboliteNameKeys)
                         {
                             var key = string.Concat(metaboliteName, StringTable.GetString(-421171400),
-                                Math.Round((double)transitions[transitionIndex].PrecursorMz, 0).ToString(), StringTable.GetString(-421171400),
-                                Math.Round((double)transitions[transitionIndex].ProductMz, 0).ToString());
+                                Math.Round(transitions[transitionIndex].PrecursorMz, 0).ToString(), StringTable.GetString(-421171400),
+                                Math.Round(transitions[transitionIndex].ProductMz, 0).ToString());
                             function = (RDAM_FunctionElem)measurement.GetFunction(rdamProperty.MetaboliteTransitionFunctionDictionary[key]);
                         }
                         else
                         {
                             function = (RDAM_FunctionElem)measurement.GetFunction(rdamProperty.TransitionFunctionDictionary[
-                                Math.Round((double)transitions[transitionIndex].PrecursorMz, 0).ToString() + StringTable.GetString(-421171400) +
-                                Math.Round((double)transitions[transitionIndex].ProductMz, 0).ToString()]);
+                                Math.Round(transitions[transitionIndex].PrecursorMz, 0).ToString() + StringTable.GetString(-421171400) +
+                                Math.Round(transitions[transitionIndex].ProductMz, 0).ToString()]);
                         }
                         var chromatogram = function.Get_BPC();
                         var filter = metabolites[metaboliteIndex].MrmChromatogramFilterInformationCollection[transitionIndex];
@@ -1074,10 +1058,9 @@ public sealed class ChromatogramExtractor2
             if (messageBoxResult == MessageBoxResult.OK)
             {
                 mainWindow.AnalyzedProjectProperty = mainWindow.CurrentProjectProperty;
-                FillDataTableForExport(libraryProperty, analysisFiles);
+                FillQuantitativeResultTable(libraryProperty, analysisFiles);
                 mainWindow.IsProjectUpdatedFlag = true;
                 mainWindow.UpdateProjectFiles();
-                return;
             }
         }
         else
@@ -1100,7 +1083,7 @@ public sealed class ChromatogramExtractor2
         var metabolites = libraryProperty.LibraryMetaboliteMrmTransitionsInformationCollection;
         var rawFolderPath = projectFolderPath + StringTable.GetString(-421173489) + ChromatogramKind.raw;
         var processedFolderPath = projectFolderPath + StringTable.GetString(-421173489) + ChromatogramKind.processed;
-        var chromatograms = new List<List<double[]>>();
+        List<List<double[]>> chromatograms;
         var extractor = new ChromatogramExtractor();
         if (fileIndex == -1 && metaboliteIndex == -1)
         {
@@ -1227,12 +1210,11 @@ public sealed class ChromatogramExtractor2
             analysisFiles[fileId].AnalysisResult[metaboliteId].PeakAreaBeanCollection = DetectPeakAreas(analysisFiles[fileId].AnalysisResult[metaboliteId], metabolites[metaboliteId], chromatograms);
             SelectBestPeak(analysisFiles[fileId].AnalysisResult[metaboliteId]);
         }
-        if (mainWindow.ProjectFilePath == string.Empty || mainWindow.ProjectFilePath == null)
+        if (string.IsNullOrEmpty(mainWindow.ProjectFilePath))
         {
             return;
         }
-        var projectExtractor = new ChromatogramExtractor();
-        projectExtractor.SaveProjectFile(mainWindow.ProjectFilePath);
+        extractor.SaveProjectFile(mainWindow.ProjectFilePath);
     }
 
     private void ChromatogramExtractionWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -1319,16 +1301,16 @@ public sealed class ChromatogramExtractor2
                     if (projectProperty.UseMetaboliteNameKeys)
                     {
                         var key = string.Concat(metaboliteName, StringTable.GetString(-421171400),
-                            Math.Round((double)transitions[transitionIndex].PrecursorMz, 0).ToString(), StringTable.GetString(-421171400),
-                            Math.Round((double)transitions[transitionIndex].ProductMz, 0).ToString());
+                            Math.Round(transitions[transitionIndex].PrecursorMz, 0).ToString(), StringTable.GetString(-421171400),
+                            Math.Round(transitions[transitionIndex].ProductMz, 0).ToString());
                         var function = (RDAM_FunctionElem)measurement.GetFunction(rdamProperty.MetaboliteTransitionFunctionDictionary[key]);
                         chromatogram = function.Get_BPC();
                     }
                     else if (projectProperty.UseTransitionKeys)
                     {
                         var function = (RDAM_FunctionElem)measurement.GetFunction(rdamProperty.TransitionFunctionDictionary[
-                            Math.Round((double)transitions[transitionIndex].PrecursorMz, 0).ToString() + StringTable.GetString(-421171400) +
-                            Math.Round((double)transitions[transitionIndex].ProductMz, 0).ToString()]);
+                            Math.Round(transitions[transitionIndex].PrecursorMz, 0).ToString() + StringTable.GetString(-421171400) +
+                            Math.Round(transitions[transitionIndex].ProductMz, 0).ToString()]);
                         chromatogram = function.Get_BPC();
                     }
                     else if (projectProperty.UseSpectrumData)
@@ -1349,7 +1331,7 @@ public sealed class ChromatogramExtractor2
                 }
                 extractor.WriteChromatogramFile(transitions, rawFilePath, rawChromatograms);
                 extractor.WriteChromatogramFile(transitions, processedFilePath, smoothedChromatograms);
-                analysisFile.AnalysisResult.Add(CreateQuantitativeInformationFromLibrary(analysisParameters, analysisFile.Information.AnalysisFileName,
+                analysisFile.AnalysisResult.Add(CreateLibraryQuantitativeInformation(analysisParameters, analysisFile.Information.AnalysisFileName,
                     analysisFile.Information.AnalysisFileID, metabolites[metaboliteIndex], smoothedChromatograms));
                 if (mainWindow.IsCancellationRequested)
                 {
@@ -1385,7 +1367,6 @@ public sealed class ChromatogramExtractor2
                 mainWindow.UpdateLibraryProperty();
                 mainWindow.IsLibraryUpdatedFlag = true;
                 mainWindow.UpdateProjectFiles();
-                return;
             }
         }
         else
@@ -1466,7 +1447,7 @@ public sealed class ChromatogramExtractor2
                 }
                 extractor.WriteChromatogramFile(transitions, rawFilePath, rawChromatograms);
                 extractor.WriteChromatogramFile(transitions, processedFilePath, smoothedChromatograms);
-                analysisFile.AnalysisResult.Add(CreateQuantitativeInformationFromLibrary(analysisParameters, analysisFile.Information.AnalysisFileName,
+                analysisFile.AnalysisResult.Add(CreateLibraryQuantitativeInformation(analysisParameters, analysisFile.Information.AnalysisFileName,
                     analysisFile.Information.AnalysisFileID, metabolites[metaboliteIndex], smoothedChromatograms));
                 if (mainWindow.IsCancellationRequested)
                 {
@@ -1502,7 +1483,6 @@ public sealed class ChromatogramExtractor2
                 mainWindow.UpdateLibraryProperty();
                 mainWindow.IsLibraryUpdatedFlag = true;
                 mainWindow.UpdateProjectFiles();
-                return;
             }
         }
         else
@@ -1702,7 +1682,6 @@ public sealed class ChromatogramExtractor2
         LibraryMetaboliteMrmTransitionsInformationBean metabolite, AnalysisParametersBean analysisParameters)
     {
         var extractor = new ChromatogramExtractor();
-        new ChromatogramAnalysisForm();
         var alignment = new Alignment();
         var processedFolderPath = projectFolderPath + StringTable.GetString(-421173489) + ChromatogramKind.processed;
         var libraryProcessedFolderPath = string.Concat(projectFolderPath, StringTable.GetString(-421173489), ChromatogramKind.library.ToString(),
@@ -1922,7 +1901,7 @@ public sealed class ChromatogramExtractor2
         quantitativeInformation.QuantificationValue = quantificationValue;
     }
 
-    private ChromatogramQuantitativeInformationBean CreateQuantitativeInformationFromLibrary(AnalysisParametersBean analysisParameters, string fileName, int fileId,
+    private ChromatogramQuantitativeInformationBean CreateLibraryQuantitativeInformation(AnalysisParametersBean analysisParameters, string fileName, int fileId,
         LibraryMetaboliteMrmTransitionsInformationBean metabolite, List<List<double[]>> chromatograms)
     {
         var quantitativeInformation = new ChromatogramQuantitativeInformationBean();
@@ -2340,7 +2319,7 @@ public sealed class ChromatogramExtractor2
 
     private float Sigmoid(double value)
     {
-        var score = 100.0 * (1.0 - 1.0 / (1.0 + Math.Exp(-1.0 * value)));
+        var score = 100.0 * (1.0 - 1.0 / (1.0 + Math.Exp(-value)));
         return (float)score;
     }
 
@@ -2558,7 +2537,7 @@ public sealed class ChromatogramExtractor2
         }
     }
 
-    public void ApplyFinalValuesWithFallback()
+    public void ApplyFinalValuesWithGapFilling()
     {
         var analysisFiles = AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection;
         var averagePeakTopScans = GetAveragePeakTopScans(analysisFiles);
@@ -2640,7 +2619,7 @@ public sealed class ChromatogramExtractor2
         return averagePeakTopScans;
     }
 
-    public void FillDataTableForExport(LibraryPropertyBean libraryProperty, ObservableCollection<AnalysisFileBean> analysisFiles)
+    public void FillQuantitativeResultTable(LibraryPropertyBean libraryProperty, ObservableCollection<AnalysisFileBean> analysisFiles)
     {
         var mainWindow = AppHost.ApplicationState.MainWindow;
         mainWindow.QuantitativeResultTable = new DataTable();
@@ -2669,7 +2648,7 @@ public sealed class ChromatogramExtractor2
         mainWindow.QuantitativeResultDataGrid.ItemsSource = mainWindow.QuantitativeResultTable.DefaultView;
     }
 
-    public void FillDataTableForChart(LibraryPropertyBean libraryProperty, ObservableCollection<AnalysisFileBean> analysisFiles)
+    public void FillNormalizedResultTable(LibraryPropertyBean libraryProperty, ObservableCollection<AnalysisFileBean> analysisFiles)
     {
         var mainWindow = AppHost.ApplicationState.MainWindow;
         var metabolites = libraryProperty.LibraryMetaboliteMrmTransitionsInformationCollection;
@@ -2717,13 +2696,13 @@ public sealed class ChromatogramExtractor2
         }
     }
 
-    public bool NormalizeAllValues()
+    public bool NormalizeByInternalStandards()
     {
         var mainWindow = AppHost.ApplicationState.MainWindow;
         var analysisFiles = mainWindow.AnalysisFileBeanCollection;
         var libraryProperty = mainWindow.CurrentLibraryProperty;
         if (!HasAllInternalStandards(mainWindow.CurrentLibraryProperty) &&
-            MessageBoxResult.Cancel == MessageBox.Show(StringTable.GetString(-421180386), StringTable.GetString(-421175185), MessageBoxButton.OKCancel, MessageBoxImage.Question))
+            MessageBox.Show(StringTable.GetString(-421180386), StringTable.GetString(-421175185), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.Cancel)
         {
             return false;
         }
@@ -2758,7 +2737,7 @@ public sealed class ChromatogramExtractor2
         return true;
     }
 
-    public bool RunNormalizationChecks()
+    public bool RunQcLowessNormalization()
     {
         var mainWindow = AppHost.ApplicationState.MainWindow;
         var analysisFiles = mainWindow.AnalysisFileBeanCollection;
@@ -2810,7 +2789,7 @@ public sealed class ChromatogramExtractor2
         {
             if (analysisFiles[i].Information.AnalysisFileIncluded)
             {
-                var trendValue = smoother.Splint(orders, lowessValues, splineCoefficients, (double)analysisFiles[i].Information.AnalysisFileAnalyticalOrder);
+                var trendValue = smoother.Splint(orders, lowessValues, splineCoefficients, analysisFiles[i].Information.AnalysisFileAnalyticalOrder);
                 if (trendValue <= 0.0)
                 {
                     trendValue = mean;
@@ -2829,8 +2808,7 @@ public sealed class ChromatogramExtractor2
 
     private double GetLowessSpan(int pointCount)
     {
-        double count = pointCount;
-        var ratio = (1.5 + 1.0) / count;
+        var ratio = (1.5 + 1.0) / pointCount;
         double span;
         if (ratio > 0.7)
         {
@@ -2942,7 +2920,7 @@ public sealed class ChromatogramExtractor2
         }
     }
 
-    public void ComputePcaAndShow(int xAxisComponent, int yAxisComponent, int componentCount)
+    public void RunPrincipalComponentAnalysis(int componentCount, int normalizingMethod, int scalingMethod)
     {
         var mainWindow = AppHost.ApplicationState.MainWindow;
         var table = mainWindow.NormalizedResultTable;
@@ -3012,6 +2990,6 @@ public sealed class ChromatogramExtractor2
         }
         var statistics = new StatisticsMathematics();
         mainWindow.PrincipalComponentAnalysisResult = statistics.PrincipalComponentAnalysis(matrix, sampleNames, variableNames, sampleBrushes,
-            xAxisComponent, yAxisComponent, componentCount);
+            componentCount, normalizingMethod, scalingMethod);
     }
 }
