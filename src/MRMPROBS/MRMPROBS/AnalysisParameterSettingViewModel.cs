@@ -18,9 +18,9 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
     public AnalysisSettingsViewModel(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection, LibraryPropertyBean libraryPropertyBean, AnalysisParametersBean analysisParametersBean, Window window)
     {
         Window = window;
-        mw_LibraryPropertyBean = libraryPropertyBean;
-        mw_AnalysisFileBeanCollection = analysisFileBeanCollection;
-        mw_referenceSampleCollectionToAnalysisFileBeanCollection = new Dictionary<int, int>();
+        m_LibraryPropertyBean = libraryPropertyBean;
+        m_AnalysisFileBeanCollection = analysisFileBeanCollection;
+        m_referenceSampleCollectionToAnalysisFileBeanCollection = new Dictionary<int, int>();
         AnalysisParametersBean = analysisParametersBean;
         FileCollection = new ObservableCollection<string>();
         MetaboliteCollection = new ObservableCollection<string>();
@@ -46,7 +46,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
                 if (analysisFileBeanCollection[sampleCnt].Information.AnalysisFileType == AnalysisFileType.QC)
                 {
                    ReferenceFileCollection.Add(analysisFileBeanCollection[sampleCnt].Information.AnalysisFileName);
-                   mw_referenceSampleCollectionToAnalysisFileBeanCollection[cnt] = sampleCnt;
+                   m_referenceSampleCollectionToAnalysisFileBeanCollection[cnt] = sampleCnt;
                    cnt++;
                 }
             }
@@ -62,7 +62,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
                 if (analysisFileBeanCollection[sampleCnt].Information.AnalysisFileType == AnalysisFileType.QC)
                 {
                     ReferenceFileCollection.Add(analysisFileBeanCollection[sampleCnt].Information.AnalysisFileName);
-                    mw_referenceSampleCollectionToAnalysisFileBeanCollection[cnt] = sampleCnt;
+                    m_referenceSampleCollectionToAnalysisFileBeanCollection[cnt] = sampleCnt;
                     cnt++;
                 }
             }
@@ -74,17 +74,17 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
         InvokeProperty();
         if (AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSReanalysis)
         {
-            if (mw_SelectedMetaboliteId != 0)
+            if (m_SelectedMetaboliteId != 0)
             {
                 ObservableCollection<string> transitionCollection = new ObservableCollection<string>();
-                ObservableCollection<MrmTransitionBean> transitions = mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].MrmTransitionCollection;
+                ObservableCollection<MrmTransitionBean> transitions = m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].MrmTransitionCollection;
                 for (int cnt = 0; cnt < transitions.Count; cnt++)
                 {
                     transitionCollection.Add(transitions[cnt].PrecursorMz.ToString()+"_"+transitions[cnt].ProductMz.ToString());
                 }
                 MrmTransitions = transitionCollection;
-                m_TargetTransitionId = mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].TargetTransitionIndex;
-                m_DefaultTargetTransitionId = mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].TargetTransitionIndex;
+                m_TargetTransitionId = m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].TargetTransitionIndex;
+                m_DefaultTargetTransitionId = m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].TargetTransitionIndex;
                 RaisePropertyChanged("TargetTransitionId");
             }
             else
@@ -380,11 +380,11 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
     #region
     public int SelectedMetaboliteID
     {
-        get { return mw_SelectedMetaboliteId; }
+        get { return m_SelectedMetaboliteId; }
         set
         {
-            if (mw_SelectedMetaboliteId == value) return;
-            mw_SelectedMetaboliteId = value;
+            if (m_SelectedMetaboliteId == value) return;
+            m_SelectedMetaboliteId = value;
             RaisePropertyChanged("SelectedMetaboliteID");
             RenewUI();
         }
@@ -395,11 +395,11 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
     public int SelectedFileID
     {
-        get { return mw_SelectedFileId; }
+        get { return m_SelectedFileId; }
         set
         {
-            if (mw_SelectedFileId == value) return;
-            mw_SelectedFileId = value;
+            if (m_SelectedFileId == value) return;
+            m_SelectedFileId = value;
             RaisePropertyChanged("SelectedFileID");
         }
     }
@@ -449,10 +449,10 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
     public AnalysisParametersBean AnalysisParametersBean
     {
-        get { return mw_AnalysisParametersBean; }
+        get { return m_AnalysisParametersBean; }
         set
         {
-            mw_AnalysisParametersBean = value;
+            m_AnalysisParametersBean = value;
             RaisePropertyChanged("AnalysisParametersBean");
             RenewUI();
         }
@@ -460,22 +460,22 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
     public ObservableCollection<string> FileCollection
     {
-        get { return mw_FileCollection; }
+        get { return m_FileCollection; }
         set
         {
-            if (mw_FileCollection == value) return;
-            mw_FileCollection = value;
+            if (m_FileCollection == value) return;
+            m_FileCollection = value;
             RaisePropertyChanged("FileCollection");
         }
     }
 
     public ObservableCollection<string> MetaboliteCollection
     {
-        get { return mw_MetaboliteCollection; }
+        get { return m_MetaboliteCollection; }
         set
         {
-            if (mw_MetaboliteCollection == value) return;
-            mw_MetaboliteCollection = value;
+            if (m_MetaboliteCollection == value) return;
+            m_MetaboliteCollection = value;
             RaisePropertyChanged("MetaboliteCollection");
         }
     }
@@ -484,99 +484,99 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
     [Required(ErrorMessage = "Enter a value.")]
     public SmoothingMethod SmoothingMethod
     {
-        get { return mw_AnalysisParametersBean.SmoothingMethod; }
+        get { return m_AnalysisParametersBean.SmoothingMethod; }
         set
         {
-            if (mw_AnalysisParametersBean.SmoothingMethod == value) return;
-            mw_AnalysisParametersBean.SmoothingMethod = value;
+            if (m_AnalysisParametersBean.SmoothingMethod == value) return;
+            m_AnalysisParametersBean.SmoothingMethod = value;
             RaisePropertyChanged("SmoothingMethod");
         }
     }
 
     public double MinimumAmplitude
     {
-        get { return mw_AnalysisParametersBean.MinimumAmplitude; }
+        get { return m_AnalysisParametersBean.MinimumAmplitude; }
         set
         {
-            if (mw_AnalysisParametersBean.MinimumAmplitude == value) return;
-            mw_AnalysisParametersBean.MinimumAmplitude = value;
+            if (m_AnalysisParametersBean.MinimumAmplitude == value) return;
+            m_AnalysisParametersBean.MinimumAmplitude = value;
             RaisePropertyChanged("MinimumAmplitude");
         }
     }
 
     public int SmoothingLevel
     {
-        get { return mw_AnalysisParametersBean.SmoothingLevel; }
+        get { return m_AnalysisParametersBean.SmoothingLevel; }
         set
         {
-            if (mw_AnalysisParametersBean.SmoothingLevel == value) return;
-            mw_AnalysisParametersBean.SmoothingLevel = value;
+            if (m_AnalysisParametersBean.SmoothingLevel == value) return;
+            m_AnalysisParametersBean.SmoothingLevel = value;
             RaisePropertyChanged("SmoothingLevel");
         }
     }
 
     public double AmplitudeNoiseFactor
     {
-        get { return mw_AnalysisParametersBean.AmplitudeNoiseFactor; }
+        get { return m_AnalysisParametersBean.AmplitudeNoiseFactor; }
         set
         {
-            if (mw_AnalysisParametersBean.AmplitudeNoiseFactor == value) return;
-            mw_AnalysisParametersBean.AmplitudeNoiseFactor = value;
+            if (m_AnalysisParametersBean.AmplitudeNoiseFactor == value) return;
+            m_AnalysisParametersBean.AmplitudeNoiseFactor = value;
             RaisePropertyChanged("AmplitudeNoiseFactor");
         }
     }
 
     public double SlopeNoiseFactor
     {
-        get { return mw_AnalysisParametersBean.SlopeNoiseFactor; }
+        get { return m_AnalysisParametersBean.SlopeNoiseFactor; }
         set
         {
-            if (mw_AnalysisParametersBean.SlopeNoiseFactor == value) return;
-            mw_AnalysisParametersBean.SlopeNoiseFactor = value;
+            if (m_AnalysisParametersBean.SlopeNoiseFactor == value) return;
+            m_AnalysisParametersBean.SlopeNoiseFactor = value;
             RaisePropertyChanged("SlopeNoiseFactor");
         }
     }
 
     public double MinimumDatapoints
     {
-        get { return mw_AnalysisParametersBean.MinimumDatapoints; }
+        get { return m_AnalysisParametersBean.MinimumDatapoints; }
         set
         {
-            if (mw_AnalysisParametersBean.MinimumDatapoints == value) return;
-            mw_AnalysisParametersBean.MinimumDatapoints = value;
+            if (m_AnalysisParametersBean.MinimumDatapoints == value) return;
+            m_AnalysisParametersBean.MinimumDatapoints = value;
             RaisePropertyChanged("MinimumDatapoints");
         }
     }
 
     public double PeaktopNoiseFactor
     {
-        get { return mw_AnalysisParametersBean.PeaktopNoiseFactor; }
+        get { return m_AnalysisParametersBean.PeaktopNoiseFactor; }
         set
         {
-            if (mw_AnalysisParametersBean.PeaktopNoiseFactor == value) return;
-            mw_AnalysisParametersBean.PeaktopNoiseFactor = value;
+            if (m_AnalysisParametersBean.PeaktopNoiseFactor == value) return;
+            m_AnalysisParametersBean.PeaktopNoiseFactor = value;
             RaisePropertyChanged("PeaktopNoiseFactor");
         }
     }
     
     public double RtTolerance
     {
-        get { return mw_AnalysisParametersBean.RtTolerance; }
+        get { return m_AnalysisParametersBean.RtTolerance; }
         set
         {
-            if (mw_AnalysisParametersBean.RtTolerance == value) return;
-            mw_AnalysisParametersBean.RtTolerance = value;
+            if (m_AnalysisParametersBean.RtTolerance == value) return;
+            m_AnalysisParametersBean.RtTolerance = value;
             RaisePropertyChanged("RtTolerance");
         }
     }
 
     public double AmplitudeTolerance
     {
-        get { return mw_AnalysisParametersBean.AmplitudeTolerance; }
+        get { return m_AnalysisParametersBean.AmplitudeTolerance; }
         set
         {
-            if (mw_AnalysisParametersBean.AmplitudeTolerance == value) return;
-            mw_AnalysisParametersBean.AmplitudeTolerance = value;
+            if (m_AnalysisParametersBean.AmplitudeTolerance == value) return;
+            m_AnalysisParametersBean.AmplitudeTolerance = value;
             RaisePropertyChanged("AmplitudeTolerance");
         }
     }
@@ -584,11 +584,11 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
     public double MinimumPosterior
     {
-        get { return mw_AnalysisParametersBean.MinimumPosterior; }
+        get { return m_AnalysisParametersBean.MinimumPosterior; }
         set
         {
-            if (mw_AnalysisParametersBean.MinimumPosterior == value) return;
-            mw_AnalysisParametersBean.MinimumPosterior = value;
+            if (m_AnalysisParametersBean.MinimumPosterior == value) return;
+            m_AnalysisParametersBean.MinimumPosterior = value;
             RaisePropertyChanged("MinimumPosterior");
         }
     }
@@ -598,88 +598,88 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
     #region For_Deconvolution
     public bool AdvancedMode
     {
-        get { return mw_AnalysisParametersBean.AdvancedMode; }
+        get { return m_AnalysisParametersBean.AdvancedMode; }
         set
         {
-            if (mw_AnalysisParametersBean.AdvancedMode == value) return;
-            mw_AnalysisParametersBean.AdvancedMode = value;
+            if (m_AnalysisParametersBean.AdvancedMode == value) return;
+            m_AnalysisParametersBean.AdvancedMode = value;
             RaisePropertyChanged("AdvancedMode");
         }
     }
 
     public int SelectedReferenceID
     {
-        get { return mw_SelectedReferenceId; }
+        get { return m_SelectedReferenceId; }
         set
         {
-            if (mw_SelectedReferenceId == value) return;
-            mw_SelectedReferenceId = value;
+            if (m_SelectedReferenceId == value) return;
+            m_SelectedReferenceId = value;
             RaisePropertyChanged("SelectedReferenceID");
         }
     }
 
     public double SegmentParameter
     {
-        get { return mw_AnalysisParametersBean.SegmentParameter; }
+        get { return m_AnalysisParametersBean.SegmentParameter; }
         set
         {
-            if (mw_AnalysisParametersBean.SegmentParameter == value) return;
-            mw_AnalysisParametersBean.SegmentParameter = value;
+            if (m_AnalysisParametersBean.SegmentParameter == value) return;
+            m_AnalysisParametersBean.SegmentParameter = value;
             RaisePropertyChanged("SegmentParameter");
         }
     }
 
     public int MinSlackParameter
     {
-        get { return mw_AnalysisParametersBean.MinSlackParameter; }
+        get { return m_AnalysisParametersBean.MinSlackParameter; }
         set
         {
-            if (mw_AnalysisParametersBean.MinSlackParameter == value) return;
-            mw_AnalysisParametersBean.MinSlackParameter = value;
+            if (m_AnalysisParametersBean.MinSlackParameter == value) return;
+            m_AnalysisParametersBean.MinSlackParameter = value;
             RaisePropertyChanged("MinSlackParameter");
         }
     }
 
     public int MaxSlackParameter
     {
-        get { return mw_AnalysisParametersBean.MaxSlackParameter; }
+        get { return m_AnalysisParametersBean.MaxSlackParameter; }
         set
         {
-            if (mw_AnalysisParametersBean.MaxSlackParameter == value) return;
-            mw_AnalysisParametersBean.MaxSlackParameter = value;
+            if (m_AnalysisParametersBean.MaxSlackParameter == value) return;
+            m_AnalysisParametersBean.MaxSlackParameter = value;
             RaisePropertyChanged("MaxSlackParameter");
         }
     }
 
     public BorderLimit BorderLimit
     {
-        get { return mw_AnalysisParametersBean.BorderLimit; }
+        get { return m_AnalysisParametersBean.BorderLimit; }
         set
         {
-            if (mw_AnalysisParametersBean.BorderLimit == value) return;
-            mw_AnalysisParametersBean.BorderLimit = value;
+            if (m_AnalysisParametersBean.BorderLimit == value) return;
+            m_AnalysisParametersBean.BorderLimit = value;
             RaisePropertyChanged("BorderLimit");
         }
     }
 
     public bool BaselineCorrection
     {
-        get { return mw_AnalysisParametersBean.BaselineCorrection; }
+        get { return m_AnalysisParametersBean.BaselineCorrection; }
         set
         {
-            if (mw_AnalysisParametersBean.BaselineCorrection == value) return;
-            mw_AnalysisParametersBean.BaselineCorrection = value;
+            if (m_AnalysisParametersBean.BaselineCorrection == value) return;
+            m_AnalysisParametersBean.BaselineCorrection = value;
             RaisePropertyChanged("BaselineCorrection");
         }
     }
 
     public bool Deconvolution
     {
-        get { return mw_AnalysisParametersBean.Deconvolution; }
+        get { return m_AnalysisParametersBean.Deconvolution; }
         set
         {
-            if (mw_AnalysisParametersBean.Deconvolution == value) return;
-            mw_AnalysisParametersBean.Deconvolution = value;
+            if (m_AnalysisParametersBean.Deconvolution == value) return;
+            m_AnalysisParametersBean.Deconvolution = value;
             RaisePropertyChanged("Deconvolution");
         }
     }
@@ -725,10 +725,10 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
         get
         {
-            if (mw_OkCommand != null)
-                return mw_OkCommand;
-            mw_OkCommand = new RelayCommand(param => ProcessForSubmit(), param => CanSubmit());
-            return mw_OkCommand;
+            if (m_OkCommand != null)
+                return m_OkCommand;
+            m_OkCommand = new RelayCommand(param => ProcessForSubmit(), param => CanSubmit());
+            return m_OkCommand;
         }
     }
 
@@ -739,18 +739,18 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
     private void ProcessForSubmit()
     {
-        if (AdvancedMode && !CheckReferenceFileIsIncluded(mw_AnalysisFileBeanCollection))
+        if (AdvancedMode && !CheckReferenceFileIsIncluded(m_AnalysisFileBeanCollection))
         {
             return;
         }
 
-        if (mw_SelectedReferenceId == 0)
+        if (m_SelectedReferenceId == 0)
         {
-            mw_AnalysisParametersBean.ReferenceFileID = -1;
+            m_AnalysisParametersBean.ReferenceFileID = -1;
         }
         else
         {
-            mw_AnalysisParametersBean.ReferenceFileID = mw_referenceSampleCollectionToAnalysisFileBeanCollection[mw_SelectedReferenceId - 1];
+            m_AnalysisParametersBean.ReferenceFileID = m_referenceSampleCollectionToAnalysisFileBeanCollection[m_SelectedReferenceId - 1];
         }
 
         if (AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSReanalysis)
@@ -760,25 +760,25 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
                 float coe = 0f;
 
-                mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].TargetTransitionIndex = m_TargetTransitionId;
-                if (mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].AmplitudeRatioCollection[m_TargetTransitionId] > 0f)
+                m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].TargetTransitionIndex = m_TargetTransitionId;
+                if (m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection[m_TargetTransitionId] > 0f)
                 {
-                    coe = (float)(100f / mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].AmplitudeRatioCollection[m_TargetTransitionId]);
+                    coe = (float)(100f / m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection[m_TargetTransitionId]);
                 }
-                for (int cnt = 0; cnt < mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].AmplitudeRatioCollection.Count; cnt++)
+                for (int cnt = 0; cnt < m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection.Count; cnt++)
                 {
                     if (cnt == m_TargetTransitionId)
                     {
-                        mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].AmplitudeRatioCollection[cnt] = 100f;
+                        m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection[cnt] = 100f;
                     }
                     else
                     {
-                        mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].AmplitudeRatioCollection[cnt] = (float)(mw_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[mw_SelectedMetaboliteId - 1].AmplitudeRatioCollection[cnt] * coe);
+                        m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection[cnt] = (float)(m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection[cnt] * coe);
                     }
                 }
             }
             ChromatogramExtractor2 analysisResult = new ChromatogramExtractor2();
-            analysisResult.StartChromatogramExtraction(AppHost.ApplicationState.MainWindow.ProjectFolderPath, mw_SelectedFileId - 1, mw_SelectedMetaboliteId - 1, mw_AnalysisParametersBean, mw_AnalysisFileBeanCollection, mw_LibraryPropertyBean);
+            analysisResult.StartChromatogramExtraction(AppHost.ApplicationState.MainWindow.ProjectFolderPath, m_SelectedFileId - 1, m_SelectedMetaboliteId - 1, m_AnalysisParametersBean, m_AnalysisFileBeanCollection, m_LibraryPropertyBean);
         }
         else if (AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedOfflineMRMPROBSProcess)
         {
@@ -795,18 +795,18 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
                         System.Windows.MessageBox.Show("Library file assignment : Error.", "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                         return;
                     }
-                    this.mw_LibraryPropertyBean = newLibraryproperty;
+                    this.m_LibraryPropertyBean = newLibraryproperty;
                 }
             }
 
             
             if (this.m_ReIdentificationProcess)
             {
-                identification.StartAlignment(mw_AnalysisParametersBean, mw_AnalysisFileBeanCollection, mw_LibraryPropertyBean);
+                identification.StartAlignment(m_AnalysisParametersBean, m_AnalysisFileBeanCollection, m_LibraryPropertyBean);
             }
             else
             {
-                identification.StartPeakProcessing(AppHost.ApplicationState.MainWindow.ProjectFolderPath, mw_SelectedMetaboliteId - 1, mw_AnalysisParametersBean, mw_AnalysisFileBeanCollection, mw_LibraryPropertyBean);
+                identification.StartPeakProcessing(AppHost.ApplicationState.MainWindow.ProjectFolderPath, m_SelectedMetaboliteId - 1, m_AnalysisParametersBean, m_AnalysisFileBeanCollection, m_LibraryPropertyBean);
             }
             
         }
@@ -952,19 +952,19 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
     #region Properties 
 
-    private ObservableCollection<AnalysisFileBean> mw_AnalysisFileBeanCollection;
-    private AnalysisParametersBean mw_AnalysisParametersBean;
-    private ObservableCollection<string> mw_FileCollection;
-    private ObservableCollection<string> mw_MetaboliteCollection;
-    private LibraryPropertyBean mw_LibraryPropertyBean;
-    private Dictionary<int, int> mw_referenceSampleCollectionToAnalysisFileBeanCollection;
-    private int mw_SelectedMetaboliteId;
-    private int mw_SelectedFileId;
+    private ObservableCollection<AnalysisFileBean> m_AnalysisFileBeanCollection;
+    private AnalysisParametersBean m_AnalysisParametersBean;
+    private ObservableCollection<string> m_FileCollection;
+    private ObservableCollection<string> m_MetaboliteCollection;
+    private LibraryPropertyBean m_LibraryPropertyBean;
+    private Dictionary<int, int> m_referenceSampleCollectionToAnalysisFileBeanCollection;
+    private int m_SelectedMetaboliteId;
+    private int m_SelectedFileId;
     private ObservableCollection<string> m_MrmTransitions;
     private int m_TargetTransitionId;
     private int m_DefaultTargetTransitionId;
     private ObservableCollection<string> m_ReferenceFileCollection;
-    private int mw_SelectedReferenceId;
+    private int m_SelectedReferenceId;
 
     #endregion
 
@@ -981,7 +981,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
 
     #region Buttons
-    ICommand mw_OkCommand = null;
+    ICommand m_OkCommand = null;
     #endregion
 
 
