@@ -152,16 +152,16 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
         newLibraryPropertyBean.LibraryFilePath = path;
 
         List<string[]> lines = new List<string[]>();
-        string[] splitedString;
-        StreamReader r = new StreamReader(path);
-        while (r.Peek() > -1)
+        string[] columns;
+        StreamReader reader = new StreamReader(path);
+        while (reader.Peek() > -1)
         {
-            string line = r.ReadLine();
-            splitedString = line.Split('\t');
-            if (splitedString.Length == 0) { break; }
-            lines.Add(splitedString);
+            string line = reader.ReadLine();
+            columns = line.Split('\t');
+            if (columns.Length == 0) { break; }
+            lines.Add(columns);
         }
-        r.Close();
+        reader.Close();
         if (lines.Count < 2)
         {
             if (!AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedOfflineMRMPROBSProcess)
@@ -177,7 +177,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
             return null;
         }
 
-        if (!CreateLibraryPropertyBean(newLibraryPropertyBean, lines))
+        if (!FillLibraryPropertyBean(newLibraryPropertyBean, lines))
         {
             return null;
         }
@@ -187,18 +187,18 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
     private bool CheckLibraryFileFormat(List<string[]> lines)
     {
-        int cnt, cnt2;
+        int cnt, columnIndex;
         List<string> errors = new List<string>();
 
         double result;
         for (cnt = 1; cnt < lines.Count; cnt++)
         {
-            for (cnt2 = 1; cnt2 < lines[cnt].Length; cnt2++)
+            for (columnIndex = 1; columnIndex < lines[cnt].Length; columnIndex++)
             {
-                if (!Double.TryParse(lines[cnt][cnt2], out result))
+                if (!Double.TryParse(lines[cnt][columnIndex], out result))
                 {
-                    if(cnt2 != 10){
-                        errors.Add(lines[cnt][cnt2]);
+                    if(columnIndex != 10){
+                        errors.Add(lines[cnt][columnIndex]);
                     }
                 }
             }
@@ -218,25 +218,25 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
         return true;
     }
 
-    private bool CreateLibraryPropertyBean(LibraryPropertyBean newLibraryPropertyBean,List<string[]> lines)
+    private bool FillLibraryPropertyBean(LibraryPropertyBean newLibraryPropertyBean,List<string[]> lines)
     {
-        LibraryMetaboliteMrmTransitionsInformationBean ltmt = new LibraryMetaboliteMrmTransitionsInformationBean();
+        LibraryMetaboliteMrmTransitionsInformationBean metabolite = new LibraryMetaboliteMrmTransitionsInformationBean();
 
-        string tempStr = string.Empty;           
-        int cnt, cnt2 = 0;
-        MrmTransitionBean mtb;
-        string subClassString = lines[1][0];
+        string metaboliteClass = string.Empty;           
+        int cnt, metaboliteId = 0;
+        MrmTransitionBean transition;
+        string metaboliteName = lines[1][0];
         
         newLibraryPropertyBean.getSubClasses().Add(" ---Select---");
         newLibraryPropertyBean.getClassTags()[-1] = " ---Select---";
 
         for (cnt = 1; cnt < lines.Count; cnt++)
         {
-            mtb = new MrmTransitionBean();
-            mtb.PrecursorMz = float.Parse(lines[cnt][1]);
-            mtb.ProductMz = float.Parse(lines[cnt][2]);
+            transition = new MrmTransitionBean();
+            transition.PrecursorMz = float.Parse(lines[cnt][1]);
+            transition.ProductMz = float.Parse(lines[cnt][2]);
 
-            MrmChromatogramFilterInformationBean mcfib = new MrmChromatogramFilterInformationBean();
+            MrmChromatogramFilterInformationBean filter = new MrmChromatogramFilterInformationBean();
             if (lines[cnt].Length < 4)
             {
                 System.Windows.MessageBox.Show("Data in library file are not enough.", "Metabolic Profiling Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
@@ -246,124 +246,124 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
             if (lines[cnt].Length >= 6)
             {
-                mcfib.BorderMinimum = float.Parse(lines[cnt][5]);
+                filter.BorderMinimum = float.Parse(lines[cnt][5]);
             }
             if (lines[cnt].Length >= 7)
             {
-                mcfib.BorderMaximum = float.Parse(lines[cnt][6]);
+                filter.BorderMaximum = float.Parse(lines[cnt][6]);
             }
             if (lines[cnt].Length >= 8)
             {
-                mcfib.Ms1Tolerance = float.Parse(lines[cnt][7]);
+                filter.Ms1Tolerance = float.Parse(lines[cnt][7]);
             }
             if (lines[cnt].Length >= 9)
             {
-                mcfib.Ms2Tolerance = float.Parse(lines[cnt][8]);
+                filter.Ms2Tolerance = float.Parse(lines[cnt][8]);
             }
 
             if (lines[cnt].Length >= 10)
             {
-                mcfib.ExtractionType = int.Parse(lines[cnt][9]);
+                filter.ExtractionType = int.Parse(lines[cnt][9]);
             }
 
             if (lines[cnt].Length >= 11)
             {
-                mcfib.MetaboliteClass = lines[cnt][10];
+                filter.MetaboliteClass = lines[cnt][10];
             }
 
-            float transitionReagent;
+            float retentionTime;
             if (cnt == 1)
             {
-                ltmt = new LibraryMetaboliteMrmTransitionsInformationBean();
-                ltmt.MetaboliteName = subClassString;
-                ltmt.MetaboliteID = cnt2;
-                newLibraryPropertyBean.getMetaboliteIndex()[cnt2] = subClassString;
-                newLibraryPropertyBean.getMetaboliteId()[subClassString] = cnt2;
+                metabolite = new LibraryMetaboliteMrmTransitionsInformationBean();
+                metabolite.MetaboliteName = metaboliteName;
+                metabolite.MetaboliteID = metaboliteId;
+                newLibraryPropertyBean.getMetaboliteIndex()[metaboliteId] = metaboliteName;
+                newLibraryPropertyBean.getMetaboliteId()[metaboliteName] = metaboliteId;
 
                 if (lines[cnt].Length >= 11)
                 {
-                    tempStr = lines[cnt][10];
-                    if (!newLibraryPropertyBean.getSubClasses().Contains(tempStr))
+                    metaboliteClass = lines[cnt][10];
+                    if (!newLibraryPropertyBean.getSubClasses().Contains(metaboliteClass))
                     {
-                        newLibraryPropertyBean.getSubClasses().Add(tempStr);
+                        newLibraryPropertyBean.getSubClasses().Add(metaboliteClass);
                     }
-                    newLibraryPropertyBean.getClassTags()[cnt2] = tempStr;
+                    newLibraryPropertyBean.getClassTags()[metaboliteId] = metaboliteClass;
                 }
 
-                cnt2++;
-                transitionReagent = Single.Parse(lines[1][3]);
-                ltmt.RetentionTime = transitionReagent;
-                ltmt.MrmTransitionCollection.Add(mtb);
-                ltmt.AmplitudeRatioCollection.Add(100f);
-                ltmt.MrmChromatogramFilterInformationCollection.Add(mcfib);
-                ltmt.TargetTransitionIndex = ltmt.MrmTransitionCollection.Count - 1;
-                ltmt.TargetTransition = mtb.PrecursorMz.ToString() + "/" + mtb.ProductMz.ToString();
+                metaboliteId++;
+                retentionTime = Single.Parse(lines[1][3]);
+                metabolite.RetentionTime = retentionTime;
+                metabolite.MrmTransitionCollection.Add(transition);
+                metabolite.AmplitudeRatioCollection.Add(100f);
+                metabolite.MrmChromatogramFilterInformationCollection.Add(filter);
+                metabolite.TargetTransitionIndex = metabolite.MrmTransitionCollection.Count - 1;
+                metabolite.TargetTransition = transition.PrecursorMz.ToString() + "/" + transition.ProductMz.ToString();
                 if (cnt == lines.Count - 1)
                 {
-                    newLibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Add(ltmt);
+                    newLibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Add(metabolite);
                 }
 
             }
 
             if (cnt > 1)
             {
-                if (lines[cnt][0] == subClassString)
+                if (lines[cnt][0] == metaboliteName)
                 {
-                    if (ltmt.MrmTransitionCollection.Any(transition => transition.PrecursorMz == mtb.PrecursorMz && transition.ProductMz == mtb.ProductMz))
+                    if (metabolite.MrmTransitionCollection.Any(existing => existing.PrecursorMz == transition.PrecursorMz && existing.ProductMz == transition.ProductMz))
                     {
-                        System.Windows.MessageBox.Show("The 'MRM TRANSITION' is found out twice. The first one is used." + subClassString + " group.", "Metabolic Profiling Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                        System.Windows.MessageBox.Show("The 'MRM TRANSITION' is found out twice. The first one is used." + metaboliteName + " group.", "Metabolic Profiling Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                         return false;
                     }
 
-                    ltmt.MrmTransitionCollection.Add(mtb);
-                    ltmt.AmplitudeRatioCollection.Add(100f);
-                    ltmt.MrmChromatogramFilterInformationCollection.Add(mcfib);
-                    ltmt.TargetTransitionIndex = ltmt.MrmTransitionCollection.Count - 1;
-                    ltmt.TargetTransition = mtb.PrecursorMz.ToString() + "/" + mtb.ProductMz.ToString();
+                    metabolite.MrmTransitionCollection.Add(transition);
+                    metabolite.AmplitudeRatioCollection.Add(100f);
+                    metabolite.MrmChromatogramFilterInformationCollection.Add(filter);
+                    metabolite.TargetTransitionIndex = metabolite.MrmTransitionCollection.Count - 1;
+                    metabolite.TargetTransition = transition.PrecursorMz.ToString() + "/" + transition.ProductMz.ToString();
                     if (cnt == lines.Count - 1)
                     {
-                        newLibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Add(ltmt);
+                        newLibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Add(metabolite);
                     }
                 }
                 else
                 {
-                    if (ltmt.TargetTransitionIndex == -1)
+                    if (metabolite.TargetTransitionIndex == -1)
                     {
-                        System.Windows.MessageBox.Show("Targeted 'MRM TRANSITION' was not found out : " + subClassString + " group.", "Metabolic Profiling Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                        System.Windows.MessageBox.Show("Targeted 'MRM TRANSITION' was not found out : " + metaboliteName + " group.", "Metabolic Profiling Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                         return false;
                     }
-                    newLibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Add(ltmt);
-                    subClassString = lines[cnt][0];
+                    newLibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Add(metabolite);
+                    metaboliteName = lines[cnt][0];
 
-                    ltmt = new LibraryMetaboliteMrmTransitionsInformationBean();
-                    ltmt.MetaboliteName = subClassString;
-                    ltmt.MetaboliteID = cnt2;
-                    newLibraryPropertyBean.getMetaboliteIndex()[cnt2] = subClassString;
-                    newLibraryPropertyBean.getMetaboliteId()[subClassString] = cnt2;
+                    metabolite = new LibraryMetaboliteMrmTransitionsInformationBean();
+                    metabolite.MetaboliteName = metaboliteName;
+                    metabolite.MetaboliteID = metaboliteId;
+                    newLibraryPropertyBean.getMetaboliteIndex()[metaboliteId] = metaboliteName;
+                    newLibraryPropertyBean.getMetaboliteId()[metaboliteName] = metaboliteId;
 
 
                     if (lines[cnt].Length >= 11)
                     {
-                        tempStr = lines[cnt][10];
-                        if (!newLibraryPropertyBean.getSubClasses().Contains(tempStr))
+                        metaboliteClass = lines[cnt][10];
+                        if (!newLibraryPropertyBean.getSubClasses().Contains(metaboliteClass))
                         {
-                            newLibraryPropertyBean.getSubClasses().Add(tempStr);
+                            newLibraryPropertyBean.getSubClasses().Add(metaboliteClass);
                         }
-                        newLibraryPropertyBean.getClassTags()[cnt2] = tempStr;
+                        newLibraryPropertyBean.getClassTags()[metaboliteId] = metaboliteClass;
                     }
                     
-                    cnt2++;
-                    transitionReagent = Single.Parse(lines[cnt][3]);
-                    ltmt.RetentionTime = transitionReagent;
-                    ltmt.MrmTransitionCollection.Add(mtb);
-                    ltmt.AmplitudeRatioCollection.Add(100f);
-                    ltmt.MrmChromatogramFilterInformationCollection.Add(mcfib);
-                    ltmt.TargetTransitionIndex = ltmt.MrmTransitionCollection.Count - 1;
-                    ltmt.TargetTransition = mtb.PrecursorMz.ToString() + "/" + mtb.ProductMz.ToString();
+                    metaboliteId++;
+                    retentionTime = Single.Parse(lines[cnt][3]);
+                    metabolite.RetentionTime = retentionTime;
+                    metabolite.MrmTransitionCollection.Add(transition);
+                    metabolite.AmplitudeRatioCollection.Add(100f);
+                    metabolite.MrmChromatogramFilterInformationCollection.Add(filter);
+                    metabolite.TargetTransitionIndex = metabolite.MrmTransitionCollection.Count - 1;
+                    metabolite.TargetTransition = transition.PrecursorMz.ToString() + "/" + transition.ProductMz.ToString();
 
                     if (cnt == lines.Count - 1)
                     {
-                        newLibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Add(ltmt);
+                        newLibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Add(metabolite);
                     }
 
                 }
