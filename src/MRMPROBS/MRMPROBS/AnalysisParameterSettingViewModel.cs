@@ -758,12 +758,12 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
             if (m_TargetTransitionId != -1 && m_TargetTransitionId != m_DefaultTargetTransitionId)
             {
 
-                float coe = 0f;
+                float coefficient = 0f;
 
                 m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].TargetTransitionIndex = m_TargetTransitionId;
                 if (m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection[m_TargetTransitionId] > 0f)
                 {
-                    coe = (float)(100f / m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection[m_TargetTransitionId]);
+                    coefficient = 100f / m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection[m_TargetTransitionId];
                 }
                 for (int cnt = 0; cnt < m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection.Count; cnt++)
                 {
@@ -773,40 +773,38 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
                     }
                     else
                     {
-                        m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection[cnt] = (float)(m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection[cnt] * coe);
+                        m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection[cnt] = m_LibraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[m_SelectedMetaboliteId - 1].AmplitudeRatioCollection[cnt] * coefficient;
                     }
                 }
             }
-            ChromatogramExtractor2 analysisResult = new ChromatogramExtractor2();
-            analysisResult.StartChromatogramExtraction(AppHost.ApplicationState.MainWindow.ProjectFolderPath, m_SelectedFileId - 1, m_SelectedMetaboliteId - 1, m_AnalysisParametersBean, m_AnalysisFileBeanCollection, m_LibraryPropertyBean);
+            new ChromatogramExtractor2().StartChromatogramExtraction(AppHost.ApplicationState.MainWindow.ProjectFolderPath, m_SelectedFileId - 1, m_SelectedMetaboliteId - 1, m_AnalysisParametersBean, m_AnalysisFileBeanCollection, m_LibraryPropertyBean);
         }
         else if (AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedOfflineMRMPROBSProcess)
         {
-            ChromatogramAnalysisForm identification = new ChromatogramAnalysisForm();
+            ChromatogramAnalysisForm analysisForm = new ChromatogramAnalysisForm();
             if (this.m_NewLibraryFilePath != string.Empty)
             {
 
                 if (this.m_NewLibraryFilePath != this.m_OriginalLibraryFilePath)
                 {
-                    LibraryPropertyBean newLibraryproperty = new LibraryPropertyBean();
-                    newLibraryproperty = CreateNewLibraryPropertyBean(this.m_NewLibraryFilePath);
-                    if (newLibraryproperty == null)
+                    LibraryPropertyBean newLibraryProperty = CreateNewLibraryPropertyBean(this.m_NewLibraryFilePath);
+                    if (newLibraryProperty == null)
                     {
                         System.Windows.MessageBox.Show("Library file assignment : Error.", "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                         return;
                     }
-                    this.m_LibraryPropertyBean = newLibraryproperty;
+                    this.m_LibraryPropertyBean = newLibraryProperty;
                 }
             }
 
             
             if (this.m_ReIdentificationProcess)
             {
-                identification.StartAlignment(m_AnalysisParametersBean, m_AnalysisFileBeanCollection, m_LibraryPropertyBean);
+                analysisForm.StartAlignment(m_AnalysisParametersBean, m_AnalysisFileBeanCollection, m_LibraryPropertyBean);
             }
             else
             {
-                identification.StartPeakProcessing(AppHost.ApplicationState.MainWindow.ProjectFolderPath, m_SelectedMetaboliteId - 1, m_AnalysisParametersBean, m_AnalysisFileBeanCollection, m_LibraryPropertyBean);
+                analysisForm.StartPeakProcessing(AppHost.ApplicationState.MainWindow.ProjectFolderPath, m_SelectedMetaboliteId - 1, m_AnalysisParametersBean, m_AnalysisFileBeanCollection, m_LibraryPropertyBean);
             }
             
         }
