@@ -30,7 +30,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
         MetaboliteCollection.Add(" ---Select---");
         ReferenceFileCollection.Add("DEFAULT");
 
-        int cnt = 0;
+        int referenceIndex = 0;
         if (AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSReanalysis)
         {
             for (int afFileCnt = 0; afFileCnt < analysisFileBeanCollection.Count; afFileCnt++)
@@ -46,8 +46,8 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
                 if (analysisFileBeanCollection[sampleCnt].Information.AnalysisFileType == AnalysisFileType.QC)
                 {
                    ReferenceFileCollection.Add(analysisFileBeanCollection[sampleCnt].Information.AnalysisFileName);
-                   m_referenceSampleCollectionToAnalysisFileBeanCollection[cnt] = sampleCnt;
-                   cnt++;
+                   m_referenceSampleCollectionToAnalysisFileBeanCollection[referenceIndex] = sampleCnt;
+                   referenceIndex++;
                 }
             }
         }
@@ -62,8 +62,8 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
                 if (analysisFileBeanCollection[sampleCnt].Information.AnalysisFileType == AnalysisFileType.QC)
                 {
                     ReferenceFileCollection.Add(analysisFileBeanCollection[sampleCnt].Information.AnalysisFileName);
-                    m_referenceSampleCollectionToAnalysisFileBeanCollection[cnt] = sampleCnt;
-                    cnt++;
+                    m_referenceSampleCollectionToAnalysisFileBeanCollection[referenceIndex] = sampleCnt;
+                    referenceIndex++;
                 }
             }
         }
@@ -71,7 +71,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
     private void RenewUI()
     {
-        InvokeProperty();
+        RaiseParameterPropertiesChanged();
         if (AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectTargetMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSExecuteAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSInspectAllMetabolites || AppHost.ApplicationState.GetInstance().GetParameterDialogProcess().IsUsedMRMPROBSReanalysis)
         {
             if (m_SelectedMetaboliteId != 0)
@@ -99,7 +99,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
     
 
 
-    private void InvokeProperty()
+    private void RaiseParameterPropertiesChanged()
     {
 
         RaisePropertyChanged("AmplitudeTolerance");
@@ -708,10 +708,10 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
     public bool ReIdentificationProcessOnly
     {
-        get { return m_ReIdentificationProcess; }
+        get { return m_ReIdentificationProcessOnly; }
         set
         {
-            m_ReIdentificationProcess = value;
+            m_ReIdentificationProcessOnly = value;
 
         }
     }
@@ -798,7 +798,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
             }
 
             
-            if (this.m_ReIdentificationProcess)
+            if (this.m_ReIdentificationProcessOnly)
             {
                 analysisForm.StartAlignment(m_AnalysisParametersBean, m_AnalysisFileBeanCollection, m_LibraryPropertyBean);
             }
@@ -971,7 +971,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
     private string m_NewLibraryFilePath;
     #endregion
 
-    private bool m_ReIdentificationProcess;
+    private bool m_ReIdentificationProcessOnly;
 
     private bool m_HasViewError;
     private Dictionary<string, string> ErrorCollection = new Dictionary<string, string>();
