@@ -14,7 +14,6 @@ using System.IO;
 
 public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyChanged
 {
-    // Constructor
     public AnalysisSettingsViewModel(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection, LibraryPropertyBean libraryPropertyBean, AnalysisParametersBean analysisParametersBean, Window window)
     {
         Window = window;
@@ -375,7 +374,6 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
 
 
     
-    // ViewModel properties
     
     #region
     public int SelectedMetaboliteID
@@ -480,7 +478,6 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
         }
     }
 
-    //// Smoothing method
     [Required(ErrorMessage = "Enter a value.")]
     public SmoothingMethod SmoothingMethod
     {
@@ -580,7 +577,6 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
             RaisePropertyChanged("AmplitudeTolerance");
         }
     }
-    #region For_MsObsec
 
     public double MinimumPosterior
     {
@@ -593,7 +589,6 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
         }
     }
 
-    #endregion
 
     #region For_Deconvolution
     public bool AdvancedMode
@@ -905,7 +900,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
         get { return m_HasViewError; }
         set
         {
-            if (EqualityComparer<bool>.Default.Equals(m_HasViewError, value)) return;
+            if (m_HasViewError == value) return;
 
             m_HasViewError = value;
 
