@@ -221,11 +221,11 @@ public sealed class ChromatogramAnalysisForm
         ObservableCollection<AnalysisFileBean> analysisFileBeanCollection = (ObservableCollection<AnalysisFileBean>)workerArgs[3];
         LibraryPropertyBean libraryPropertyBean = (LibraryPropertyBean)workerArgs[4];
         AnalysisParametersBean analysisParametersBean = (AnalysisParametersBean)workerArgs[5];
-        string processedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.raw.ToString();
-        string refDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString();
+        string rawDirPath = projectDirectlyPath + "\\" + ChromatogramKind.raw.ToString();
+        string processedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString();
         string alignedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.aligned.ToString();
         ChromatogramExtractor model = new ChromatogramExtractor();
-        this.CreateMzMLResources(processedDirPath, refDirPath, alignedDirPath, mzmlPropertyBean);
+        this.CreateMzMLResources(rawDirPath, processedDirPath, alignedDirPath, mzmlPropertyBean);
         List<double[]> chromatogramInformationCollection;
         List<double[]> smoothedChromatogramInformationCollection;
 
@@ -251,9 +251,9 @@ public sealed class ChromatogramAnalysisForm
                     List<List<double[]>> chromatogramInformationCollectionFromMSDataFile = new List<List<double[]>>();
                     List<List<double[]>> smoothedChromatogramInformationCollectionFromMSDataFile = new List<List<double[]>>();
 
-                    string tableNameRaw = processedDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
+                    string tableNameRaw = rawDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
 
-                    string tableNameProcessed = refDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
+                    string tableNameProcessed = processedDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
 
                     chromatogramInformationCollection = this.GetAreaBasedChromatogramDataPoints(mzmlChromatogramCollection, mzmlPropertyBean.MzMLPropertyBeanCollection[j].ChromatogramIndex);
                     smoothedChromatogramInformationCollection = this.SmootherForChromatogram(chromatogramInformationCollection, analysisParametersBean.SmoothingMethod, analysisParametersBean.SmoothingLevel);
@@ -398,11 +398,11 @@ public sealed class ChromatogramAnalysisForm
         ObservableCollection<AnalysisFileBean> analysisFileBeanCollection = (ObservableCollection<AnalysisFileBean>)workerArgs[3];
         LibraryPropertyBean libraryPropertyBean = (LibraryPropertyBean)workerArgs[4];
         AnalysisParametersBean analysisParametersBean = (AnalysisParametersBean)workerArgs[5];
-        string processedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.raw.ToString();
-        string refDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString();
+        string rawDirPath = projectDirectlyPath + "\\" + ChromatogramKind.raw.ToString();
+        string processedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString();
         string alignedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.aligned.ToString();
         ChromatogramExtractor model = new ChromatogramExtractor();
-        this.CreateRdamResources(processedDirPath, refDirPath, alignedDirPath, rdamPropertyBean);
+        this.CreateRdamResources(rawDirPath, processedDirPath, alignedDirPath, rdamPropertyBean);
         List<double[]> chromatogramInformationCollection;
         List<double[]> smoothedChromatogramInformationCollection;
 
@@ -429,9 +429,9 @@ public sealed class ChromatogramAnalysisForm
                     List<List<double[]>> chromatogramInformationCollectionFromMSDataFile = new List<List<double[]>>();
                     List<List<double[]>> smoothedChromatogramInformationCollectionFromMSDataFile = new List<List<double[]>>();
 
-                    string tableNameRaw = processedDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
+                    string tableNameRaw = rawDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
 
-                    string tableNameProcessed = refDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
+                    string tableNameProcessed = processedDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
 
                     for (int k = 0; k < tempMRMparaList.Count; k++)
                     {
@@ -1374,20 +1374,20 @@ public sealed class ChromatogramAnalysisForm
     /// <summary>
     /// Creates RDAM resources
     /// </summary>
-    /// <param name="formPath">path of the form</param>
-    /// <param name="refPath">path of the ref</param>
-    /// <param name="alignmentPath">path of the alignment</param>
+    /// <param name="rawDirPath">directory of the raw chromatograms</param>
+    /// <param name="processedDirPath">directory of the processed chromatograms</param>
+    /// <param name="alignedDirPath">directory of the aligned chromatograms</param>
     /// <param name="rdamPropertyBeanIn">RDAM property bean</param>
-    private void CreateRdamResources(string formPath, string refPath, string alignmentPath, RdamPropertyBean rdamPropertyBeanIn)
+    private void CreateRdamResources(string rawDirPath, string processedDirPath, string alignedDirPath, RdamPropertyBean rdamPropertyBeanIn)
     {
-        Directory.CreateDirectory(formPath);
-        Directory.CreateDirectory(refPath);
-        Directory.CreateDirectory(alignmentPath);
+        Directory.CreateDirectory(rawDirPath);
+        Directory.CreateDirectory(processedDirPath);
+        Directory.CreateDirectory(alignedDirPath);
         for (int i = 0; i < rdamPropertyBeanIn.RdamFunctionElementCollection.Count; i++)
         {
-            Directory.CreateDirectory(formPath + "\\" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].PrecursorMz.ToString() + "_" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].ProductMz.ToString() + "_" + i.ToString());
-            Directory.CreateDirectory(refPath + "\\" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].PrecursorMz.ToString() + "_" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].ProductMz.ToString() + "_" + i.ToString());
-            Directory.CreateDirectory(alignmentPath + "\\" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].PrecursorMz.ToString() + "_" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].ProductMz.ToString() + "_" + i.ToString());
+            Directory.CreateDirectory(rawDirPath + "\\" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].PrecursorMz.ToString() + "_" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].ProductMz.ToString() + "_" + i.ToString());
+            Directory.CreateDirectory(processedDirPath + "\\" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].PrecursorMz.ToString() + "_" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].ProductMz.ToString() + "_" + i.ToString());
+            Directory.CreateDirectory(alignedDirPath + "\\" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].PrecursorMz.ToString() + "_" + rdamPropertyBeanIn.RdamFunctionElementCollection[i].ProductMz.ToString() + "_" + i.ToString());
 
         }
     }
@@ -1395,21 +1395,21 @@ public sealed class ChromatogramAnalysisForm
     /// <summary>
     /// Create mzML resources
     /// </summary>
-    /// <param name="formPath">path of the form</param>
-    /// <param name="refPath">path of the ref</param>
-    /// <param name="alignmentPath">alignment path</param>
+    /// <param name="rawDirPath">directory of the raw chromatograms</param>
+    /// <param name="processedDirPath">directory of the processed chromatograms</param>
+    /// <param name="alignedDirPath">directory of the aligned chromatograms</param>
     /// <param name="mzmlPropertyBeanIn">mzML property bean</param>
-    private void CreateMzMLResources(string formPath, string refPath, string alignmentPath, MzmlPropertyBean mzmlPropertyBeanIn)
+    private void CreateMzMLResources(string rawDirPath, string processedDirPath, string alignedDirPath, MzmlPropertyBean mzmlPropertyBeanIn)
     {
-        Directory.CreateDirectory(formPath);
-        Directory.CreateDirectory(refPath);
-        Directory.CreateDirectory(alignmentPath);
+        Directory.CreateDirectory(rawDirPath);
+        Directory.CreateDirectory(processedDirPath);
+        Directory.CreateDirectory(alignedDirPath);
 
         for (int i = 0; i < mzmlPropertyBeanIn.MzMLPropertyBeanCollection.Count; i++)
         {
-            Directory.CreateDirectory(formPath + "\\" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].PrecursorMz.ToString() + "_" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].ProductMz.ToString() + "_" + i.ToString());
-            Directory.CreateDirectory(refPath + "\\" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].PrecursorMz.ToString() + "_" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].ProductMz.ToString() + "_" + i.ToString());
-            Directory.CreateDirectory(alignmentPath + "\\" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].PrecursorMz.ToString() + "_" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].ProductMz.ToString() + "_" + i.ToString());
+            Directory.CreateDirectory(rawDirPath + "\\" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].PrecursorMz.ToString() + "_" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].ProductMz.ToString() + "_" + i.ToString());
+            Directory.CreateDirectory(processedDirPath + "\\" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].PrecursorMz.ToString() + "_" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].ProductMz.ToString() + "_" + i.ToString());
+            Directory.CreateDirectory(alignedDirPath + "\\" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].PrecursorMz.ToString() + "_" + mzmlPropertyBeanIn.MzMLPropertyBeanCollection[i].ProductMz.ToString() + "_" + i.ToString());
 
         }
     }
