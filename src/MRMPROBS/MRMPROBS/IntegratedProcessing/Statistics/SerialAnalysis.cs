@@ -901,11 +901,11 @@ public sealed class ChromatogramAnalysisForm
                 string targetAnalysisFileNameProcessed = processedTransitionDirPath + "\\" + analysisFileBeanCollection[i].Information.AnalysisFileName + "_" + analysisFileBeanCollection[i].Information.AnalysisFileID.ToString() + "_" + ChromatogramKind.processed.ToString();
                 string targetAnalysisFileNameAligned = alignedTransitionDirPath + "\\" + analysisFileBeanCollection[i].Information.AnalysisFileName + "_" + analysisFileBeanCollection[i].Information.AnalysisFileID.ToString() + "_" + ChromatogramKind.aligned.ToString();
 
-                List<double[]> SampleTableCollection = model.ReadChromatogramFile(targetAnalysisFileNameProcessed)[0];
+                List<double[]> sampleChromatogram = model.ReadChromatogramFile(targetAnalysisFileNameProcessed)[0];
 
                 segNumPara = (int)(chromatogramInformationCollection.Count / (chromatogramInformationCollection[chromatogramInformationCollection.Count - 1][1] - chromatogramInformationCollection[0][1]) * analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.SegmentParameter);
 
-                chromatogramAlignmentInformation = alignment.CorrelationOptimizedWarping(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.MinSlackParameter, analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.MaxSlackParameter, segNumPara, chromatogramInformationCollection, SampleTableCollection, analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.BorderLimit);
+                chromatogramAlignmentInformation = alignment.CorrelationOptimizedWarping(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.MinSlackParameter, analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.MaxSlackParameter, segNumPara, chromatogramInformationCollection, sampleChromatogram, analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.BorderLimit);
 
                 model.WriteChromatogramFile(new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].MrmTransitionBean }, targetAnalysisFileNameAligned, new List<List<double[]>> { chromatogramAlignmentInformation });
 
@@ -914,7 +914,7 @@ public sealed class ChromatogramAnalysisForm
                 analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisFileQuantitativeMethod = beneathId;
                 analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.ReferenceFileID = beneathId;
 
-                this.CorrectPeakAreaBean(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].PeakAreaBeanCollection, SampleTableCollection, chromatogramAlignmentInformation);
+                this.CorrectPeakAreaBean(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].PeakAreaBeanCollection, sampleChromatogram, chromatogramAlignmentInformation);
             }
         }
     }
@@ -1046,9 +1046,9 @@ public sealed class ChromatogramAnalysisForm
     /// Corrects PeakAreaBean
     /// </summary>
     /// <param name="peakAreaBeanCollection">observable collection of peak area bean</param>
-    /// <param name="sampleTableCollection">chromatogram of the sample</param>
+    /// <param name="sampleChromatogram">chromatogram of the sample</param>
     /// <param name="chromatogramAlignmentInformation">alignment information</param>
-    private void CorrectPeakAreaBean(ObservableCollection<PeakAreaBean> peakAreaBeanCollection, List<double[]> sampleTableCollection, List<double[]> chromatogramAlignmentInformation)
+    private void CorrectPeakAreaBean(ObservableCollection<PeakAreaBean> peakAreaBeanCollection, List<double[]> sampleChromatogram, List<double[]> chromatogramAlignmentInformation)
     {
         if (peakAreaBeanCollection == null || peakAreaBeanCollection.Count == 0)
         {
@@ -1056,7 +1056,7 @@ public sealed class ChromatogramAnalysisForm
         }
         for (int i = 0; i < peakAreaBeanCollection.Count; i++)
         {
-            this.CorrectPeakAreaBean(peakAreaBeanCollection[i], sampleTableCollection, chromatogramAlignmentInformation);
+            this.CorrectPeakAreaBean(peakAreaBeanCollection[i], sampleChromatogram, chromatogramAlignmentInformation);
         }
     }
 
@@ -1064,13 +1064,13 @@ public sealed class ChromatogramAnalysisForm
     /// Corrects PeakAreaBean
     /// </summary>
     /// <param name="peakAreaBean">peak area bean</param>
-    /// <param name="sampleTableCollection">chromatogram of the sample</param>
+    /// <param name="sampleChromatogram">chromatogram of the sample</param>
     /// <param name="chromatogramAlignmentInformation">alignment information</param>
-    private void CorrectPeakAreaBean(PeakAreaBean peakAreaBean, List<double[]> sampleTableCollection, List<double[]> chromatogramAlignmentInformation)
+    private void CorrectPeakAreaBean(PeakAreaBean peakAreaBean, List<double[]> sampleChromatogram, List<double[]> chromatogramAlignmentInformation)
     {
-        int sampleIdfromScanNumberAtPeakTop = peakAreaBean.ScanNumberAtPeakTop;
-        int AlignedIdfromScanNumberAtPeakTop = (int)chromatogramAlignmentInformation[sampleIdfromScanNumberAtPeakTop][2];
-        peakAreaBean.RtAtPeakTop = (float)sampleTableCollection[AlignedIdfromScanNumberAtPeakTop][1];
+        int alignedScanNumber = peakAreaBean.ScanNumberAtPeakTop;
+        int sampleScanNumber = (int)chromatogramAlignmentInformation[alignedScanNumber][2];
+        peakAreaBean.RtAtPeakTop = (float)sampleChromatogram[sampleScanNumber][1];
     }
 
     /// <summary>
