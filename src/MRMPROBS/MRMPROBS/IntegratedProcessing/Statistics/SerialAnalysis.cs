@@ -1223,68 +1223,68 @@ public sealed class ChromatogramAnalysisForm
     /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
     private void AssignIsotopeNames(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
     {
-        List<DifferencialAnalysisQuantitativeInformationBean> tempList = new List<DifferencialAnalysisQuantitativeInformationBean>();
-        ObservableCollection<PeakAreaBean> peakAreaBeanCollectionIn = new ObservableCollection<PeakAreaBean>();
+        List<DifferencialAnalysisQuantitativeInformationBean> sortedTransitions;
+        ObservableCollection<PeakAreaBean> targetPeakAreaBeanCollection;
         float targetPrecursorMz;
         float targetProductMz;
-        int industryPrecursorMz;
-        CompoundPropertyBean param = new CompoundPropertyBean();
+        int carbonNumber;
+        CompoundPropertyBean isotopeProperty;
         float targetRtAtPeakTop;
         int targetIntensityAtPeakTop;
         IsotopeCompositionCalculater icc = new IsotopeCompositionCalculater();
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
-            tempList = new List<DifferencialAnalysisQuantitativeInformationBean>(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram);
-            tempList = tempList.OrderBy(v => v.MrmTransitionBean.PrecursorMz).ThenBy(v => v.MrmTransitionBean.ProductMz).ToList();
-            for (int j = 0; j < tempList.Count; j++)
+            sortedTransitions = new List<DifferencialAnalysisQuantitativeInformationBean>(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram);
+            sortedTransitions = sortedTransitions.OrderBy(v => v.MrmTransitionBean.PrecursorMz).ThenBy(v => v.MrmTransitionBean.ProductMz).ToList();
+            for (int j = 0; j < sortedTransitions.Count; j++)
             {
-                int tempTransition = tempList[j].TransitionId;
-                if (tempList[j].PeakAreaBeanCollection == null || tempList[j].PeakAreaBeanCollection.Count == 0)
+                int parentTransitionId = sortedTransitions[j].TransitionId;
+                if (sortedTransitions[j].PeakAreaBeanCollection == null || sortedTransitions[j].PeakAreaBeanCollection.Count == 0)
                 {
                     continue;
                 }
-                if (j == tempList.Count - 1)
+                if (j == sortedTransitions.Count - 1)
                 {
                     break;
                 }
-                peakAreaBeanCollectionIn = tempList[j].PeakAreaBeanCollection;
-                targetPrecursorMz = tempList[j].MrmTransitionBean.PrecursorMz;
-                targetProductMz = tempList[j].MrmTransitionBean.ProductMz;
-                industryPrecursorMz = (int)((targetPrecursorMz - 2) / 14d);
-                if (industryPrecursorMz < 6)
+                targetPeakAreaBeanCollection = sortedTransitions[j].PeakAreaBeanCollection;
+                targetPrecursorMz = sortedTransitions[j].MrmTransitionBean.PrecursorMz;
+                targetProductMz = sortedTransitions[j].MrmTransitionBean.ProductMz;
+                carbonNumber = (int)((targetPrecursorMz - 2) / 14d);
+                if (carbonNumber < 6)
                 {
-                    industryPrecursorMz = 6;
+                    carbonNumber = 6;
                 }
-                string nominalIsotopicName = "(M)C" + industryPrecursorMz.ToString() + "H" + (industryPrecursorMz * 2 + 2).ToString();
-                param = icc.GetNominalIsotopeProperty(nominalIsotopicName, 7, AppHost.ApplicationState.MainWindow.MolecularProperty);
-                for (int k = 0; k < peakAreaBeanCollectionIn.Count; k++)
+                string nominalFormula = "(M)C" + carbonNumber.ToString() + "H" + (carbonNumber * 2 + 2).ToString();
+                isotopeProperty = icc.GetNominalIsotopeProperty(nominalFormula, 7, AppHost.ApplicationState.MainWindow.MolecularProperty);
+                for (int k = 0; k < targetPeakAreaBeanCollection.Count; k++)
                 {
-                    if (peakAreaBeanCollectionIn[k].IsotopeWeightNumber <= 0)
+                    if (targetPeakAreaBeanCollection[k].IsotopeWeightNumber <= 0)
                     {
-                        targetRtAtPeakTop = peakAreaBeanCollectionIn[k].RtAtPeakTop;
-                        targetIntensityAtPeakTop = peakAreaBeanCollectionIn[k].IntensityAtPeakTop;
-                        for (int z = j + 1; z < tempList.Count; z++)
+                        targetRtAtPeakTop = targetPeakAreaBeanCollection[k].RtAtPeakTop;
+                        targetIntensityAtPeakTop = targetPeakAreaBeanCollection[k].IntensityAtPeakTop;
+                        for (int z = j + 1; z < sortedTransitions.Count; z++)
                         {
-                            if (tempList[z].MrmTransitionBean.PrecursorMz > targetPrecursorMz + 6)
+                            if (sortedTransitions[z].MrmTransitionBean.PrecursorMz > targetPrecursorMz + 6)
                             {
                                 break;
                             }
-                            if (tempList[z].MrmTransitionBean.ProductMz == targetProductMz && tempList[z].PeakAreaBeanCollection != null && tempList[z].PeakAreaBeanCollection.Count != 0)
+                            if (sortedTransitions[z].MrmTransitionBean.ProductMz == targetProductMz && sortedTransitions[z].PeakAreaBeanCollection != null && sortedTransitions[z].PeakAreaBeanCollection.Count != 0)
                             {
-                                for (int s = 0; s < tempList[z].PeakAreaBeanCollection.Count; s++)
+                                for (int s = 0; s < sortedTransitions[z].PeakAreaBeanCollection.Count; s++)
                                 {
-                                    if (tempList[z].PeakAreaBeanCollection[s].IntensityAtPeakTop <= targetIntensityAtPeakTop && !(tempList[z].PeakAreaBeanCollection[s].RtAtPeakTop < targetRtAtPeakTop - 0.015))
+                                    if (sortedTransitions[z].PeakAreaBeanCollection[s].IntensityAtPeakTop <= targetIntensityAtPeakTop && !(sortedTransitions[z].PeakAreaBeanCollection[s].RtAtPeakTop < targetRtAtPeakTop - 0.015))
                                     {
-                                        if (tempList[z].PeakAreaBeanCollection[s].RtAtPeakTop > targetRtAtPeakTop + 0.015)
+                                        if (sortedTransitions[z].PeakAreaBeanCollection[s].RtAtPeakTop > targetRtAtPeakTop + 0.015)
                                         {
                                             break;
                                         }
-                                        tempList[z].PeakAreaBeanCollection[s].IsotopeWeightNumber = (int)Math.Abs(targetPrecursorMz - tempList[z].MrmTransitionBean.PrecursorMz);
-                                        tempList[z].PeakAreaBeanCollection[s].IsotopeParentTransitionId = tempTransition;
-                                        tempList[z].PeakAreaBeanCollection[s].IsotopeParentPeakId = k;
-                                        tempList[z].PeakAreaBeanCollection[s].IsotopicPeakPercentage = (int)(targetIntensityAtPeakTop * param.IsotopeProfile[tempList[z].PeakAreaBeanCollection[s].IsotopeWeightNumber].RelativeAbundance / tempList[z].PeakAreaBeanCollection[s].IntensityAtPeakTop);
-                                        PeakAreaBean peakAreaBean = tempList[z].PeakAreaBeanCollection[s];
-                                        peakAreaBean.IsotopicName = "M+" + tempList[z].PeakAreaBeanCollection[s].IsotopeWeightNumber.ToString() + "_" + ((int)targetPrecursorMz).ToString() + "_" + ((int)targetProductMz).ToString() + "_" + Math.Round((double)targetRtAtPeakTop, 2).ToString() + "_" + peakAreaBeanCollectionIn[k].AnnotatedName;
+                                        sortedTransitions[z].PeakAreaBeanCollection[s].IsotopeWeightNumber = (int)Math.Abs(targetPrecursorMz - sortedTransitions[z].MrmTransitionBean.PrecursorMz);
+                                        sortedTransitions[z].PeakAreaBeanCollection[s].IsotopeParentTransitionId = parentTransitionId;
+                                        sortedTransitions[z].PeakAreaBeanCollection[s].IsotopeParentPeakId = k;
+                                        sortedTransitions[z].PeakAreaBeanCollection[s].IsotopicPeakPercentage = (int)(targetIntensityAtPeakTop * isotopeProperty.IsotopeProfile[sortedTransitions[z].PeakAreaBeanCollection[s].IsotopeWeightNumber].RelativeAbundance / sortedTransitions[z].PeakAreaBeanCollection[s].IntensityAtPeakTop);
+                                        PeakAreaBean peakAreaBean = sortedTransitions[z].PeakAreaBeanCollection[s];
+                                        peakAreaBean.IsotopicName = "M+" + sortedTransitions[z].PeakAreaBeanCollection[s].IsotopeWeightNumber.ToString() + "_" + ((int)targetPrecursorMz).ToString() + "_" + ((int)targetProductMz).ToString() + "_" + Math.Round(targetRtAtPeakTop, 2).ToString() + "_" + targetPeakAreaBeanCollection[k].AnnotatedName;
                                     }
                                 }
                             }
@@ -1462,16 +1462,16 @@ public sealed class ChromatogramAnalysisForm
     /// <param name="libraryPropertyBean">library property bean</param>
     public void CalculateCorrectedIntensities(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection, LibraryPropertyBean libraryPropertyBean)
     {
-        int tempBaseTransitionId = 0;
-        int tempBasePeakAreaBeanId = 0;
-        string tempName = String.Empty;
-        CompoundPropertyBean param = new CompoundPropertyBean();
-        int industryPrecursorMz;
-        float tempPrecursorMz;
+        int parentTransitionId;
+        int parentPeakId;
+        string molecularFormula;
+        CompoundPropertyBean isotopeProperty;
+        int carbonNumber;
+        float parentPrecursorMz;
         IsotopeCompositionCalculater icc = new IsotopeCompositionCalculater();
         int weightNumber;
-        int tempBasePeakAreaBean;
-        int tempTargetPeakAreaBean;
+        int parentValue;
+        int targetValue;
         this.ResetDetectedPeakInformationBeanForScheduledSRM(analysisFileBeanCollection);
         this.AssignIsotopeNames(analysisFileBeanCollection);
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
@@ -1500,64 +1500,60 @@ public sealed class ChromatogramAnalysisForm
                         }
                         else
                         {
-                            tempBaseTransitionId = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeParentTransitionId;
-                            tempBasePeakAreaBeanId = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeParentPeakId;
-                            tempPrecursorMz = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[tempBaseTransitionId].MrmTransitionBean.PrecursorMz;
-                            tempName = this.GetRetrievedCompoundNameFromAnnotatedName(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[tempBaseTransitionId].PeakAreaBeanCollection[tempBasePeakAreaBeanId].AnnotatedName, libraryPropertyBean.MolecularFormulaInformationBeanCollection);
-                            if (tempName == String.Empty && libraryPropertyBean.ImaOption == true)
+                            parentTransitionId = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeParentTransitionId;
+                            parentPeakId = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeParentPeakId;
+                            parentPrecursorMz = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[parentTransitionId].MrmTransitionBean.PrecursorMz;
+                            molecularFormula = this.GetMolecularFormulaFromAnnotatedName(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[parentTransitionId].PeakAreaBeanCollection[parentPeakId].AnnotatedName, libraryPropertyBean.MolecularFormulaInformationBeanCollection);
+                            if (molecularFormula == String.Empty && libraryPropertyBean.ImaOption)
                             {
-                                if (libraryPropertyBean.ImaOption == true)
+                                if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.Height)
                                 {
-                                    if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.Height)
-                                    {
-                                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IntensityAtPeakTop;
-                                    }
-                                    else if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.AreaAboveZero)
-                                    {
-                                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveZero;
-                                    }
-                                    else
-                                    {
-                                        analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveBaseline;
-                                    }
+                                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IntensityAtPeakTop;
+                                }
+                                else if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.AreaAboveZero)
+                                {
+                                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveZero;
+                                }
+                                else
+                                {
+                                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveBaseline;
                                 }
                             }
                             else
                             {
-                                if (tempName == string.Empty)
+                                if (molecularFormula == string.Empty)
                                 {
-                                    industryPrecursorMz = (int)((tempPrecursorMz - 2) / 14d);
-                                    if (industryPrecursorMz < 6)
+                                    carbonNumber = (int)((parentPrecursorMz - 2) / 14d);
+                                    if (carbonNumber < 6)
                                     {
-                                        industryPrecursorMz = 6;
+                                        carbonNumber = 6;
                                     }
-                                    tempName = "(M)C" + industryPrecursorMz.ToString() + "H" + (industryPrecursorMz * 2 + 2).ToString();
+                                    molecularFormula = "(M)C" + carbonNumber.ToString() + "H" + (carbonNumber * 2 + 2).ToString();
                                 }
 
                                 if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.Height)
                                 {
-                                    tempBasePeakAreaBean = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[tempBaseTransitionId].PeakAreaBeanCollection[tempBasePeakAreaBeanId].IntensityAtPeakTop;
-                                    tempTargetPeakAreaBean = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IntensityAtPeakTop;
+                                    parentValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[parentTransitionId].PeakAreaBeanCollection[parentPeakId].IntensityAtPeakTop;
+                                    targetValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IntensityAtPeakTop;
                                 }
                                 else if (analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisFileChromatogramQuantitativeMode == ChromatogramQuantitativeMode.AreaAboveZero)
                                 {
-                                    tempBasePeakAreaBean = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[tempBaseTransitionId].PeakAreaBeanCollection[tempBasePeakAreaBeanId].AreaAboveZero;
-                                    tempTargetPeakAreaBean = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveZero;
+                                    parentValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[parentTransitionId].PeakAreaBeanCollection[parentPeakId].AreaAboveZero;
+                                    targetValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveZero;
                                 }
                                 else
                                 {
-                                    tempBasePeakAreaBean = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[tempBaseTransitionId].PeakAreaBeanCollection[tempBasePeakAreaBeanId].AreaAboveBaseline;
-                                    tempTargetPeakAreaBean = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveBaseline;
+                                    parentValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[parentTransitionId].PeakAreaBeanCollection[parentPeakId].AreaAboveBaseline;
+                                    targetValue = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].AreaAboveBaseline;
                                 }
 
-                                param = new CompoundPropertyBean();
-                                param = icc.GetNominalIsotopeProperty(tempName, 7, AppHost.ApplicationState.MainWindow.MolecularProperty);
-                                int tempIntensityAtPeakTop = (int)(tempTargetPeakAreaBean - tempBasePeakAreaBean * param.IsotopeProfile[weightNumber].RelativeAbundance * 0.01);
-                                if (tempIntensityAtPeakTop < 0)
+                                isotopeProperty = icc.GetNominalIsotopeProperty(molecularFormula, 7, AppHost.ApplicationState.MainWindow.MolecularProperty);
+                                int correctedValue = (int)(targetValue - parentValue * isotopeProperty.IsotopeProfile[weightNumber].RelativeAbundance * 0.01);
+                                if (correctedValue < 0)
                                 {
-                                    tempIntensityAtPeakTop = 0;
+                                    correctedValue = 0;
                                 }
-                                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = tempIntensityAtPeakTop;
+                                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].PeakAreaBeanCollection[z].IsotopeCorrectedValue = correctedValue;
                             }
                         }
                     }
@@ -1572,7 +1568,7 @@ public sealed class ChromatogramAnalysisForm
     /// <param name="annotatedNameIn">annotated name</param>
     /// <param name="molecularFormulaInformationBeanCollection">molecular formula information bean collection</param>
     /// <returns>found molecular formula</returns>
-    private string GetRetrievedCompoundNameFromAnnotatedName(string annotatedNameIn, List<MolecularFormulaInformationBean> molecularFormulaInformationBeanCollection)
+    private string GetMolecularFormulaFromAnnotatedName(string annotatedNameIn, List<MolecularFormulaInformationBean> molecularFormulaInformationBeanCollection)
     {
         for (int i = 0; i < molecularFormulaInformationBeanCollection.Count; i++)
         {
