@@ -229,7 +229,7 @@ public sealed class ChromatogramAnalysisForm
         List<double[]> chromatogramInformationCollection;
         List<double[]> smoothedChromatogramInformationCollection;
 
-        List<int> qcMaximumIntensitySampleSelectedForIma = new List<int>();
+        List<int> referenceAnalysisFileIds;
 
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
@@ -280,11 +280,11 @@ public sealed class ChromatogramAnalysisForm
             }
         }
 
-        qcMaximumIntensitySampleSelectedForIma = this.GetReferenceQualityControlIds(projectDirectlyPath, analysisFileBeanCollection);
+        referenceAnalysisFileIds = this.GetReferenceQualityControlIds(projectDirectlyPath, analysisFileBeanCollection);
 
         for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
         {
-            this.ExecuteDifferencialAnalysis(projectDirectlyPath, qcMaximumIntensitySampleSelectedForIma[i], i, analysisParametersBean, analysisFileBeanCollection);
+            this.ExecuteDifferencialAnalysis(projectDirectlyPath, referenceAnalysisFileIds[i], i, analysisParametersBean, analysisFileBeanCollection);
             if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
@@ -406,7 +406,7 @@ public sealed class ChromatogramAnalysisForm
         List<double[]> chromatogramInformationCollection;
         List<double[]> smoothedChromatogramInformationCollection;
 
-        List<int> qcMaximumIntensitySampleSelectedForIma = new List<int>();
+        List<int> referenceAnalysisFileIds;
 
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
@@ -462,11 +462,11 @@ public sealed class ChromatogramAnalysisForm
             }
         }
 
-        qcMaximumIntensitySampleSelectedForIma = this.GetReferenceQualityControlIds(projectDirectlyPath, analysisFileBeanCollection);
+        referenceAnalysisFileIds = this.GetReferenceQualityControlIds(projectDirectlyPath, analysisFileBeanCollection);
 
         for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
         {
-            this.ExecuteDifferencialAnalysis(projectDirectlyPath, qcMaximumIntensitySampleSelectedForIma[i], i, analysisParametersBean, analysisFileBeanCollection);
+            this.ExecuteDifferencialAnalysis(projectDirectlyPath, referenceAnalysisFileIds[i], i, analysisParametersBean, analysisFileBeanCollection);
             if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
@@ -865,56 +865,56 @@ public sealed class ChromatogramAnalysisForm
     /// Do the differential analysis
     /// </summary>
     /// <param name="projectDirectlyPath">current project directly path</param>
-    /// <param name="beneathId">base analysis file bean id</param>
-    /// <param name="transtionID">target transition id</param>
+    /// <param name="baseAnalysisFileId">analysis file id of the base (reference) sample</param>
+    /// <param name="transitionID">target transition id</param>
     /// <param name="analysisParametersBean">parameter for analysis</param>
     /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
-    private void ExecuteDifferencialAnalysis(string projectDirectlyPath, int beneathId, int transtionID, AnalysisParametersBean analysisParametersBean, ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    private void ExecuteDifferencialAnalysis(string projectDirectlyPath, int baseAnalysisFileId, int transitionID, AnalysisParametersBean analysisParametersBean, ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
     {
-        ChromatogramExtractor model = new ChromatogramExtractor();
+        ChromatogramExtractor extractor = new ChromatogramExtractor();
         Alignment alignment = new Alignment();
         PeakDetection peakDetection = new PeakDetection();
 
-        string processedTransitionDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString() + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transtionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transtionID].TransitionId.ToString();
-        string alignedTransitionDirPath = projectDirectlyPath + "\\" + ChromatogramKind.aligned.ToString() + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transtionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transtionID].TransitionId.ToString();
+        string processedTransitionDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString() + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionId.ToString();
+        string alignedTransitionDirPath = projectDirectlyPath + "\\" + ChromatogramKind.aligned.ToString() + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionId.ToString();
 
-        string beneathAnalysisFileNameProcessed = processedTransitionDirPath + "\\" + analysisFileBeanCollection[beneathId].Information.AnalysisFileName + "_" + beneathId.ToString() + "_" + ChromatogramKind.processed.ToString();
-        string beneathAnalysisFileNameAligned = alignedTransitionDirPath + "\\" + analysisFileBeanCollection[beneathId].Information.AnalysisFileName + "_" + beneathId.ToString() + "_" + ChromatogramKind.aligned.ToString();
+        string baseProcessedFilePath = processedTransitionDirPath + "\\" + analysisFileBeanCollection[baseAnalysisFileId].Information.AnalysisFileName + "_" + baseAnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
+        string baseAlignedFilePath = alignedTransitionDirPath + "\\" + analysisFileBeanCollection[baseAnalysisFileId].Information.AnalysisFileName + "_" + baseAnalysisFileId.ToString() + "_" + ChromatogramKind.aligned.ToString();
 
-        File.Copy(beneathAnalysisFileNameProcessed, beneathAnalysisFileNameAligned, true);
+        File.Copy(baseProcessedFilePath, baseAlignedFilePath, true);
 
-        List<double[]> chromatogramInformationCollection = model.ReadChromatogramFile(beneathAnalysisFileNameProcessed)[0];
+        List<double[]> chromatogramInformationCollection = extractor.ReadChromatogramFile(baseProcessedFilePath)[0];
 
-        List<double[]> chromatogramAlignmentInformation = new List<double[]>();
+        List<double[]> chromatogramAlignmentInformation;
 
         ObservableCollection<DetectedPeakInformationBean> detectedPeakInformationCollection = peakDetection.GetDetectedPeakInformationCollectionFromDifferentialBasedPeakDetectionAlgorithm(analysisParametersBean.MinimumDatapoints, analysisParametersBean.MinimumAmplitude, analysisParametersBean.AmplitudeNoiseFactor, analysisParametersBean.SlopeNoiseFactor, analysisParametersBean.PeaktopNoiseFactor, chromatogramInformationCollection);
 
-        int segNumPara = 100;
+        int segmentSize;
 
-        analysisFileBeanCollection[beneathId].AnalysisFileIncludedChromatogram[transtionID].PeakAreaBeanCollection = this.ConvertDetectedPeakInformationIntoPeakAreaBean(detectedPeakInformationCollection);
-        analysisFileBeanCollection[beneathId].AnalysisFileIncludedChromatogram[transtionID].AnalysisFileQuantitativeMethod = beneathId;
-        analysisFileBeanCollection[beneathId].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.ReferenceFileID = beneathId;
+        analysisFileBeanCollection[baseAnalysisFileId].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection = this.ConvertDetectedPeakInformationIntoPeakAreaBean(detectedPeakInformationCollection);
+        analysisFileBeanCollection[baseAnalysisFileId].AnalysisFileIncludedChromatogram[transitionID].AnalysisFileQuantitativeMethod = baseAnalysisFileId;
+        analysisFileBeanCollection[baseAnalysisFileId].AnalysisFileIncludedChromatogram[transitionID].AnalysisParameterElemnet.ReferenceFileID = baseAnalysisFileId;
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
-            if (beneathId != analysisFileBeanCollection[i].Information.AnalysisFileID)
+            if (baseAnalysisFileId != analysisFileBeanCollection[i].Information.AnalysisFileID)
             {
-                string targetAnalysisFileNameProcessed = processedTransitionDirPath + "\\" + analysisFileBeanCollection[i].Information.AnalysisFileName + "_" + analysisFileBeanCollection[i].Information.AnalysisFileID.ToString() + "_" + ChromatogramKind.processed.ToString();
-                string targetAnalysisFileNameAligned = alignedTransitionDirPath + "\\" + analysisFileBeanCollection[i].Information.AnalysisFileName + "_" + analysisFileBeanCollection[i].Information.AnalysisFileID.ToString() + "_" + ChromatogramKind.aligned.ToString();
+                string targetProcessedFilePath = processedTransitionDirPath + "\\" + analysisFileBeanCollection[i].Information.AnalysisFileName + "_" + analysisFileBeanCollection[i].Information.AnalysisFileID.ToString() + "_" + ChromatogramKind.processed.ToString();
+                string targetAlignedFilePath = alignedTransitionDirPath + "\\" + analysisFileBeanCollection[i].Information.AnalysisFileName + "_" + analysisFileBeanCollection[i].Information.AnalysisFileID.ToString() + "_" + ChromatogramKind.aligned.ToString();
 
-                List<double[]> sampleChromatogram = model.ReadChromatogramFile(targetAnalysisFileNameProcessed)[0];
+                List<double[]> sampleChromatogram = extractor.ReadChromatogramFile(targetProcessedFilePath)[0];
 
-                segNumPara = (int)(chromatogramInformationCollection.Count / (chromatogramInformationCollection[chromatogramInformationCollection.Count - 1][1] - chromatogramInformationCollection[0][1]) * analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.SegmentParameter);
+                segmentSize = (int)(chromatogramInformationCollection.Count / (chromatogramInformationCollection[chromatogramInformationCollection.Count - 1][1] - chromatogramInformationCollection[0][1]) * analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].AnalysisParameterElemnet.SegmentParameter);
 
-                chromatogramAlignmentInformation = alignment.CorrelationOptimizedWarping(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.MinSlackParameter, analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.MaxSlackParameter, segNumPara, chromatogramInformationCollection, sampleChromatogram, analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.BorderLimit);
+                chromatogramAlignmentInformation = alignment.CorrelationOptimizedWarping(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].AnalysisParameterElemnet.MinSlackParameter, analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].AnalysisParameterElemnet.MaxSlackParameter, segmentSize, chromatogramInformationCollection, sampleChromatogram, analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].AnalysisParameterElemnet.BorderLimit);
 
-                model.WriteChromatogramFile(new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].MrmTransitionBean }, targetAnalysisFileNameAligned, new List<List<double[]>> { chromatogramAlignmentInformation });
+                extractor.WriteChromatogramFile(new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].MrmTransitionBean }, targetAlignedFilePath, new List<List<double[]>> { chromatogramAlignmentInformation });
 
                 ObservableCollection<DetectedPeakInformationBean> detectedPeakInformationCollectionSample = peakDetection.DataDependendPeakDetection(detectedPeakInformationCollection, chromatogramAlignmentInformation);
-                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].PeakAreaBeanCollection = this.ConvertDetectedPeakInformationIntoPeakAreaBean(detectedPeakInformationCollectionSample);
-                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisFileQuantitativeMethod = beneathId;
-                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].AnalysisParameterElemnet.ReferenceFileID = beneathId;
+                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection = this.ConvertDetectedPeakInformationIntoPeakAreaBean(detectedPeakInformationCollectionSample);
+                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].AnalysisFileQuantitativeMethod = baseAnalysisFileId;
+                analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].AnalysisParameterElemnet.ReferenceFileID = baseAnalysisFileId;
 
-                this.CorrectPeakAreaBean(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transtionID].PeakAreaBeanCollection, sampleChromatogram, chromatogramAlignmentInformation);
+                this.CorrectPeakAreaBean(analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection, sampleChromatogram, chromatogramAlignmentInformation);
             }
         }
     }
