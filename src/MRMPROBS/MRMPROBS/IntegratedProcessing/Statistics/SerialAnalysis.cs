@@ -967,22 +967,20 @@ public sealed class ChromatogramAnalysisForm
     /// <summary>
     /// Convert observable collection of detected peak information bean into observable collection of peak area bean
     /// </summary>
-    /// <param name="peakAreaBeanCollectionIn">observable collection of detected peak information bean</param>
+    /// <param name="detectedPeakInformationCollection">observable collection of detected peak information bean</param>
     /// <returns>observable collection of peak area bean</returns>
-    private ObservableCollection<PeakAreaBean> ConvertDetectedPeakInformationIntoPeakAreaBean(ObservableCollection<DetectedPeakInformationBean> peakAreaBeanCollectionIn)
+    private ObservableCollection<PeakAreaBean> ConvertDetectedPeakInformationIntoPeakAreaBean(ObservableCollection<DetectedPeakInformationBean> detectedPeakInformationCollection)
     {
-        ObservableCollection<PeakAreaBean> peakAreaBean = new ObservableCollection<PeakAreaBean>();
-        if (peakAreaBeanCollectionIn == null)
+        ObservableCollection<PeakAreaBean> peakAreaBeanCollection = new ObservableCollection<PeakAreaBean>();
+        if (detectedPeakInformationCollection == null)
         {
-            return peakAreaBean;
+            return peakAreaBeanCollection;
         }
-        PeakAreaBean detectedPeakTemp;
-        for (int i = 0; i < peakAreaBeanCollectionIn.Count; i++)
+        for (int i = 0; i < detectedPeakInformationCollection.Count; i++)
         {
-            detectedPeakTemp = this.ConvertDetectedPeakInformationIntoPeakAreaBean(peakAreaBeanCollectionIn[i]);
-            peakAreaBean.Add(detectedPeakTemp);
+            peakAreaBeanCollection.Add(this.ConvertDetectedPeakInformationIntoPeakAreaBean(detectedPeakInformationCollection[i]));
         }
-        return peakAreaBean;
+        return peakAreaBeanCollection;
     }
 
     /// <summary>
@@ -997,7 +995,6 @@ public sealed class ChromatogramAnalysisForm
             return null;
         }
 
-        PeakAreaBean peakAreaBeanIn;
         PeakAreaBean peakAreaBean = new PeakAreaBean();
 
 
@@ -1014,7 +1011,7 @@ public sealed class ChromatogramAnalysisForm
         peakAreaBean.PeakID = detectedPeakInformation.PeakID;
         peakAreaBean.PeakPureValue = detectedPeakInformation.PeakPureValue;
         peakAreaBean.RtAtLeftPeakEdge = detectedPeakInformation.RtAtLeftPeakEdge;
-        peakAreaBean.RtAtPeakTop = detectedPeakInformation.RtAtPeakTop; ;
+        peakAreaBean.RtAtPeakTop = detectedPeakInformation.RtAtPeakTop;
         peakAreaBean.RtAtRightPeakEdge = detectedPeakInformation.RtAtRightPeakEdge;
         peakAreaBean.SymmetryValue = detectedPeakInformation.SymmetryValue;
         peakAreaBean.ShapenessValue = detectedPeakInformation.ShapnessValue;
@@ -1038,8 +1035,7 @@ public sealed class ChromatogramAnalysisForm
         peakAreaBean.AnnotatedName = String.Empty;
         peakAreaBean.InternalStandardChecker = false;
         peakAreaBean.IsotopicName = String.Empty;
-        peakAreaBeanIn = peakAreaBean;
-        return peakAreaBeanIn;
+        return peakAreaBean;
     }
 
     /// <summary>
