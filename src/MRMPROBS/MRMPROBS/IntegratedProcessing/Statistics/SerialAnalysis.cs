@@ -1808,14 +1808,14 @@ public sealed class ChromatogramAnalysisForm
     /// <summary>
     /// Makes PCA
     /// </summary>
-    /// <param name="numberOfPCA">number of principal components</param>
+    /// <param name="componentCount">number of principal components</param>
     /// <param name="normalizingMethodNumber">normalizing method</param>
     /// <param name="scalingMethodNumber">scaling method</param>
-    public void RunPrincipalComponentAnalysis(int numberOfPCA, int normalizingMethodNumber, int scalingMethodNumber)
+    public void RunPrincipalComponentAnalysis(int componentCount, int normalizingMethodNumber, int scalingMethodNumber)
     {
         int index;
-        int index2;
-        int index3;
+        int peakIndex;
+        int peakColumn;
         ObservableCollection<string> sampleList = new ObservableCollection<string>();
         ObservableCollection<string> peakList = new ObservableCollection<string>();
         for (int i = 0; i < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection.Count; i++)
@@ -1833,47 +1833,47 @@ public sealed class ChromatogramAnalysisForm
                 {
                     if (!AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].InternalStandardChecker)
                     {
-                        peakList.Add(AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].AnnotatedName + "_" + Math.Round((double)AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].RtAtPeakTop, 3).ToString() + "_" + AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.PrecursorMz.ToString() + "_" + AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.ProductMz.ToString());
+                        peakList.Add(AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].AnnotatedName + "_" + Math.Round(AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].RtAtPeakTop, 3).ToString() + "_" + AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.PrecursorMz.ToString() + "_" + AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].MrmTransitionBean.ProductMz.ToString());
                     }
                 }
             }
         }
         double[,] valueTable;
-        Dictionary<string, SolidColorBrush> tempDictionary = this.GetClassColorDictionary(AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection);
-        ObservableCollection<SolidColorBrush> tempBrushCollection = new ObservableCollection<SolidColorBrush>();
+        Dictionary<string, SolidColorBrush> classBrushDictionary = this.GetClassColorDictionary(AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection);
+        ObservableCollection<SolidColorBrush> sampleBrushes = new ObservableCollection<SolidColorBrush>();
         for (index = 0; index < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection.Count; index++)
         {
             if (AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[index].Information.AnalysisFileIncluded)
             {
-                tempBrushCollection.Add(tempDictionary[AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[index].Information.AnalysisFileClass]);
+                sampleBrushes.Add(classBrushDictionary[AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[index].Information.AnalysisFileClass]);
             }
         }
         valueTable = new double[sampleList.Count, peakList.Count];
-        index3 = 0;
+        peakColumn = 0;
         for (index = 0; index < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; index++)
         {
             if (AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection != null && AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection.Count != 0)
             {
-                for (index2 = 0; index2 < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection.Count; index2++)
+                for (peakIndex = 0; peakIndex < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection.Count; peakIndex++)
                 {
-                    if (!AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[index2].InternalStandardChecker)
+                    if (!AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[peakIndex].InternalStandardChecker)
                     {
-                        int index4 = 0;
-                        for (int index5 = 0; index5 < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection.Count; index5++)
+                        int sampleRow = 0;
+                        for (int fileIndex = 0; fileIndex < AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection.Count; fileIndex++)
                         {
-                            if (AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[index5].Information.AnalysisFileIncluded)
+                            if (AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[fileIndex].Information.AnalysisFileIncluded)
                             {
-                                valueTable[index4, index3] = AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[index5].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[index2].NormalizedIntensity;
-                                index4++;
+                                valueTable[sampleRow, peakColumn] = AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection[fileIndex].AnalysisFileIncludedChromatogram[index].PeakAreaBeanCollection[peakIndex].NormalizedIntensity;
+                                sampleRow++;
 
                             }
                         }
-                        index3++;
+                        peakColumn++;
                     }
                 }
             }
         }
         StatisticsMathematics stMathmatics = new StatisticsMathematics();
-        AppHost.ApplicationState.MainWindow.PrincipalComponentAnalysisResult = stMathmatics.PrincipalComponentAnalysis(valueTable, sampleList, peakList, tempBrushCollection, numberOfPCA, normalizingMethodNumber, scalingMethodNumber);
+        AppHost.ApplicationState.MainWindow.PrincipalComponentAnalysisResult = stMathmatics.PrincipalComponentAnalysis(valueTable, sampleList, peakList, sampleBrushes, componentCount, normalizingMethodNumber, scalingMethodNumber);
     }
 }
