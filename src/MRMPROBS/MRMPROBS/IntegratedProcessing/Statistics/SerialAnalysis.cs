@@ -1436,13 +1436,13 @@ public sealed class ChromatogramAnalysisForm
     /// <summary>
     /// Determines whether internal standard exists or not
     /// </summary>
-    /// <param name="internalStandardPeakAreaBeanCollection">observable collection of internal standard entry</param>
+    /// <param name="internalStandardEntries">observable collection of internal standard entry</param>
     /// <returns>true if internal standard exists</returns>
-    public bool InternalStandardExists(ObservableCollection<InternalStandardEntry> internalStandardPeakAreaBeanCollection)
+    public bool InternalStandardExists(ObservableCollection<InternalStandardEntry> internalStandardEntries)
     {
-        for (int i = 0; i < internalStandardPeakAreaBeanCollection.Count; i++)
+        for (int i = 0; i < internalStandardEntries.Count; i++)
         {
-            if (internalStandardPeakAreaBeanCollection[i].InternalStandardPeakAreaBeanId < 0)
+            if (internalStandardEntries[i].InternalStandardPeakAreaBeanId < 0)
             {
                 System.Windows.MessageBox.Show("Please select peaks to normalize.", "Warning", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;
@@ -1612,24 +1612,24 @@ public sealed class ChromatogramAnalysisForm
     /// <summary>
     /// Normalizes intensities by the internal standards
     /// </summary>
-    /// <param name="internalStandardPeakAreaBeanCollection">observable collection of internal standard entry</param>
+    /// <param name="internalStandardEntries">observable collection of internal standard entry</param>
     /// <param name="sortedAnalysisFileBeanCollection">sorted analysis file collection</param>
-    public void ApplyInternalStandardNormalization(ObservableCollection<InternalStandardEntry> internalStandardPeakAreaBeanCollection, ObservableCollection<AnalysisFileBean> sortedAnalysisFileBeanCollection)
+    public void ApplyInternalStandardNormalization(ObservableCollection<InternalStandardEntry> internalStandardEntries, ObservableCollection<AnalysisFileBean> sortedAnalysisFileBeanCollection)
     {
         int internalStandardIndex = 0;
-        int tempPeakAreaBeanID = 0;
-        int tempQuantitativeMethod = 0;
+        int internalStandardPeakIndex;
+        int internalStandardTransitionIndex;
         for (int i = 0; i < sortedAnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
         {
             if (sortedAnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection != null && sortedAnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count != 0)
             {
                 for (int j = 0; j < sortedAnalysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count; j++)
                 {
-                    tempPeakAreaBeanID = internalStandardPeakAreaBeanCollection[internalStandardIndex].InternalStandardPeakAreaBeanId;
-                    tempQuantitativeMethod = internalStandardPeakAreaBeanCollection[internalStandardIndex].InternalStandardQuantitativeBeanId;
+                    internalStandardPeakIndex = internalStandardEntries[internalStandardIndex].InternalStandardPeakAreaBeanId;
+                    internalStandardTransitionIndex = internalStandardEntries[internalStandardIndex].InternalStandardQuantitativeBeanId;
                     for (int z = 0; z < sortedAnalysisFileBeanCollection.Count; z++)
                     {
-                        if (i == tempQuantitativeMethod && j == tempPeakAreaBeanID)
+                        if (i == internalStandardTransitionIndex && j == internalStandardPeakIndex)
                         {
                             sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].InternalStandardChecker = true;
                         }
@@ -1637,7 +1637,7 @@ public sealed class ChromatogramAnalysisForm
                         {
                             sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].InternalStandardChecker = false;
                         }
-                        sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity = sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].IsotopeCorrectedValue / sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[tempQuantitativeMethod].PeakAreaBeanCollection[tempPeakAreaBeanID].IsotopeCorrectedValue;
+                        sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity = sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].IsotopeCorrectedValue / sortedAnalysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[internalStandardTransitionIndex].PeakAreaBeanCollection[internalStandardPeakIndex].IsotopeCorrectedValue;
                     }
                     internalStandardIndex++;
                 }
