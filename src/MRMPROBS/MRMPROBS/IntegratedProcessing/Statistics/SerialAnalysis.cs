@@ -1672,52 +1672,50 @@ public sealed class ChromatogramAnalysisForm
     /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
     public void ApplyLowessNormalization(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
     {
-        List<double[]> tempVector;
-        int i = 0;
-        int j = 0;
-        int z = 0;
-        int v = 0;
-        SmootherMathmatics smath = new SmootherMathmatics();
-        double[] xAxis;
-        double[] yAxis;
-        double[] mu;
-        double[] fu;
-        double x;
-        tempVector = new List<double[]>();
+        List<double[]> qcPoints;
+        int i;
+        int j;
+        int z;
+        int v;
+        SmootherMathmatics smoother = new SmootherMathmatics();
+        double[] orders;
+        double[] values;
+        double[] lowessValues;
+        double[] splineCoefficients;
+        double trendValue;
         for (i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
         {
             if (analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection != null && analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count != 0)
             {
                 for (j = 0; j < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection.Count; j++)
                 {
-                    tempVector = new List<double[]>();
+                    qcPoints = new List<double[]>();
                     for (z = 0; z < analysisFileBeanCollection.Count; z++)
                     {
-                        if (analysisFileBeanCollection[z].Information.AnalysisFileType == AnalysisFileType.QC && analysisFileBeanCollection[z].Information.AnalysisFileIncluded == true)
+                        if (analysisFileBeanCollection[z].Information.AnalysisFileType == AnalysisFileType.QC && analysisFileBeanCollection[z].Information.AnalysisFileIncluded)
                         {
-                            tempVector.Add(new double[] { analysisFileBeanCollection[z].Information.AnalysisFileAnalyticalOrder, analysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity });
+                            qcPoints.Add(new double[] { analysisFileBeanCollection[z].Information.AnalysisFileAnalyticalOrder, analysisFileBeanCollection[z].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity });
                         }
                     }
-                    xAxis = new double[tempVector.Count];
-                    yAxis = new double[tempVector.Count];
-                    for (v = 0; v < tempVector.Count; v++)
+                    orders = new double[qcPoints.Count];
+                    values = new double[qcPoints.Count];
+                    for (v = 0; v < qcPoints.Count; v++)
                     {
-                        xAxis[v] = tempVector[v][0];
-                        yAxis[v] = tempVector[v][1];
+                        orders[v] = qcPoints[v][0];
+                        values[v] = qcPoints[v][1];
                     }
-                    mu = smath.Lowess(xAxis, yAxis, 0.4, 3);
-                    fu = smath.Spline(xAxis, mu, double.MaxValue, double.MaxValue);
-                    x = 0;
+                    lowessValues = smoother.Lowess(orders, values, 0.4, 3);
+                    splineCoefficients = smoother.Spline(orders, lowessValues, double.MaxValue, double.MaxValue);
                     for (v = 0; v < analysisFileBeanCollection.Count; v++)
                     {
-                        if (analysisFileBeanCollection[v].Information.AnalysisFileIncluded == true)
+                        if (analysisFileBeanCollection[v].Information.AnalysisFileIncluded)
                         {
-                            x = smath.Splint(xAxis, mu, fu, (double)analysisFileBeanCollection[v].Information.AnalysisFileAnalyticalOrder);
-                            if (x <= 0)
+                            trendValue = smoother.Splint(orders, lowessValues, splineCoefficients, analysisFileBeanCollection[v].Information.AnalysisFileAnalyticalOrder);
+                            if (trendValue <= 0)
                             {
-                                x = 1;
+                                trendValue = 1;
                             }
-                            analysisFileBeanCollection[v].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity = analysisFileBeanCollection[v].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity / (float)x;
+                            analysisFileBeanCollection[v].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity = analysisFileBeanCollection[v].AnalysisFileIncludedChromatogram[i].PeakAreaBeanCollection[j].NormalizedIntensity / (float)trendValue;
                         }
                     }
                 }
