@@ -89,12 +89,12 @@ public sealed class ChromatogramAnalysisForm
     /// <summary>
     /// Creates the chromatogram view models of a transition
     /// </summary>
-    /// <param name="projectDirectlyPath">project directly path</param>
+    /// <param name="projectFolderPath">project folder path</param>
     /// <param name="chromatogramKind">kind of the chromatogram</param>
     /// <param name="analysisFileCollection">observable collection of analysis file bean</param>
     /// <param name="transitionID">matched transition id of chromatogram</param>
     /// <returns>chromatogram result set</returns>
-    public ChromatogramResultSet CreateChromatogramViewModels(string projectDirectlyPath, ChromatogramKind chromatogramKind, ObservableCollection<AnalysisFileBean> analysisFileCollection, int transitionID)
+    public ChromatogramResultSet CreateChromatogramViewModels(string projectFolderPath, ChromatogramKind chromatogramKind, ObservableCollection<AnalysisFileBean> analysisFileCollection, int transitionID)
     {
         if (analysisFileCollection == null || analysisFileCollection.Count == 0)
         {
@@ -107,7 +107,7 @@ public sealed class ChromatogramAnalysisForm
 
         string transitionName = analysisFileCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionName;
         int AnalysisFileID = analysisFileCollection[0].AnalysisFileIncludedChromatogram[transitionID].AnalysisFileQuantitativeMethod;
-        string chromatogramUniqueIdTarget = projectDirectlyPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[AnalysisFileID].Information.AnalysisFileName + "_" + AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
+        string chromatogramUniqueIdTarget = projectFolderPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[AnalysisFileID].Information.AnalysisFileName + "_" + AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
 
         ChromatogramBean target;
         if (chromatogramKind == ChromatogramKind.raw)
@@ -128,7 +128,7 @@ public sealed class ChromatogramAnalysisForm
         {
             if (analysisFileCollection[i].Information.AnalysisFileID != AnalysisFileID)
             {
-                string chromatogramUniqueIdRef = projectDirectlyPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[i].Information.AnalysisFileName + "_" + analysisFileCollection[i].Information.AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
+                string chromatogramUniqueIdRef = projectFolderPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[i].Information.AnalysisFileName + "_" + analysisFileCollection[i].Information.AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
                 if (chromatogramKind == ChromatogramKind.raw)
                 {
                     refChromatograms.Add(new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[i].Information.AnalysisFileClass], 1, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[i].Information.AnalysisFileName, analysisFileCollection[i].Information.AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatogramFile(chromatogramUniqueIdRef)[0]), null));
@@ -177,13 +177,13 @@ public sealed class ChromatogramAnalysisForm
     /// <summary>
     /// Starts the chromatogram extraction from mzML files
     /// </summary>
-    /// <param name="projectDirectlyPath">project directly path</param>
+    /// <param name="projectFolderPath">project folder path</param>
     /// <param name="projectPropertyBeanIn">project property bean</param>
     /// <param name="mzmlPropertyBeanIn">mzML parameter property bean</param>
     /// <param name="analysisFileBeanCollectionIn">analysis file bean collection</param>
     /// <param name="libraryPropertyBeanIn">library property bean</param>
     /// <param name="analysisParametersBeanIn">analysis parameter</param>
-    public void StartMzmlExtraction(string projectDirectlyPath, ProjectPropertyBean projectPropertyBeanIn, MzmlPropertyBean mzmlPropertyBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn, AnalysisParametersBean analysisParametersBeanIn)
+    public void StartMzmlExtraction(string projectFolderPath, ProjectPropertyBean projectPropertyBeanIn, MzmlPropertyBean mzmlPropertyBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn, AnalysisParametersBean analysisParametersBeanIn)
     {
         this.progressWindow = new AppHost.ProcessProgressWindow();
         this.progressWindow.Owner = AppHost.ApplicationState.MainWindow as System.Windows.Window;
@@ -203,7 +203,7 @@ public sealed class ChromatogramAnalysisForm
         this.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.bw_RunWorkerCompletedForMzML);
 
         AppHost.ApplicationState.MainWindow.IsEnabled = false;
-        this.bw.RunWorkerAsync(new object[] { projectDirectlyPath, projectPropertyBeanIn, mzmlPropertyBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn, analysisParametersBeanIn });
+        this.bw.RunWorkerAsync(new object[] { projectFolderPath, projectPropertyBeanIn, mzmlPropertyBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn, analysisParametersBeanIn });
 
     }
 
@@ -215,15 +215,15 @@ public sealed class ChromatogramAnalysisForm
     private void bw_DoWorkForMzML(object sender, DoWorkEventArgs e)
     {
         object[] workerArgs = (object[])e.Argument;
-        string projectDirectlyPath = workerArgs[0].ToString();
+        string projectFolderPath = workerArgs[0].ToString();
         ProjectPropertyBean projectPropertyBean = (ProjectPropertyBean)workerArgs[1];
         MzmlPropertyBean mzmlPropertyBean = (MzmlPropertyBean)workerArgs[2];
         ObservableCollection<AnalysisFileBean> analysisFileBeanCollection = (ObservableCollection<AnalysisFileBean>)workerArgs[3];
         LibraryPropertyBean libraryPropertyBean = (LibraryPropertyBean)workerArgs[4];
         AnalysisParametersBean analysisParametersBean = (AnalysisParametersBean)workerArgs[5];
-        string rawDirPath = projectDirectlyPath + "\\" + ChromatogramKind.raw.ToString();
-        string processedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString();
-        string alignedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.aligned.ToString();
+        string rawDirPath = projectFolderPath + "\\" + ChromatogramKind.raw.ToString();
+        string processedDirPath = projectFolderPath + "\\" + ChromatogramKind.processed.ToString();
+        string alignedDirPath = projectFolderPath + "\\" + ChromatogramKind.aligned.ToString();
         ChromatogramExtractor model = new ChromatogramExtractor();
         this.CreateMzMLResources(rawDirPath, processedDirPath, alignedDirPath, mzmlPropertyBean);
         List<double[]> chromatogramInformationCollection;
@@ -280,11 +280,11 @@ public sealed class ChromatogramAnalysisForm
             }
         }
 
-        referenceAnalysisFileIds = this.GetReferenceQualityControlIds(projectDirectlyPath, analysisFileBeanCollection);
+        referenceAnalysisFileIds = this.GetReferenceQualityControlIds(projectFolderPath, analysisFileBeanCollection);
 
         for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
         {
-            this.ExecuteDifferencialAnalysis(projectDirectlyPath, referenceAnalysisFileIds[i], i, analysisParametersBean, analysisFileBeanCollection);
+            this.ExecuteDifferencialAnalysis(projectFolderPath, referenceAnalysisFileIds[i], i, analysisParametersBean, analysisFileBeanCollection);
             if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
@@ -355,13 +355,13 @@ public sealed class ChromatogramAnalysisForm
     /// <summary>
     /// Starts the chromatogram extraction from RDAM files
     /// </summary>
-    /// <param name="projectDirectlyPath">project directly path</param>
+    /// <param name="projectFolderPath">project folder path</param>
     /// <param name="projectPropertyBeanIn">project property bean</param>
     /// <param name="rdamPropertyBeanIn">RDAM property bean</param>
     /// <param name="analysisFileBeanCollectionIn">analysis file bean collection</param>
     /// <param name="libraryPropertyBeanIn">library property bean</param>
     /// <param name="analysisParametersBeanIn">analysis parameter</param>
-    public void StartRdamExtraction(string projectDirectlyPath, ProjectPropertyBean projectPropertyBeanIn, RdamPropertyBean rdamPropertyBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn, AnalysisParametersBean analysisParametersBeanIn)
+    public void StartRdamExtraction(string projectFolderPath, ProjectPropertyBean projectPropertyBeanIn, RdamPropertyBean rdamPropertyBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn, AnalysisParametersBean analysisParametersBeanIn)
     {
         this.progressWindow = new AppHost.ProcessProgressWindow();
         this.progressWindow.Owner = AppHost.ApplicationState.MainWindow as System.Windows.Window;
@@ -381,7 +381,7 @@ public sealed class ChromatogramAnalysisForm
         this.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.bw_RunWorkerCompletedForRdam);
 
         AppHost.ApplicationState.MainWindow.IsEnabled = false;
-        this.bw.RunWorkerAsync(new object[] { projectDirectlyPath, projectPropertyBeanIn, rdamPropertyBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn, analysisParametersBeanIn });
+        this.bw.RunWorkerAsync(new object[] { projectFolderPath, projectPropertyBeanIn, rdamPropertyBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn, analysisParametersBeanIn });
     }
 
     /// <summary>
@@ -392,15 +392,15 @@ public sealed class ChromatogramAnalysisForm
     private void bw_DoWorkForRdam(object sender, DoWorkEventArgs e)
     {
         object[] workerArgs = (object[])e.Argument;
-        string projectDirectlyPath = workerArgs[0].ToString();
+        string projectFolderPath = workerArgs[0].ToString();
         ProjectPropertyBean projectPropertyBean = (ProjectPropertyBean)workerArgs[1];
         RdamPropertyBean rdamPropertyBean = (RdamPropertyBean)workerArgs[2];
         ObservableCollection<AnalysisFileBean> analysisFileBeanCollection = (ObservableCollection<AnalysisFileBean>)workerArgs[3];
         LibraryPropertyBean libraryPropertyBean = (LibraryPropertyBean)workerArgs[4];
         AnalysisParametersBean analysisParametersBean = (AnalysisParametersBean)workerArgs[5];
-        string rawDirPath = projectDirectlyPath + "\\" + ChromatogramKind.raw.ToString();
-        string processedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString();
-        string alignedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.aligned.ToString();
+        string rawDirPath = projectFolderPath + "\\" + ChromatogramKind.raw.ToString();
+        string processedDirPath = projectFolderPath + "\\" + ChromatogramKind.processed.ToString();
+        string alignedDirPath = projectFolderPath + "\\" + ChromatogramKind.aligned.ToString();
         ChromatogramExtractor model = new ChromatogramExtractor();
         this.CreateRdamResources(rawDirPath, processedDirPath, alignedDirPath, rdamPropertyBean);
         List<double[]> chromatogramInformationCollection;
@@ -462,11 +462,11 @@ public sealed class ChromatogramAnalysisForm
             }
         }
 
-        referenceAnalysisFileIds = this.GetReferenceQualityControlIds(projectDirectlyPath, analysisFileBeanCollection);
+        referenceAnalysisFileIds = this.GetReferenceQualityControlIds(projectFolderPath, analysisFileBeanCollection);
 
         for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
         {
-            this.ExecuteDifferencialAnalysis(projectDirectlyPath, referenceAnalysisFileIds[i], i, analysisParametersBean, analysisFileBeanCollection);
+            this.ExecuteDifferencialAnalysis(projectFolderPath, referenceAnalysisFileIds[i], i, analysisParametersBean, analysisFileBeanCollection);
             if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
@@ -537,12 +537,12 @@ public sealed class ChromatogramAnalysisForm
     /// <summary>
     /// Starts the peak processing
     /// </summary>
-    /// <param name="projectDirectlyPath">project directly path</param>
+    /// <param name="projectFolderPath">project folder path</param>
     /// <param name="transitionID">target transition id, -1 for all transitions</param>
     /// <param name="analysisParametersBeanIn">analysis parameter</param>
     /// <param name="analysisFileBeanCollectionIn">analysis file bean collection</param>
     /// <param name="libraryPropertyBeanIn">library property bean</param>
-    public void StartPeakProcessing(string projectDirectlyPath, int transitionID, AnalysisParametersBean analysisParametersBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn)
+    public void StartPeakProcessing(string projectFolderPath, int transitionID, AnalysisParametersBean analysisParametersBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn)
     {
         this.progressWindow = new AppHost.ProcessProgressWindow();
         this.progressWindow.Owner = AppHost.ApplicationState.MainWindow as System.Windows.Window;
@@ -563,7 +563,7 @@ public sealed class ChromatogramAnalysisForm
         this.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.bw_RunWorkerCompletedForPeakProcessing);
 
         AppHost.ApplicationState.MainWindow.IsEnabled = false;
-        this.bw.RunWorkerAsync(new object[] { projectDirectlyPath, transitionID, analysisParametersBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn });
+        this.bw.RunWorkerAsync(new object[] { projectFolderPath, transitionID, analysisParametersBeanIn, analysisFileBeanCollectionIn, libraryPropertyBeanIn });
     }
 
     /// <summary>
@@ -604,13 +604,13 @@ public sealed class ChromatogramAnalysisForm
     private void bw_DoWorkForPeakProcessing(object sender, DoWorkEventArgs e)
     {
         object[] workerArgs = (object[])e.Argument;
-        string projectDirectlyPath = workerArgs[0].ToString();
+        string projectFolderPath = workerArgs[0].ToString();
         int transitionID = (int)workerArgs[1];
         AnalysisParametersBean analysisParametersBean = (AnalysisParametersBean)workerArgs[2];
         ObservableCollection<AnalysisFileBean> analysisFileBeanCollection = (ObservableCollection<AnalysisFileBean>)workerArgs[3];
         LibraryPropertyBean libraryPropertyBean = (LibraryPropertyBean)workerArgs[4];
-        string rawDirPath = projectDirectlyPath + "\\" + ChromatogramKind.raw.ToString();
-        string processedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString();
+        string rawDirPath = projectFolderPath + "\\" + ChromatogramKind.raw.ToString();
+        string processedDirPath = projectFolderPath + "\\" + ChromatogramKind.processed.ToString();
         ChromatogramExtractor model = new ChromatogramExtractor();
         List<List<double[]>> smoothedChromatogramInformationCollection = new List<List<double[]>>();
         ObservableCollection<MrmTransitionBean> tempMRMparaList = new ObservableCollection<MrmTransitionBean>();
@@ -655,7 +655,7 @@ public sealed class ChromatogramAnalysisForm
             List<int> referenceAnalysisFileIds = new List<int>();
             if (analysisParametersBean.ReferenceFileID == -1)
             {
-                referenceAnalysisFileIds = this.GetReferenceQualityControlIds(projectDirectlyPath, analysisFileBeanCollection);
+                referenceAnalysisFileIds = this.GetReferenceQualityControlIds(projectFolderPath, analysisFileBeanCollection);
             }
             else
             {
@@ -666,7 +666,7 @@ public sealed class ChromatogramAnalysisForm
             }
             for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
             {
-                this.ExecuteDifferencialAnalysis(projectDirectlyPath, referenceAnalysisFileIds[i], i, analysisParametersBean, analysisFileBeanCollection);
+                this.ExecuteDifferencialAnalysis(projectFolderPath, referenceAnalysisFileIds[i], i, analysisParametersBean, analysisFileBeanCollection);
                 if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
                 {
                     e.Cancel = true;
@@ -723,7 +723,7 @@ public sealed class ChromatogramAnalysisForm
         {
             referenceAnalysisFileId = analysisParametersBean.ReferenceFileID;
         }
-        this.ExecuteDifferencialAnalysis(projectDirectlyPath, referenceAnalysisFileId, transitionID, analysisParametersBean, analysisFileBeanCollection);
+        this.ExecuteDifferencialAnalysis(projectFolderPath, referenceAnalysisFileId, transitionID, analysisParametersBean, analysisFileBeanCollection);
         this.ResetDetectedPeakInformationBean(analysisFileBeanCollection, transitionID);
         this.AssignMolecularNames(analysisFileBeanCollection, libraryPropertyBean, analysisParametersBean, transitionID);
         this.AssignIsotopeNames(analysisFileBeanCollection);
@@ -812,13 +812,13 @@ public sealed class ChromatogramAnalysisForm
     /// <summary>
     /// Gets the reference quality control sample of each transition
     /// </summary>
-    /// <param name="projectDirectlyPath">project directly path</param>
+    /// <param name="projectFolderPath">project folder path</param>
     /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
     /// <returns>analysis file id of the reference sample per transition</returns>
-    private List<int> GetReferenceQualityControlIds(string projectDirectlyPath, ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    private List<int> GetReferenceQualityControlIds(string projectFolderPath, ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
     {
         List<int> referenceAnalysisFileIds = new List<int>();
-        string processedDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString();
+        string processedDirPath = projectFolderPath + "\\" + ChromatogramKind.processed.ToString();
         for (int i = 0; i < analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram.Count; i++)
         {
             string transitionDirPath = processedDirPath + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[i].TransitionId.ToString();
@@ -864,19 +864,19 @@ public sealed class ChromatogramAnalysisForm
     /// <summary>
     /// Do the differential analysis
     /// </summary>
-    /// <param name="projectDirectlyPath">current project directly path</param>
+    /// <param name="projectFolderPath">current project folder path</param>
     /// <param name="baseAnalysisFileId">analysis file id of the base (reference) sample</param>
     /// <param name="transitionID">target transition id</param>
     /// <param name="analysisParametersBean">parameter for analysis</param>
     /// <param name="analysisFileBeanCollection">observable collection of analysis file bean</param>
-    private void ExecuteDifferencialAnalysis(string projectDirectlyPath, int baseAnalysisFileId, int transitionID, AnalysisParametersBean analysisParametersBean, ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    private void ExecuteDifferencialAnalysis(string projectFolderPath, int baseAnalysisFileId, int transitionID, AnalysisParametersBean analysisParametersBean, ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
     {
         ChromatogramExtractor extractor = new ChromatogramExtractor();
         Alignment alignment = new Alignment();
         PeakDetection peakDetection = new PeakDetection();
 
-        string processedTransitionDirPath = projectDirectlyPath + "\\" + ChromatogramKind.processed.ToString() + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionId.ToString();
-        string alignedTransitionDirPath = projectDirectlyPath + "\\" + ChromatogramKind.aligned.ToString() + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionId.ToString();
+        string processedTransitionDirPath = projectFolderPath + "\\" + ChromatogramKind.processed.ToString() + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionId.ToString();
+        string alignedTransitionDirPath = projectFolderPath + "\\" + ChromatogramKind.aligned.ToString() + "\\" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionName + "_" + analysisFileBeanCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionId.ToString();
 
         string baseProcessedFilePath = processedTransitionDirPath + "\\" + analysisFileBeanCollection[baseAnalysisFileId].Information.AnalysisFileName + "_" + baseAnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
         string baseAlignedFilePath = alignedTransitionDirPath + "\\" + analysisFileBeanCollection[baseAnalysisFileId].Information.AnalysisFileName + "_" + baseAnalysisFileId.ToString() + "_" + ChromatogramKind.aligned.ToString();
