@@ -29,7 +29,7 @@ public sealed class ChromatogramAnalysisForm
     /// <summary>
     /// Brushes assigned to the analysis file classes
     /// </summary>
-    private SolidColorBrush[] colorBrushForQc = new SolidColorBrush[]
+    private SolidColorBrush[] classBrushes = new SolidColorBrush[]
     {
           Brushes.Blue,
           Brushes.Red,
@@ -101,77 +101,77 @@ public sealed class ChromatogramAnalysisForm
             return null;
         }
 
-        Dictionary<string, SolidColorBrush> sectionBrushDictionary = this.GetClassColorDictionary(analysisFileCollection);
-        ChromatogramExtractor model = new ChromatogramExtractor();
-        MrmTransitionBean mrmIn = analysisFileCollection[0].AnalysisFileIncludedChromatogram[transitionID].MrmTransitionBean;
+        Dictionary<string, SolidColorBrush> classBrushDictionary = this.GetClassColorDictionary(analysisFileCollection);
+        ChromatogramExtractor extractor = new ChromatogramExtractor();
+        MrmTransitionBean mrmTransition = analysisFileCollection[0].AnalysisFileIncludedChromatogram[transitionID].MrmTransitionBean;
 
         string transitionName = analysisFileCollection[0].AnalysisFileIncludedChromatogram[transitionID].TransitionName;
-        int AnalysisFileID = analysisFileCollection[0].AnalysisFileIncludedChromatogram[transitionID].AnalysisFileQuantitativeMethod;
-        string chromatogramUniqueIdTarget = projectFolderPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[AnalysisFileID].Information.AnalysisFileName + "_" + AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
+        int baseAnalysisFileId = analysisFileCollection[0].AnalysisFileIncludedChromatogram[transitionID].AnalysisFileQuantitativeMethod;
+        string targetFilePath = projectFolderPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[baseAnalysisFileId].Information.AnalysisFileName + "_" + baseAnalysisFileId.ToString() + "_" + chromatogramKind.ToString();
 
         ChromatogramBean target;
         if (chromatogramKind == ChromatogramKind.raw)
         {
-            target = new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[AnalysisFileID].Information.AnalysisFileClass], 2, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[AnalysisFileID].Information.AnalysisFileName, AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatogramFile(chromatogramUniqueIdTarget)[0]), null);
+            target = new ChromatogramBean(true, classBrushDictionary[analysisFileCollection[baseAnalysisFileId].Information.AnalysisFileClass], 2, mrmTransition.PrecursorMz, mrmTransition.ProductMz, analysisFileCollection[baseAnalysisFileId].Information.AnalysisFileName, baseAnalysisFileId, new ObservableCollection<double[]>(extractor.ReadChromatogramFile(targetFilePath)[0]), null);
         }
         else if (chromatogramKind == ChromatogramKind.processed)
         {
-            target = new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[AnalysisFileID].Information.AnalysisFileClass], 2, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[AnalysisFileID].Information.AnalysisFileName, AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatogramFile(chromatogramUniqueIdTarget)[0]), null);
+            target = new ChromatogramBean(true, classBrushDictionary[analysisFileCollection[baseAnalysisFileId].Information.AnalysisFileClass], 2, mrmTransition.PrecursorMz, mrmTransition.ProductMz, analysisFileCollection[baseAnalysisFileId].Information.AnalysisFileName, baseAnalysisFileId, new ObservableCollection<double[]>(extractor.ReadChromatogramFile(targetFilePath)[0]), null);
         }
         else
         {
-            target = new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[AnalysisFileID].Information.AnalysisFileClass], 2, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[AnalysisFileID].Information.AnalysisFileName, AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatogramFile(chromatogramUniqueIdTarget)[0]), analysisFileCollection[AnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection);
+            target = new ChromatogramBean(true, classBrushDictionary[analysisFileCollection[baseAnalysisFileId].Information.AnalysisFileClass], 2, mrmTransition.PrecursorMz, mrmTransition.ProductMz, analysisFileCollection[baseAnalysisFileId].Information.AnalysisFileName, baseAnalysisFileId, new ObservableCollection<double[]>(extractor.ReadChromatogramFile(targetFilePath)[0]), analysisFileCollection[baseAnalysisFileId].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection);
         }
         ObservableCollection<ChromatogramBean> refChromatograms = new ObservableCollection<ChromatogramBean>();
 
         for (int i = 0; i < analysisFileCollection.Count; i++)
         {
-            if (analysisFileCollection[i].Information.AnalysisFileID != AnalysisFileID)
+            if (analysisFileCollection[i].Information.AnalysisFileID != baseAnalysisFileId)
             {
-                string chromatogramUniqueIdRef = projectFolderPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[i].Information.AnalysisFileName + "_" + analysisFileCollection[i].Information.AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
+                string refFilePath = projectFolderPath + "\\" + chromatogramKind.ToString() + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileCollection[i].Information.AnalysisFileName + "_" + analysisFileCollection[i].Information.AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
                 if (chromatogramKind == ChromatogramKind.raw)
                 {
-                    refChromatograms.Add(new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[i].Information.AnalysisFileClass], 1, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[i].Information.AnalysisFileName, analysisFileCollection[i].Information.AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatogramFile(chromatogramUniqueIdRef)[0]), null));
+                    refChromatograms.Add(new ChromatogramBean(true, classBrushDictionary[analysisFileCollection[i].Information.AnalysisFileClass], 1, mrmTransition.PrecursorMz, mrmTransition.ProductMz, analysisFileCollection[i].Information.AnalysisFileName, analysisFileCollection[i].Information.AnalysisFileID, new ObservableCollection<double[]>(extractor.ReadChromatogramFile(refFilePath)[0]), null));
                 }
                 else if (chromatogramKind == ChromatogramKind.processed)
                 {
-                    refChromatograms.Add(new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[i].Information.AnalysisFileClass], 1, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[i].Information.AnalysisFileName, analysisFileCollection[i].Information.AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatogramFile(chromatogramUniqueIdRef)[0]), null));
+                    refChromatograms.Add(new ChromatogramBean(true, classBrushDictionary[analysisFileCollection[i].Information.AnalysisFileClass], 1, mrmTransition.PrecursorMz, mrmTransition.ProductMz, analysisFileCollection[i].Information.AnalysisFileName, analysisFileCollection[i].Information.AnalysisFileID, new ObservableCollection<double[]>(extractor.ReadChromatogramFile(refFilePath)[0]), null));
                 }
                 else
                 {
-                    refChromatograms.Add(new ChromatogramBean(true, sectionBrushDictionary[analysisFileCollection[i].Information.AnalysisFileClass], 1, mrmIn.PrecursorMz, mrmIn.ProductMz, analysisFileCollection[i].Information.AnalysisFileName, analysisFileCollection[i].Information.AnalysisFileID, new ObservableCollection<double[]>(model.ReadChromatogramFile(chromatogramUniqueIdRef)[0]), analysisFileCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection));
+                    refChromatograms.Add(new ChromatogramBean(true, classBrushDictionary[analysisFileCollection[i].Information.AnalysisFileClass], 1, mrmTransition.PrecursorMz, mrmTransition.ProductMz, analysisFileCollection[i].Information.AnalysisFileName, analysisFileCollection[i].Information.AnalysisFileID, new ObservableCollection<double[]>(extractor.ReadChromatogramFile(refFilePath)[0]), analysisFileCollection[i].AnalysisFileIncludedChromatogram[transitionID].PeakAreaBeanCollection));
                 }
             }
         }
         ChromatogramResultSet resultSet = new ChromatogramResultSet();
         resultSet.ChromatogramKind = chromatogramKind;
         resultSet.AnalysisMode = AnalysisMode.Default;
-        resultSet.ViewModel = new ChromatogramDifferencialAnalysisViewModel(target, refChromatograms, sectionBrushDictionary, ChromatogramEditMode.EditMode, ChromatogramDisplayLabel.None, analysisFileCollection[AnalysisFileID].AnalysisFileIncludedChromatogram[transitionID].AnalysisFileName, ChromatogramIntensityMode.SignalToNoiseRatio, -1, "Transition", transitionName, analysisFileCollection[AnalysisFileID].Information.AnalysisFileName, transitionID, AnalysisFileID, 0f, 0f);
+        resultSet.ViewModel = new ChromatogramDifferencialAnalysisViewModel(target, refChromatograms, classBrushDictionary, ChromatogramEditMode.EditMode, ChromatogramDisplayLabel.None, analysisFileCollection[baseAnalysisFileId].AnalysisFileIncludedChromatogram[transitionID].AnalysisFileName, ChromatogramIntensityMode.SignalToNoiseRatio, -1, "Transition", transitionName, analysisFileCollection[baseAnalysisFileId].Information.AnalysisFileName, transitionID, baseAnalysisFileId, 0f, 0f);
         return resultSet;
     }
 
     /// <summary>
-    /// Gets section brush dictionary
+    /// Gets class brush dictionary
     /// </summary>
     /// <param name="analysisFileCollection">observable collection of analysis file bean</param>
     /// <returns>brush of each analysis file class</returns>
     private Dictionary<string, SolidColorBrush> GetClassColorDictionary(ObservableCollection<AnalysisFileBean> analysisFileCollection)
     {
-        Dictionary<string, SolidColorBrush> sectionBrushDictionary = new Dictionary<string, SolidColorBrush>();
+        Dictionary<string, SolidColorBrush> classBrushDictionary = new Dictionary<string, SolidColorBrush>();
         int usedIndexNum = 0;
-        string tempStr = analysisFileCollection[0].Information.AnalysisFileClass;
-        sectionBrushDictionary[tempStr] = colorBrushForQc[usedIndexNum];
+        string analysisFileClass = analysisFileCollection[0].Information.AnalysisFileClass;
+        classBrushDictionary[analysisFileClass] = classBrushes[usedIndexNum];
         usedIndexNum++;
         for (int i = 0; i < analysisFileCollection.Count; i++)
         {
-            tempStr = analysisFileCollection[i].Information.AnalysisFileClass;
-            if (!sectionBrushDictionary.ContainsKey(tempStr))
+            analysisFileClass = analysisFileCollection[i].Information.AnalysisFileClass;
+            if (!classBrushDictionary.ContainsKey(analysisFileClass))
             {
-                sectionBrushDictionary[tempStr] = colorBrushForQc[usedIndexNum];
+                classBrushDictionary[analysisFileClass] = classBrushes[usedIndexNum];
                 usedIndexNum++;
             }
         }
-        return sectionBrushDictionary;
+        return classBrushDictionary;
     }
 
     /// <summary>
