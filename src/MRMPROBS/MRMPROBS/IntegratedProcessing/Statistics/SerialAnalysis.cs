@@ -224,7 +224,7 @@ public sealed class ChromatogramAnalysisForm
         string rawDirPath = projectFolderPath + "\\" + ChromatogramKind.raw.ToString();
         string processedDirPath = projectFolderPath + "\\" + ChromatogramKind.processed.ToString();
         string alignedDirPath = projectFolderPath + "\\" + ChromatogramKind.aligned.ToString();
-        ChromatogramExtractor model = new ChromatogramExtractor();
+        ChromatogramExtractor extractor = new ChromatogramExtractor();
         this.CreateMzMLResources(rawDirPath, processedDirPath, alignedDirPath, mzmlPropertyBean);
         List<double[]> chromatogramInformationCollection;
         List<double[]> smoothedChromatogramInformationCollection;
@@ -240,29 +240,29 @@ public sealed class ChromatogramAnalysisForm
                 for (int j = 0; j < mzmlPropertyBean.MzMLPropertyBeanCollection.Count; j++)
                 {
                     int targetTransitionId = j;
-                    string targetSampleTableDownstreamName = analysisFileBeanCollection[i].Information.AnalysisFileName;
+                    string analysisFileName = analysisFileBeanCollection[i].Information.AnalysisFileName;
                     targetAnalysisFileId = analysisFileBeanCollection[i].Information.AnalysisFileID;
                     float targetPrecursorMZ = mzmlPropertyBean.MzMLPropertyBeanCollection[j].PrecursorMz;
                     float targetProductMZ = mzmlPropertyBean.MzMLPropertyBeanCollection[j].ProductMz;
 
-                    ObservableCollection<MrmTransitionBean> tempMRMparaList = new ObservableCollection<MrmTransitionBean>();
-                    tempMRMparaList.Add(new MrmTransitionBean() { PrecursorMz = targetPrecursorMZ, ProductMz = targetProductMZ });
+                    ObservableCollection<MrmTransitionBean> transitionList = new ObservableCollection<MrmTransitionBean>();
+                    transitionList.Add(new MrmTransitionBean() { PrecursorMz = targetPrecursorMZ, ProductMz = targetProductMZ });
 
                     List<List<double[]>> chromatogramInformationCollectionFromMSDataFile = new List<List<double[]>>();
                     List<List<double[]>> smoothedChromatogramInformationCollectionFromMSDataFile = new List<List<double[]>>();
 
-                    string tableNameRaw = rawDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
+                    string rawFilePath = rawDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + analysisFileName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
 
-                    string tableNameProcessed = processedDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
+                    string processedFilePath = processedDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + analysisFileName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
 
                     chromatogramInformationCollection = this.GetAreaBasedChromatogramDataPoints(mzmlChromatogramCollection, mzmlPropertyBean.MzMLPropertyBeanCollection[j].ChromatogramIndex);
                     smoothedChromatogramInformationCollection = this.SmootherForChromatogram(chromatogramInformationCollection, analysisParametersBean.SmoothingMethod, analysisParametersBean.SmoothingLevel);
                     chromatogramInformationCollectionFromMSDataFile.Add(chromatogramInformationCollection);
                     smoothedChromatogramInformationCollectionFromMSDataFile.Add(smoothedChromatogramInformationCollection);
-                    model.WriteChromatogramFile(tempMRMparaList, tableNameRaw, chromatogramInformationCollectionFromMSDataFile);
-                    model.WriteChromatogramFile(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollectionFromMSDataFile);
+                    extractor.WriteChromatogramFile(transitionList, rawFilePath, chromatogramInformationCollectionFromMSDataFile);
+                    extractor.WriteChromatogramFile(transitionList, processedFilePath, smoothedChromatogramInformationCollectionFromMSDataFile);
 
-                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Add(this.LoadmzMLQuantitativeInformation(analysisParametersBean, tempMRMparaList[0], analysisFileBeanCollection[i].Information.AnalysisFileName, analysisFileBeanCollection[i].Information.AnalysisFileID, targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString(), targetTransitionId));
+                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Add(this.CreateQuantitativeInformation(analysisParametersBean, transitionList[0], analysisFileBeanCollection[i].Information.AnalysisFileName, analysisFileBeanCollection[i].Information.AnalysisFileID, targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString(), targetTransitionId));
                 }
             }
             if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
@@ -401,7 +401,7 @@ public sealed class ChromatogramAnalysisForm
         string rawDirPath = projectFolderPath + "\\" + ChromatogramKind.raw.ToString();
         string processedDirPath = projectFolderPath + "\\" + ChromatogramKind.processed.ToString();
         string alignedDirPath = projectFolderPath + "\\" + ChromatogramKind.aligned.ToString();
-        ChromatogramExtractor model = new ChromatogramExtractor();
+        ChromatogramExtractor extractor = new ChromatogramExtractor();
         this.CreateRdamResources(rawDirPath, processedDirPath, alignedDirPath, rdamPropertyBean);
         List<double[]> chromatogramInformationCollection;
         List<double[]> smoothedChromatogramInformationCollection;
@@ -418,22 +418,22 @@ public sealed class ChromatogramAnalysisForm
                 for (int j = 0; j < rdamPropertyBean.RdamFunctionElementCollection.Count; j++)
                 {
                     int targetTransitionId = j;
-                    string targetSampleTableDownstreamName = analysisFileBeanCollection[i].Information.AnalysisFileName;
+                    string analysisFileName = analysisFileBeanCollection[i].Information.AnalysisFileName;
                     int targetAnalysisFileId = analysisFileBeanCollection[i].Information.AnalysisFileID;
                     float targetPrecursorMZ = rdamPropertyBean.RdamFunctionElementCollection[j].PrecursorMz;
                     float targetProductMZ = rdamPropertyBean.RdamFunctionElementCollection[j].ProductMz;
 
-                    ObservableCollection<MrmTransitionBean> tempMRMparaList = new ObservableCollection<MrmTransitionBean>();
-                    tempMRMparaList.Add(new MrmTransitionBean() { PrecursorMz = targetPrecursorMZ, ProductMz = targetProductMZ });
+                    ObservableCollection<MrmTransitionBean> transitionList = new ObservableCollection<MrmTransitionBean>();
+                    transitionList.Add(new MrmTransitionBean() { PrecursorMz = targetPrecursorMZ, ProductMz = targetProductMZ });
 
                     List<List<double[]>> chromatogramInformationCollectionFromMSDataFile = new List<List<double[]>>();
                     List<List<double[]>> smoothedChromatogramInformationCollectionFromMSDataFile = new List<List<double[]>>();
 
-                    string tableNameRaw = rawDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
+                    string rawFilePath = rawDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + analysisFileName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
 
-                    string tableNameProcessed = processedDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + targetSampleTableDownstreamName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
+                    string processedFilePath = processedDirPath + "\\" + targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString() + "_" + targetTransitionId.ToString() + "\\" + analysisFileName + "_" + targetAnalysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
 
-                    for (int k = 0; k < tempMRMparaList.Count; k++)
+                    for (int k = 0; k < transitionList.Count; k++)
                     {
                         RDAM_FunctionElem functionElement = (RDAM_FunctionElem)measurement.GetFunction(rdamPropertyBean.RdamFunctionElementCollection[j].FunctionId);
                         chromatogramInformationCollection = functionElement.Get_BPC();
@@ -441,10 +441,10 @@ public sealed class ChromatogramAnalysisForm
                         chromatogramInformationCollectionFromMSDataFile.Add(chromatogramInformationCollection);
                         smoothedChromatogramInformationCollectionFromMSDataFile.Add(smoothedChromatogramInformationCollection);
                     }
-                    model.WriteChromatogramFile(tempMRMparaList, tableNameRaw, chromatogramInformationCollectionFromMSDataFile);
-                    model.WriteChromatogramFile(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollectionFromMSDataFile);
+                    extractor.WriteChromatogramFile(transitionList, rawFilePath, chromatogramInformationCollectionFromMSDataFile);
+                    extractor.WriteChromatogramFile(transitionList, processedFilePath, smoothedChromatogramInformationCollectionFromMSDataFile);
 
-                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Add(this.LoadmzMLQuantitativeInformation(analysisParametersBean, tempMRMparaList[0], analysisFileBeanCollection[i].Information.AnalysisFileName, analysisFileBeanCollection[i].Information.AnalysisFileID, targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString(), targetTransitionId));
+                    analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram.Add(this.CreateQuantitativeInformation(analysisParametersBean, transitionList[0], analysisFileBeanCollection[i].Information.AnalysisFileName, analysisFileBeanCollection[i].Information.AnalysisFileID, targetPrecursorMZ.ToString() + "_" + targetProductMZ.ToString(), targetTransitionId));
                 }
             }
             if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
@@ -611,14 +611,14 @@ public sealed class ChromatogramAnalysisForm
         LibraryPropertyBean libraryPropertyBean = (LibraryPropertyBean)workerArgs[4];
         string rawDirPath = projectFolderPath + "\\" + ChromatogramKind.raw.ToString();
         string processedDirPath = projectFolderPath + "\\" + ChromatogramKind.processed.ToString();
-        ChromatogramExtractor model = new ChromatogramExtractor();
-        List<List<double[]>> smoothedChromatogramInformationCollection = new List<List<double[]>>();
-        ObservableCollection<MrmTransitionBean> tempMRMparaList = new ObservableCollection<MrmTransitionBean>();
+        ChromatogramExtractor extractor = new ChromatogramExtractor();
+        List<List<double[]>> smoothedChromatogramInformationCollection;
+        ObservableCollection<MrmTransitionBean> transitionList;
         string analysisFileName;
         int analysisFileId;
         string transitionName;
-        string tableNameRaw;
-        string tableNameProcessed;
+        string rawFilePath;
+        string processedFilePath;
 
         if (transitionID == -1)
         {
@@ -630,12 +630,12 @@ public sealed class ChromatogramAnalysisForm
                     analysisFileId = analysisFileBeanCollection[i].Information.AnalysisFileID;
                     transitionName = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].TransitionName;
                     int currentTransitionId = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].TransitionId;
-                    tempMRMparaList = new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].MrmTransitionBean };
-                    tableNameRaw = rawDirPath + "\\" + transitionName + "_" + currentTransitionId.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
-                    tableNameProcessed = processedDirPath + "\\" + transitionName + "_" + currentTransitionId.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
+                    transitionList = new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].MrmTransitionBean };
+                    rawFilePath = rawDirPath + "\\" + transitionName + "_" + currentTransitionId.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
+                    processedFilePath = processedDirPath + "\\" + transitionName + "_" + currentTransitionId.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
                     analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[j].AnalysisParameterElemnet = analysisParametersBean;
-                    smoothedChromatogramInformationCollection = model.ReadSmoothedChromatograms(tableNameRaw, analysisParametersBean);
-                    model.WriteChromatogramFile(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollection);
+                    smoothedChromatogramInformationCollection = extractor.ReadSmoothedChromatograms(rawFilePath, analysisParametersBean);
+                    extractor.WriteChromatogramFile(transitionList, processedFilePath, smoothedChromatogramInformationCollection);
                 }
                 if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
                 {
@@ -692,12 +692,12 @@ public sealed class ChromatogramAnalysisForm
             analysisFileName = analysisFileBeanCollection[i].Information.AnalysisFileName;
             analysisFileId = analysisFileBeanCollection[i].Information.AnalysisFileID;
             transitionName = analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].TransitionName;
-            tempMRMparaList = new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].MrmTransitionBean };
-            tableNameRaw = rawDirPath + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
-            tableNameProcessed = processedDirPath + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
+            transitionList = new ObservableCollection<MrmTransitionBean> { analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].MrmTransitionBean };
+            rawFilePath = rawDirPath + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.raw.ToString();
+            processedFilePath = processedDirPath + "\\" + transitionName + "_" + transitionID.ToString() + "\\" + analysisFileName + "_" + analysisFileId.ToString() + "_" + ChromatogramKind.processed.ToString();
             analysisFileBeanCollection[i].AnalysisFileIncludedChromatogram[transitionID].AnalysisParameterElemnet = analysisParametersBean;
-            smoothedChromatogramInformationCollection = model.ReadSmoothedChromatograms(tableNameRaw, analysisParametersBean);
-            model.WriteChromatogramFile(tempMRMparaList, tableNameProcessed, smoothedChromatogramInformationCollection);
+            smoothedChromatogramInformationCollection = extractor.ReadSmoothedChromatograms(rawFilePath, analysisParametersBean);
+            extractor.WriteChromatogramFile(transitionList, processedFilePath, smoothedChromatogramInformationCollection);
             if (AppHost.ApplicationState.MainWindow.IsCancellationRequested)
             {
                 e.Cancel = true;
@@ -836,17 +836,17 @@ public sealed class ChromatogramAnalysisForm
     /// <returns>analysis file id of the reference sample</returns>
     private int GetReferenceQualityControlId(string transitionDirPath, ChromatogramKind chromatogramKind, ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
     {
-        ChromatogramExtractor model = new ChromatogramExtractor();
+        ChromatogramExtractor extractor = new ChromatogramExtractor();
         BasicMathmatics bMath = new BasicMathmatics();
-        List<double[]> chromatogramInformationCollection = new List<double[]>();
+        List<double[]> chromatogramInformationCollection;
         List<double> gravityCollection = new List<double>();
         List<int> qualityControlIds = new List<int>();
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
             if (analysisFileBeanCollection[i].Information.AnalysisFileType == AnalysisFileType.QC)
             {
-                string tableName = transitionDirPath + "\\" + analysisFileBeanCollection[i].Information.AnalysisFileName + "_" + analysisFileBeanCollection[i].Information.AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
-                chromatogramInformationCollection = model.ReadChromatogramFile(tableName)[0];
+                string filePath = transitionDirPath + "\\" + analysisFileBeanCollection[i].Information.AnalysisFileName + "_" + analysisFileBeanCollection[i].Information.AnalysisFileID.ToString() + "_" + chromatogramKind.ToString();
+                chromatogramInformationCollection = extractor.ReadChromatogramFile(filePath)[0];
                 gravityCollection.Add(bMath.Gravity(chromatogramInformationCollection, 1, 3));
                 qualityControlIds.Add(analysisFileBeanCollection[i].Information.AnalysisFileID);
             }
@@ -929,39 +929,39 @@ public sealed class ChromatogramAnalysisForm
     /// <param name="transitionName">transition name</param>
     /// <param name="transitionId">transition id</param>
     /// <returns>quantitative information bean</returns>
-    private DifferencialAnalysisQuantitativeInformationBean LoadmzMLQuantitativeInformation(AnalysisParametersBean analysisParametersBean, MrmTransitionBean mrmTransitionBean, string analysisFileName, int analysisFileId, string transitionName, int transitionId)
+    private DifferencialAnalysisQuantitativeInformationBean CreateQuantitativeInformation(AnalysisParametersBean analysisParametersBean, MrmTransitionBean mrmTransitionBean, string analysisFileName, int analysisFileId, string transitionName, int transitionId)
     {
 
-        DifferencialAnalysisQuantitativeInformationBean differencialAnalysisQuantitativeInformationBeanIn = new DifferencialAnalysisQuantitativeInformationBean();
-        differencialAnalysisQuantitativeInformationBeanIn.AnalysisFileChromatogramQuantitativeMode = ChromatogramQuantitativeMode.Height;
-        differencialAnalysisQuantitativeInformationBeanIn.AnalysisFileName = analysisFileName;
-        differencialAnalysisQuantitativeInformationBeanIn.AnalysisFileId = analysisFileId;
-        differencialAnalysisQuantitativeInformationBeanIn.TransitionName = transitionName;
-        differencialAnalysisQuantitativeInformationBeanIn.TransitionId = transitionId;
-        differencialAnalysisQuantitativeInformationBeanIn.MrmTransitionBean = mrmTransitionBean;
+        DifferencialAnalysisQuantitativeInformationBean quantitativeInformation = new DifferencialAnalysisQuantitativeInformationBean();
+        quantitativeInformation.AnalysisFileChromatogramQuantitativeMode = ChromatogramQuantitativeMode.Height;
+        quantitativeInformation.AnalysisFileName = analysisFileName;
+        quantitativeInformation.AnalysisFileId = analysisFileId;
+        quantitativeInformation.TransitionName = transitionName;
+        quantitativeInformation.TransitionId = transitionId;
+        quantitativeInformation.MrmTransitionBean = mrmTransitionBean;
 
-        AnalysisParametersBean parameterTemp = new AnalysisParametersBean();
-        parameterTemp.AmplitudeNoiseFactor = analysisParametersBean.AmplitudeNoiseFactor;
-        parameterTemp.AmplitudeTolerance = analysisParametersBean.AmplitudeTolerance;
-        parameterTemp.SlopeNoiseFactor = analysisParametersBean.SlopeNoiseFactor;
-        parameterTemp.MinimumAmplitude = analysisParametersBean.MinimumAmplitude;
-        parameterTemp.MinimumDatapoints = analysisParametersBean.MinimumDatapoints;
-        parameterTemp.RtTolerance = analysisParametersBean.RtTolerance;
-        parameterTemp.SmoothingLevel = analysisParametersBean.SmoothingLevel;
-        parameterTemp.SmoothingMethod = analysisParametersBean.SmoothingMethod;
-        parameterTemp.MinimumPosterior = analysisParametersBean.MinimumPosterior;
-        parameterTemp.PeaktopNoiseFactor = analysisParametersBean.PeaktopNoiseFactor;
-        parameterTemp.AdvancedMode = analysisParametersBean.AdvancedMode;
-        parameterTemp.MinSlackParameter = analysisParametersBean.MinSlackParameter;
-        parameterTemp.SegmentParameter = analysisParametersBean.SegmentParameter;
-        parameterTemp.MaxSlackParameter = analysisParametersBean.MaxSlackParameter;
-        parameterTemp.ColumnType = analysisParametersBean.ColumnType;
-        parameterTemp.BorderLimit = analysisParametersBean.BorderLimit;
+        AnalysisParametersBean parameterCopy = new AnalysisParametersBean();
+        parameterCopy.AmplitudeNoiseFactor = analysisParametersBean.AmplitudeNoiseFactor;
+        parameterCopy.AmplitudeTolerance = analysisParametersBean.AmplitudeTolerance;
+        parameterCopy.SlopeNoiseFactor = analysisParametersBean.SlopeNoiseFactor;
+        parameterCopy.MinimumAmplitude = analysisParametersBean.MinimumAmplitude;
+        parameterCopy.MinimumDatapoints = analysisParametersBean.MinimumDatapoints;
+        parameterCopy.RtTolerance = analysisParametersBean.RtTolerance;
+        parameterCopy.SmoothingLevel = analysisParametersBean.SmoothingLevel;
+        parameterCopy.SmoothingMethod = analysisParametersBean.SmoothingMethod;
+        parameterCopy.MinimumPosterior = analysisParametersBean.MinimumPosterior;
+        parameterCopy.PeaktopNoiseFactor = analysisParametersBean.PeaktopNoiseFactor;
+        parameterCopy.AdvancedMode = analysisParametersBean.AdvancedMode;
+        parameterCopy.MinSlackParameter = analysisParametersBean.MinSlackParameter;
+        parameterCopy.SegmentParameter = analysisParametersBean.SegmentParameter;
+        parameterCopy.MaxSlackParameter = analysisParametersBean.MaxSlackParameter;
+        parameterCopy.ColumnType = analysisParametersBean.ColumnType;
+        parameterCopy.BorderLimit = analysisParametersBean.BorderLimit;
 
-        differencialAnalysisQuantitativeInformationBeanIn.AnalysisParameterElemnet = parameterTemp;
-        differencialAnalysisQuantitativeInformationBeanIn.PeakAreaBeanCollection = new ObservableCollection<PeakAreaBean>();
+        quantitativeInformation.AnalysisParameterElemnet = parameterCopy;
+        quantitativeInformation.PeakAreaBeanCollection = new ObservableCollection<PeakAreaBean>();
 
-        return differencialAnalysisQuantitativeInformationBeanIn;
+        return quantitativeInformation;
     }
 
     /// <summary>
