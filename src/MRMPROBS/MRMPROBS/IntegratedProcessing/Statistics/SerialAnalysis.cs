@@ -186,7 +186,7 @@ public sealed class ChromatogramAnalysisForm
     public void StartMzmlExtraction(string projectFolderPath, ProjectPropertyBean projectPropertyBeanIn, MzmlPropertyBean mzmlPropertyBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn, AnalysisParametersBean analysisParametersBeanIn)
     {
         this.progressWindow = new AppHost.ProcessProgressWindow();
-        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow as System.Windows.Window;
+        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow;
         this.progressWindow.MainProgressBar.Maximum = 100;
         this.progressWindow.MainProgressBar.Minimum = 0;
         this.progressWindow.MainProgressBar.Value = 0;
@@ -330,13 +330,13 @@ public sealed class ChromatogramAnalysisForm
         this.progressWindow.Close();
         if (e.Error != null)
         {
-            MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(AppHost.ApplicationState.MainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             AppHost.ApplicationState.MainWindow.ClearProjectResults();
             return;
         }
         if (!e.Cancelled)
         {
-            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
             if (result == MessageBoxResult.OK)
             {
                 AppHost.ApplicationState.MainWindow.AnalysisFileDataGrid.ItemsSource = AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection;
@@ -364,7 +364,7 @@ public sealed class ChromatogramAnalysisForm
     public void StartRdamExtraction(string projectFolderPath, ProjectPropertyBean projectPropertyBeanIn, RdamPropertyBean rdamPropertyBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn, AnalysisParametersBean analysisParametersBeanIn)
     {
         this.progressWindow = new AppHost.ProcessProgressWindow();
-        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow as System.Windows.Window;
+        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow;
         this.progressWindow.MainProgressBar.Maximum = 100;
         this.progressWindow.MainProgressBar.Minimum = 0;
         this.progressWindow.MainProgressBar.Value = 0;
@@ -497,13 +497,13 @@ public sealed class ChromatogramAnalysisForm
         this.progressWindow.Close();
         if (e.Error != null)
         {
-            MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(AppHost.ApplicationState.MainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             AppHost.ApplicationState.MainWindow.ClearProjectResults();
             return;
         }
         if (!e.Cancelled)
         {
-            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
             if (result == MessageBoxResult.OK)
             {
                 AppHost.ApplicationState.MainWindow.AnalysisFileDataGrid.ItemsSource = AppHost.ApplicationState.MainWindow.AnalysisFileBeanCollection;
@@ -545,7 +545,7 @@ public sealed class ChromatogramAnalysisForm
     public void StartPeakProcessing(string projectFolderPath, int transitionID, AnalysisParametersBean analysisParametersBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn)
     {
         this.progressWindow = new AppHost.ProcessProgressWindow();
-        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow as System.Windows.Window;
+        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow;
         this.progressWindow.MainProgressBar.Maximum = 100;
         this.progressWindow.MainProgressBar.Minimum = 0;
         this.progressWindow.MainProgressBar.Value = 0;
@@ -575,7 +575,7 @@ public sealed class ChromatogramAnalysisForm
     public void StartAlignment(AnalysisParametersBean analysisParametersBeanIn, ObservableCollection<AnalysisFileBean> analysisFileBeanCollectionIn, LibraryPropertyBean libraryPropertyBeanIn)
     {
         this.progressWindow = new AppHost.ProcessProgressWindow();
-        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow as System.Windows.Window;
+        this.progressWindow.Owner = AppHost.ApplicationState.MainWindow;
         this.progressWindow.MainProgressBar.Maximum = 100;
         this.progressWindow.MainProgressBar.Minimum = 0;
         this.progressWindow.MainProgressBar.Value = 0;
@@ -773,12 +773,12 @@ public sealed class ChromatogramAnalysisForm
         this.progressWindow.Close();
         if (e.Error != null)
         {
-            MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(AppHost.ApplicationState.MainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             return;
         }
         if (!e.Cancelled)
         {
-            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow as System.Windows.Window, StringTable.GetString(-421174150), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            MessageBoxResult result = MessageBox.Show(AppHost.ApplicationState.MainWindow, StringTable.GetString(-421174150), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
             if (result == MessageBoxResult.OK)
             {
                 AppHost.ApplicationState.MainWindow.RefreshAnalysisFileView();
@@ -1123,7 +1123,7 @@ public sealed class ChromatogramAnalysisForm
     /// Resets isotope information of detected peak information bean
     /// </summary>
     /// <param name="analysisFileBeanCollection">oberservable collection of analysis file bean</param>
-    private void ResetDetectedPeakInformationBeanForScheduledSRM(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
+    private void ResetIsotopeInformation(ObservableCollection<AnalysisFileBean> analysisFileBeanCollection)
     {
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
@@ -1308,9 +1308,9 @@ public sealed class ChromatogramAnalysisForm
         }
         for (int i = 0; i < libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection.Count; i++)
         {
-            if (Math.Round((double)libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[i].MrmTransitionCollection[0].PrecursorMz, 0) == Math.Round((double)mzPrecursorQuery, 0))
+            if (Math.Round(libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[i].MrmTransitionCollection[0].PrecursorMz, 0) == Math.Round(mzPrecursorQuery, 0))
             {
-                if (Math.Round((double)libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[i].MrmTransitionCollection[0].ProductMz, 0) == Math.Round((double)mzProductQuery, 0))
+                if (Math.Round(libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[i].MrmTransitionCollection[0].ProductMz, 0) == Math.Round(mzProductQuery, 0))
                 {
                     if (libraryPropertyBean.LibraryMetaboliteMrmTransitionsInformationCollection[i].RetentionTime - timeTolerance <= timeQuery)
                     {
@@ -1336,10 +1336,9 @@ public sealed class ChromatogramAnalysisForm
     /// <returns>smoothed chromatogram</returns>
     private List<double[]> SmootherForChromatogram(List<double[]> vectors, SmoothingMethod smoothingMethod, int smoothingLevel)
     {
-        List<double[]> smoothedVectors = new List<double[]>();
+        List<double[]> smoothedVectors;
         Smoothing smoother = new Smoothing();
-        SmoothingMethod smoothingMethodOption = smoothingMethod;
-        switch (smoothingMethodOption)
+        switch (smoothingMethod)
         {
             case SmoothingMethod.SimpleMovingAverage:
                 smoothedVectors = smoother.SimpleMovingAverage(vectors, smoothingLevel);
@@ -1468,7 +1467,7 @@ public sealed class ChromatogramAnalysisForm
         int weightNumber;
         int parentValue;
         int targetValue;
-        this.ResetDetectedPeakInformationBeanForScheduledSRM(analysisFileBeanCollection);
+        this.ResetIsotopeInformation(analysisFileBeanCollection);
         this.AssignIsotopeNames(analysisFileBeanCollection);
         for (int i = 0; i < analysisFileBeanCollection.Count; i++)
         {
