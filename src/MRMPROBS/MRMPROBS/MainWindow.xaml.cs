@@ -365,7 +365,7 @@ namespace AppHost
                 var edge = j == result.TargetTransitionIndex ? 0 : margin;
                 for (var k = left - edge; k <= right + edge; k++)
                 {
-                    intensities.Add(k < 0 || k >= chromatograms[0].Count - 1 ? 0.0 : chromatograms[j][k][3]);
+                    intensities.Add(k < 0 || k >= chromatograms[0].Count ? 0.0 : chromatograms[j][k][3]);
                 }
                 if (j != result.TargetTransitionIndex)
                 {

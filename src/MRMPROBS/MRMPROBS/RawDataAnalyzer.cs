@@ -1233,6 +1233,11 @@ public sealed class ChromatogramExtractor2
             MessageBox.Show(mainWindow, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             return;
         }
+        if (e.Cancelled)
+        {
+            MessageBox.Show(StringTable.GetString(-421173327), StringTable.GetString(-421173353), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            return;
+        }
         var messageBoxResult = MessageBox.Show(mainWindow, StringTable.GetString(-421173269), StringTable.GetString(-421173308), MessageBoxButton.OK, MessageBoxImage.Asterisk);
         if (messageBoxResult == MessageBoxResult.OK)
         {
@@ -1862,7 +1867,7 @@ public sealed class ChromatogramExtractor2
                 nearestIndex = i;
             }
         }
-        if (nearestIndex > 0)
+        if (nearestIndex >= 0)
         {
             return (float)alignedChromatogram[nearestIndex][1];
         }
