@@ -36,7 +36,9 @@ namespace MRMPROBS.Tests
             var filter = metabolites[0].MrmChromatogramFilterInformationCollection[1];
             Assert.Equal(new float[] { 1.5f, 3.5f, 0.5f, 0.25f }, new float[] { filter.BorderMinimum, filter.BorderMaximum, filter.Ms1Tolerance, filter.Ms2Tolerance });
             Assert.Equal(2, filter.ExtractionType);
-            Assert.Equal(float.MinValue, metabolites[1].MrmChromatogramFilterInformationCollection[0].BorderMinimum);
+            Assert.Equal(new float[] { 2f, 3f }, new float[] { metabolites[1].MrmChromatogramFilterInformationCollection[0].BorderMinimum,
+                metabolites[1].MrmChromatogramFilterInformationCollection[0].BorderMaximum });
+            Assert.Equal(float.MinValue, metabolites[2].MrmChromatogramFilterInformationCollection[0].BorderMinimum);
             Assert.Equal(1, metabolites[2].InternalStandardID);
             Assert.Equal(float.MaxValue, metabolites[2].MrmChromatogramFilterInformationCollection[0].BorderMaximum);
         }
@@ -134,7 +136,7 @@ namespace MRMPROBS.Tests
             File.WriteAllText(libraryPath, "Name\tPrecursor\tProduct\tRT\tRatio\tRT begin\tRT end\tMS1 tolerance\tMS2 tolerance\tMS level\tClass\tInternal standard\n"
                 + "Alanine\t120.2\t60.1\t2.5\t35\t1.5\t3.5\t0.5\t0.25\t2\tAmino acid\tAlanine-d3\n"
                 + "Alanine\t90.1\t44\t2.5\t100\t1.5\t3.5\t0.5\t0.25\t2\tAmino acid\tAlanine-d3\n"
-                + "Alanine-d3\t93.1\t47\t2.5\t100\n"
+                + "Alanine-d3\t93.1\t47\t2.5\t100\t2\t3\n"
                 + "Glycine\t76\t30\t3\t100\t\t\t\t\t\t\tAlanine-d3\n");
             return libraryPath;
         }

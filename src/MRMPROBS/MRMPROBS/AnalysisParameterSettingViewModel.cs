@@ -157,7 +157,7 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
         {
             string line = reader.ReadLine();
             columns = line.Split('\t');
-            if (columns.Length == 0) { break; }
+            if (line.Length == 0) { break; }
             lines.Add(columns);
         }
         reader.Close();
@@ -232,8 +232,6 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
         for (cnt = 1; cnt < lines.Count; cnt++)
         {
             transition = new MrmTransitionBean();
-            transition.PrecursorMz = float.Parse(lines[cnt][1]);
-            transition.ProductMz = float.Parse(lines[cnt][2]);
 
             MrmChromatogramFilterInformationBean filter = new MrmChromatogramFilterInformationBean();
             if (lines[cnt].Length < 4)
@@ -241,6 +239,8 @@ public sealed class AnalysisSettingsViewModel : IDataErrorInfo, INotifyPropertyC
                 System.Windows.MessageBox.Show("Data in library file are not enough.", "Metabolic Profiling Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 return false;
             }
+            transition.PrecursorMz = float.Parse(lines[cnt][1]);
+            transition.ProductMz = float.Parse(lines[cnt][2]);
 
 
             if (lines[cnt].Length >= 6)

@@ -101,14 +101,14 @@ namespace Zenronex.Altevio.RalsaBex
                     metabolite.TargetTransition = transition.PrecursorMz.ToString() + "/" + transition.ProductMz.ToString();
                 }
                 var filter = new MrmChromatogramFilterInformationBean();
-                if (columns.Length > 10)
+                if (columns.Length > 5)
                 {
                     filter.BorderMinimum = columns[5].Length != 0 ? ParseFloat(columns[5]) : filter.BorderMinimum;
-                    filter.BorderMaximum = columns[6].Length != 0 ? ParseFloat(columns[6]) : filter.BorderMaximum;
-                    filter.Ms1Tolerance = columns[7].Length != 0 ? ParseFloat(columns[7]) : filter.Ms1Tolerance;
-                    filter.Ms2Tolerance = columns[8].Length != 0 ? ParseFloat(columns[8]) : filter.Ms2Tolerance;
-                    filter.ExtractionType = columns[9].Length != 0 ? int.Parse(columns[9], CultureInfo.InvariantCulture) : filter.ExtractionType;
-                    filter.MetaboliteClass = columns[10];
+                    filter.BorderMaximum = columns.Length > 6 && columns[6].Length != 0 ? ParseFloat(columns[6]) : filter.BorderMaximum;
+                    filter.Ms1Tolerance = columns.Length > 7 && columns[7].Length != 0 ? ParseFloat(columns[7]) : filter.Ms1Tolerance;
+                    filter.Ms2Tolerance = columns.Length > 8 && columns[8].Length != 0 ? ParseFloat(columns[8]) : filter.Ms2Tolerance;
+                    filter.ExtractionType = columns.Length > 9 && columns[9].Length != 0 ? int.Parse(columns[9], CultureInfo.InvariantCulture) : filter.ExtractionType;
+                    filter.MetaboliteClass = columns.Length > 10 ? columns[10] : filter.MetaboliteClass;
                 }
                 metabolite.MrmTransitionCollection.Add(transition);
                 metabolite.AmplitudeRatioCollection.Add(amplitudeRatio);
