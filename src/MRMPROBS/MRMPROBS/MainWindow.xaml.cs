@@ -316,7 +316,7 @@ namespace AppHost
         /// </summary>
         private void AddPeak_Click(object sender, RoutedEventArgs e)
         {
-            var fileIndex = AnalysisFileDataGrid.SelectedIndex;
+            var fileIndex = AnalysisFileBeanCollection.IndexOf(AnalysisFileDataGrid.SelectedItem as AnalysisFileBean);
             var metaboliteIndex = TargetComboBox.SelectedIndex;
             double rtBegin;
             double rtEnd;
@@ -567,9 +567,10 @@ namespace AppHost
 
         private void ViewFileChromatograms_Click(object sender, RoutedEventArgs e)
         {
-            if (HasTargetedResults() && HasTargetedKind() && HasSelection(AnalysisFileDataGrid.SelectedIndex >= 0, "Select a file in the analysis file list."))
+            var fileIndex = AnalysisFileBeanCollection.IndexOf(AnalysisFileDataGrid.SelectedItem as AnalysisFileBean);
+            if (HasTargetedResults() && HasTargetedKind() && HasSelection(fileIndex >= 0, "Select a file in the analysis file list."))
             {
-                ShowChromatograms(new ChromatogramExtractor2().BuildChromatogramViewModels(ProjectFolderPath, AnalysisMode.FileView, AnalysisFileDataGrid.SelectedIndex,
+                ShowChromatograms(new ChromatogramExtractor2().BuildChromatogramViewModels(ProjectFolderPath, AnalysisMode.FileView, fileIndex,
                     (ChromatogramKind)ChromatogramKindComboBox.SelectedItem, AnalysisFileBeanCollection, CurrentLibraryProperty));
             }
         }

@@ -1106,7 +1106,8 @@ public sealed class ChromatogramExtractor2
             var referenceFileIds = new List<int>();
             if (analysisParameters.AdvancedMode)
             {
-                referenceFileIds = FindReferenceFiles(projectFolderPath, analysisFiles);
+                referenceFileIds = analysisParameters.ReferenceFileID == -1 ? FindReferenceFiles(projectFolderPath, analysisFiles)
+                    : Enumerable.Repeat(analysisParameters.ReferenceFileID, metabolites.Count).ToList();
             }
             for (var i = 0; i < metabolites.Count; i++)
             {
@@ -1812,7 +1813,7 @@ public sealed class ChromatogramExtractor2
                             {
                                 neighbourIntensities.Add(0.0);
                             }
-                            else if (k >= chromatograms[0].Count - 1)
+                            else if (k >= chromatograms[0].Count)
                             {
                                 neighbourIntensities.Add(0.0);
                             }
